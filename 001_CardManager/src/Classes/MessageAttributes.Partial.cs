@@ -1,0 +1,6 @@
+namespace CardManager.Classes
+{
+    public static partial class MessageAttributes
+    {
+    }
+}

@@ -1,0 +1,128 @@
+using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Controls;
+
+namespace CardManager.Classes;
+
+/// <summary>
+/// A user notification made of formatted text, a dismiss flag, a type and the two colours chosen
+/// from that type.
+/// </summary>
+public class Notification
+{
+    #region Attribute der Klasse Notification
+    /// <summary>
+    /// Text für den Benutzer.
+    /// </summary>
+    private FormattedString _Message;
+
+    /// <summary>
+    /// Zusätzlicher Text.
+    /// </summary>
+    private FormattedString _AdditionalText;
+
+
+    /// <summary>
+    /// Flag, ob dieser Text ausgeblendet werden kann.
+    /// </summary>
+    private bool _CanBeDismissed;
+
+	/// <summary>
+	/// Typ der Benachrichtigung (für die Darstellung).
+	/// </summary>
+	private NotificationType _Type;
+
+	#endregion
+
+
+	#region Öffentliche Methoden der Klasse Notification
+	/// <summary>
+	/// Konstruktor.
+	/// </summary>
+	/// <param name="message">Text für den Benutzer.</param>
+	/// <param name="canBeDissmissed">Text kann ausgeblendet werden.</param>
+	/// <param name="type">Typ der Benachrichtigung (für die Darstellung).</param>
+	public Notification(Object message, bool canBeDissmissed, NotificationType type, Object additionalText = null)
+    {
+        // A FormattedString keeps its own spans; any other object becomes one plain span. A null
+        // message throws here.
+        if (message is FormattedString)
+        {
+            this._Message = message as FormattedString;
+        }
+        else
+        {
+            this._Message = new FormattedString { Spans = { new Span { Text = message.ToString() } } };
+        }
+
+        // Unlike the message, a null additional text is allowed; it becomes a single span whose
+        // text is null.
+        if (additionalText is FormattedString)
+        {
+            this._AdditionalText = additionalText as FormattedString;
+        }
+        else
+        {
+            this._AdditionalText = new FormattedString { Spans = { new Span { Text = additionalText?.ToString() } } };
+        }
+
+        this._CanBeDismissed = canBeDissmissed;
+		this._Type = type;
+		// The foreground colour comes from NotificationColor, while the background colour comes
+		// from the switch below, so the two are chosen in separate places.
+		this.Color = NotificationColor.GetColor(type);
+
+		switch (type)
+		{
+			case NotificationType.Info: BackgroundColor = Color.FromArgb("#00acee"); break;
+			case NotificationType.Error: BackgroundColor = Color.FromArgb("#f75737"); break;
+			case NotificationType.Warning: BackgroundColor = Color.FromArgb("#f1f164"); break;
+			case NotificationType.Success: BackgroundColor = Color.FromArgb("#28a745"); break;
+			// Any type not listed above falls back to RGB 23, 162, 184, which is "#17a2b8" in hex.
+			default: BackgroundColor = Color.FromRgb(23, 162, 184); break;
+		}
+    }
+    #endregion
+
+
+    #region Setter-/Getter-Methoden der dazu passenden privaten Datenspeicher der Klasse Notification
+    /// <summary>
+    /// These setters replace the values set in the constructor. Setting Type later updates neither
+    /// Color nor BackgroundColor.
+    /// </summary>
+    public FormattedString Message
+    {
+        set { this._Message = value; }
+    }
+    public FormattedString AdditionalText
+    {
+        set { this._AdditionalText = value; }
+    }
+
+    public bool CanBeDismissed
+    {
+        set { this._CanBeDismissed = value; }
+    }
+
+    public NotificationType Type
+    {
+        set { this._Type = value; }
+    }
+    /// <summary>
+    /// Color and BackgroundColor can be read only inside this class.
+    /// </summary>
+    public Color Color
+    {
+        private get;
+        set;
+    }
+    public Color BackgroundColor
+    {
+        private get;
+        set;
+    }
+
+
+    #endregion
+
+
+}

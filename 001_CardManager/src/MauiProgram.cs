@@ -1,0 +1,54 @@
+using Microsoft.Extensions.Logging;
+
+using CommunityToolkit.Maui;
+using UraniumUI;
+
+namespace CardManager;
+
+public static class MauiProgram
+{
+	public static void CloseApp()
+	{
+#if ANDROID
+        // <uses-library android:name="android.ext.services" android:required="false" />
+        // also need this attribute in AndroidManifest.ml
+        // android:sharedUserId="android.uid.system"
+        try
+        {
+            var activity = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity;
+            if (activity != null && int.Parse(activity.PackageManager.GetPackageInfo("com.android.ext.services", Android.Content.PM.PackageInfoFlags.MetaData).VersionName.Split(new char[] { '.', '-' })[0]) >= 14)
+                Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+        }
+        catch (Exception ex){ Console.WriteLine(ex.Message); }
+#endif
+        if(Shell.Current.CanGoBack)
+            Shell.Current.Navigation.RemovePage(Shell.Current.Navigation.NavigationStack.Last());
+        Microsoft.Maui.Controls.Application.Current.Quit();
+    }
+
+    public async static void ShellNavigationTo(string routeName)
+    {
+        await Task.Run(async () => await Shell.Current.GoToAsync(routeName, new Dictionary<string, object>() {{"EntryNo", 0}}));
+    }
+
+    public static MauiApp CreateMauiApp()
+	{
+		var builder = MauiApp.CreateBuilder();
+		builder
+			.UseMauiApp<App>()
+            .UseMauiCommunityToolkit()
+            .UseUraniumUI()
+            .UseUraniumUIMaterial()
+            .ConfigureFonts(fonts =>
+			{
+				fonts.AddFont("OpenSans-Regular.ttf", "OpenSansRegular");
+				fonts.AddFont("OpenSans-Semibold.ttf", "OpenSansSemibold");
+			});
+
+#if DEBUG
+    		builder.Logging.AddDebug();
+#endif
+
+		return builder.Build();
+	}
+}

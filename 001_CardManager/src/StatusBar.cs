@@ -1,0 +1,23 @@
+using Microsoft.Maui.Graphics;
+
+using CommunityToolkit.Maui.Core.Extensions;
+
+using CardManager.Resources.Localization;
+
+namespace CardManager;
+
+/// <summary>
+/// Wrapper for the status bar Grid. UiElement is write-only from outside.
+/// </summary>
+public class StatusBar
+{
+    public Grid UiElement { set; private get; }
+
+    public StatusBar()
+    {
+    }
+
+    public void SetValues(Classes.Global globalIni)
+    {
+    }
+}

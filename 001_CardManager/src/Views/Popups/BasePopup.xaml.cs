@@ -1,0 +1,25 @@
+using System;
+using System.Threading.Tasks;
+
+namespace CardManager.Views.Popups;
+
+/// <summary>
+/// Base for all popups: after closing it releases its Content so the view tree can be collected.
+/// </summary>
+public class BasePopup : CommunityToolkit.Maui.Views.Popup
+{
+    public BasePopup()
+    {
+        Closed += async (b, __) =>
+        {
+            if (this.Content != null)
+            {
+                // The 400 ms delay gives the close animation time to finish; Content is checked
+                // again because it may have changed while waiting.
+                await Task.Delay(400);
+                if (this.Content != null)
+                    Content = null;
+            }
+        };
+    }
+}

@@ -1,0 +1,40 @@
+using CardManager.ViewModels;
+using libASN1;
+using libASN1AlgorithmIdentifier;
+using libSmartCard;
+using libSmartCard.PKCS11;
+using libSmartCard.Utility;
+#if ANDROID
+using Java.Lang;
+#endif
+using Microsoft.Maui.Controls;
+using CardManager.Classes;
+using System.Security.Cryptography;
+using CommunityToolkit.Maui.Views;
+using CardManager.Views.Popups;
+using System.Runtime.InteropServices.ObjectiveC;
+
+
+namespace CardManager.Views.Popups
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class InitPinPinPadPopup : BasePopup
+    {
+        public PinHandlingViewModel Model
+        {
+            set
+            {
+                BindingContext = value;
+                pinHandlingViewModel = value;
+            }
+        }
+
+        public InitPinPinPadPopup(PinHandlingViewModel m)
+        {
+            Instance = this;
+            InitializeComponent();
+
+            Model = m;
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Runtime.Intrinsics.X86;
+using CardManager.Classes;
+using CommunityToolkit.Maui.Extensions;
+using CommunityToolkit.Maui.Views;
+using libASN1;
+using libASN1AlgorithmIdentifier;
+using libASN1GenericNames;
+using libASN1Request;
+using libASN1X509;
+using libPCSC;
+using libSmartCard.Utility;
+using Microsoft.Maui.Controls;
+using static CardManager.Classes.ConstPool;
+using libSmartCard.PKCS11;
+
+namespace CardManager.Views.Popups
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PasswordEnterPopup : BasePopup
+    {
+        public string Text
+        {
+            set
+            {
+
+                PasswordEntry.Text = value;
+            }
+        }
+        /// <summary>
+        /// The initial text is put into the entry before focusing, so the field is prefilled when
+        /// shown.
+        /// </summary>
+        public PasswordEnterPopup(string t)
+        {
+            InitializeComponent();
+
+            Instance = this;
+            Text = t;
+            PasswordEntry.Focus();
+        }
+        /// <summary>
+        /// A null or empty entry is ignored silently with no red border; only a 1 to 5 character
+        /// entry is marked as too short.
+        /// </summary>
+        private void ButtonOk_Clicked(object sender, EventArgs e)
+        {
+            PasswordEntryBorder.Stroke = Colors.Gray;
+
+            if (PasswordEntry.Text == null)
+            {
+                return;
+            }
+
+            if (PasswordEntry.Text.Length == 0)
+            {
+                return;
+            }
+
+
+            if (PasswordEntry.Text.Length < 6)
+            {
+                PasswordEntryBorder.Stroke = Colors.Red;
+                PasswordEntry.Focus();
+                return;
+            }
+            // Success dismisses with the password string, while cancel dismisses with an
+            // ExceptionProperty, so callers must test the result type.
+            BOkClicked = true;
+            Dismiss(PasswordEntry.Text);
+        }
+
+        private void ButtonCancel_Clicked(object sender, EventArgs e)
+        {
+            BOkClicked = false;
+            Dismiss(new ExceptionProperty(0,"User canceled", true));
+        }
+
+        private void Entry_Focused(object sender, FocusEventArgs e)
+        {
+        }
+
+        private void Entry_Unfocused(object sender, FocusEventArgs e)
+        {
+        }
+        private void Loaded(object sender, EventArgs e)
+        {
+            PasswordEntry.Focus();
+        }
+    }
+}

@@ -1,0 +1,367 @@
+using CardManager.Classes;
+using CommunityToolkit.Maui.Core.Extensions;
+using CommunityToolkit.Maui.Views;
+using libASN1;
+using libASN1Attributes;
+using libASN1GenericNames;
+using libASN1Request;
+using libASN1X509;
+using libSmartCard;
+using libSmartCard.Utility;
+using Microsoft.Extensions.Logging;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Shapes;
+using System;
+using System.Linq;
+using System.Runtime.Intrinsics.X86;
+using System.Security.Cryptography;
+using System.Text;
+using static CardManager.Views.BasePage;
+
+namespace CardManager.Views.Popups
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class RequestPopup : BasePopup
+    {
+        public SmartCard MyCard
+        {
+            set
+            {
+                myCard = value;
+            }
+        }
+
+        public KeyInfo KeyInfo
+        {
+            set
+            {
+                keyInfo = value;
+            }
+        }
+
+        public String Config
+        {
+            set
+            {
+                config = value;
+            }
+        }
+
+        public bool BCreateCSR
+        {
+            set
+            {
+                bCreateCSR = value;
+            }
+        }
+
+        public bool IsVisibleOutputFormat
+        {
+            set
+            {
+                RbPEM.IsVisible = value;
+                RbDER.IsVisible = value;
+            }
+        }
+
+        public bool IsVisibleKeyUsage
+        {
+            set
+            {
+                KeyUsageGrid.IsVisible = value;
+            }
+        }
+
+        public bool IsVisibleExtendedKeyUsage
+        {
+            set
+            {
+                ExtendedKeyUsageGrid.IsVisible = value;
+            }
+        }
+        public RequestPopup(SmartCard s, KeyInfo k, string config, bool bCreateCSR, Personal myParent)
+        {
+            InitializeComponent();
+
+            Instance = this;
+            myParentPage = myParent;
+            myCard = s;
+            keyInfo = k;
+            this.config = config;
+            this.bCreateCSR = bCreateCSR;
+
+            CreateUI("Requesting");
+
+            PublicKeyEditor.Text = "";
+            PublicKeyEditor.Focus();
+            ReadConfig();
+
+
+            NameAttributesGrid.Add(new Label
+            {
+                Text = "Key Length: " + k.NrBits + " Bits",
+                Margin = new Thickness(15, 0),
+                VerticalOptions = LayoutOptions.Fill,
+                HorizontalOptions = LayoutOptions.Start,
+                FontSize = 15,
+            }, 0, attributeRow);
+            attributeRow++;
+        }
+
+        private void PublicKeyEditor_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            try
+            {
+#if ANDROID
+                    StringBuilder sbLF = new StringBuilder();
+                    string sLF = System.Environment.NewLine;
+                    Encoding LFenc = Encoding.GetEncoding(StringHelpers.LatinCodePage);
+                    byte[] bLF = LFenc.GetBytes(sLF);
+                    byte nAsciiLF = bLF[0];
+
+                    if (e.NewTextValue !=null)
+                    {
+                        foreach (byte b in Encoding.UTF8.GetBytes(e.NewTextValue))
+                        {
+                            if ((b == nAsciiLF && b != 0x0a) || (b == 0x0a && nAsciiLF != 0x0a))
+                            {
+                                sbLF.Append(LFenc.GetString([nAsciiLF]));
+                            }
+                            else
+                            {
+                                sbLF.Append(LFenc.GetString([b]));
+                            }
+                        }
+                    }
+
+                    SetPublicKeyText(sbLF.ToString());
+#else
+                PublicKeyEditor.TextChanged -= this.PublicKeyEditor_TextChanged;
+                string snew = e.NewTextValue.Replace("\n", System.Environment.NewLine);
+                PublicKeyEditor.Text = snew;
+                PublicKeyEditor.TextChanged += this.PublicKeyEditor_TextChanged;
+#endif
+
+            }
+            catch (Exception ex)
+            {
+                PublicKeyEditor.TextChanged += this.PublicKeyEditor_TextChanged;
+                DisplayAlert("PublicKeyEditor_TextChanged", ex.Message, "OK");
+                return ;
+            }
+        }
+
+        private void ButtonGenerate_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                if (this.bCreateCSR == true)
+                {
+
+                    if (myParentPage != null)
+                    {
+                        Logger.LogInformation("Calling OutputGenerateCSR");
+                        myParentPage.OutputGenerateCSR(keyInfo.Label, keyInfo.NrBits, PublicKeyEditor.Text);
+                    }
+                }
+                else
+                {
+                    if (myParentPage != null)
+                    {
+                        Logger.LogInformation("Calling OutputGenerateKey");
+                        myParentPage.OutputGenerateKey(keyInfo.Label, keyInfo.NrBits, PublicKeyEditor.Text);
+                    }
+                }
+
+                Dismiss(true);
+            }
+            catch (Exception ex)
+            {
+                string sError = "";
+                while (ex != null)
+                {
+
+                    sError += ": " + ex.Message;
+                    ex = ex.InnerException;
+                }
+
+                DisplayAlert("ButtonGenerate_Clicked", sError, "OK");
+                return;
+            }
+        }
+
+        private void ButtonCancel_Clicked(object sender, EventArgs e)
+        {
+            Dismiss(true);
+        }
+
+        private void Entry_Focused(object sender, FocusEventArgs e)
+        {
+#if !MACCATALYST
+
+            PublicKeyEditor.TextChanged -= this.PublicKeyEditor_TextChanged;
+
+            
+            CancelCrMode(null);
+            MainScrollView.ScrollToAsync(PublicKeyEditor, ScrollToPosition.MakeVisible, true);
+
+            PublicKeyEditor.TextChanged += this.PublicKeyEditor_TextChanged;
+#else
+            MainScrollView.ScrollToAsync(PublicKeyEditor, ScrollToPosition.MakeVisible, true);
+#endif
+        }
+
+        private void Entry_Unfocused(object sender, FocusEventArgs e)
+        {
+#if !MACCATALYST
+            PublicKeyEditor.TextChanged -= this.PublicKeyEditor_TextChanged;
+
+            
+            CancelCrMode(null);
+            MainScrollView.ScrollToAsync(PublicKeyEditor, ScrollToPosition.MakeVisible, true);
+
+            PublicKeyEditor.TextChanged += this.PublicKeyEditor_TextChanged;
+#else
+            MainScrollView.ScrollToAsync(PublicKeyEditor, ScrollToPosition.MakeVisible, true);
+#endif
+        }
+
+        private void NameAttribute_Changed(object sender, TextChangedEventArgs e)
+        {
+            var entryToCheck = sender as Entry;
+            var text = entryToCheck?.Text;
+
+            Logger.LogInformation(text);
+
+            if (!nameAttributesEntries.ContainsKey(entryToCheck!.StyleId))
+            {
+                return;
+            }
+
+            if (text == null)
+            {
+                return;
+            }
+
+            NameAttributeEntry entry = nameAttributesEntries[entryToCheck!.StyleId];
+            entry.Value = text;
+
+            PushAttributes();
+        }
+
+        private void ReadConfig()
+        {
+            int row = 0;
+            byte[] bASN1;
+            Encoding latin1 = StringHelpers.GetEncoding("latin1");
+            ASN1 asn1,innerASN1a,innerASN1b;
+
+            try
+            {
+                bASN1 = System.Convert.FromBase64String(config);
+
+                if (bASN1 == null)
+                {
+                    return;
+                }
+
+                asn1 = new ASN1(bASN1);
+
+                innerASN1a = new ASN1(asn1.Get(0).Value);
+                innerASN1b = new ASN1(asn1.Get(1).Value);
+#if ANDROID
+                try
+                {
+                    string format = innerASN1a.Get(0).String;
+                }
+                catch(Java.Lang.Exception ex)
+                {
+                    Logger.LogInformation("no output format CSR present");
+                    innerASN1a = innerASN1b;
+                }
+#endif
+                
+            }
+            catch (Exception e)
+            {
+                Logger.LogInformation(e.Message);
+                return;
+            }
+
+            foreach (ASN1 a in innerASN1a)
+            {
+                string sValue;
+                if (a.Tag == 0x13)
+                {
+                    sValue = latin1.GetString(a.Value);
+                }
+                else if (a.Tag == 0x14)
+                {
+                    sValue = latin1.GetString(a.Value);
+                }
+                else
+                {
+                    continue;
+                }
+
+                NameAttributeEntry nameEntry = new NameAttributeEntry(""+a.Tag, false, "", sValue);
+
+                nameEntry.RequiredStatus = "optional";
+                nameEntry.Label = nameEntry.TextTag;
+                nameAttributesEntries.Add(nameEntry.StyleId, nameEntry);
+            }
+
+            NameAttributesGrid.ClearColumn(0);
+            InitHeading("ATTRIBUTE VALUES", this.NameAttributesGrid);
+
+            row = 1;
+            foreach (NameAttributeEntry nameEntry in nameAttributesEntries.Values) {
+                if (TestVisibility(nameEntry))
+                {
+                    Logger.LogInformation("Found according VisibilityBinding '"
+                        + nameEntry.VisibilityBinding
+                        + "' with visibility "
+                        + nameEntry.RequiredStatus);
+
+                    Label nameLabel = new Label
+                    {
+                        Text = nameEntry.Label + "*",
+                        IsVisible = !nameEntry.Readonly,
+                        Margin = new Thickness(15, 0),
+                        VerticalOptions = LayoutOptions.Fill,
+                        HorizontalOptions = LayoutOptions.Start,
+                        FontSize = 15,
+                    };
+
+                    NameAttributesGrid.Add(nameLabel, 0, row);
+                    InitEntry(nameEntry, NameAttributesGrid, row);
+
+                    row++;
+                }
+            }
+        }
+        private void PushAttributes()
+        {
+            SecureStringBuilder sbSignature = new SecureStringBuilder();
+            SecureStringBuilder sbKeyUsageValues = new SecureStringBuilder();
+
+            foreach (NameAttributeEntry nameEntry in nameAttributesEntries.Values)
+            {
+                if (TestVisibility(nameEntry))
+                {
+                    sbSignature.Append(nameEntry.Signature);
+                }
+
+                if (nameEntry.IsBooleanChoice)
+                {
+                    sbKeyUsageValues.Append(nameEntry.Name);
+                }
+            }
+        }
+
+        private void SetPublicKeyText(String sTemp)
+        {
+            PublicKeyEditor.Text = sTemp;
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using Newtonsoft.Json.Linq;
+using System.Collections.Generic;
+using libSmartCard;
+using TCOS_CardManager;
+using System.Xml;
+using libPCSC;
+using System.Windows.Forms;
+using libInterface;
+using libCustomUI;
+
+namespace LorreLia
+{
+	public class getCardStructureCMD : CardBrowserCMD
+	{
+		public getCardStructureCMD(JObject RequestData) : base(RequestData)
+		{
+		}
+
+		/// <summary>
+		/// Walks the tree from the master file 3F00 and returns it as Base64-encoded XML.
+		/// </summary>
+		public override JObject proceed(SmartCard myCard)
+		{
+			libSmartCard.CardFactory myCardFactory = new libSmartCard.CardFactory();
+			if (myCard == null)
+				return BrowserCmdFactory.constructErrorNoReader(this.myData);
+			// Boolean.Parse throws on a missing or non-"true"/"false" value, and nothing here
+			// catches that.
+			bool fileContent = Boolean.Parse((string)this.myData["payload"]["fileContent"]);
+			XmlDocument xmlDoc = new XmlDocument();
+			XmlNode cardContent = new CardParser(myCard, fileContent).getDirectoryNode("3F00", xmlDoc, new List<string>());
+
+			JObject joDataResult = new JObject();
+			joDataResult.Add("data", HelperClass.Base64Encode(cardContent.OuterXml));
+
+			return BrowserCmdFactory.constructResponse(this.myData, BrowserCmdFactory.ERROR_SUCCESS, joDataResult);
+		}
+	}
+}

@@ -1,0 +1,39 @@
+using System;
+using Newtonsoft.Json.Linq;
+using libSmartCard;
+using TCOS_CardManager;
+using libPCSC;
+using System.Windows.Forms;
+using libInterface;
+
+namespace LorreLia
+{
+	public class reConnectCMD : CardBrowserCMD
+	{
+		public reConnectCMD(JObject RequestData) : base(RequestData)
+		{
+		}
+
+		/// <summary>
+		/// The reconnect result is put into joDataResult, but the success response is built without
+		/// it.
+		/// </summary>
+		public override JObject proceed(SmartCard myCard)
+		{
+			if (myCard == null)
+				return BrowserCmdFactory.constructErrorNoReader(this.myData);
+
+			JObject joDataResult = new JObject();
+			try
+			{
+				joDataResult.Add("result", myCard.Reconnect());
+			}
+			catch (Exception e)
+			{
+				return BrowserCmdFactory.constructErrorComm(this.myData, e.Message, 0);
+			}
+
+			return BrowserCmdFactory.constructResponse(this.myData, BrowserCmdFactory.ERROR_SUCCESS);
+		}
+	}
+}
