@@ -17,8 +17,10 @@ if [ -n "${IN_NS:-}" ]; then
 fi
 CFG=${CFG:-Debug}
 export CFG MONO_IOMAP=all
-RESULTS="$ROOT/tests/TestResults"
-rm -rf "$RESULTS"
+DISPLAY_NO=${DISPLAY_NO:-99}
+RUN="$ROOT/tests/run$DISPLAY_NO"     # logs, results and the stand-in's pid file of this run
+rm -rf "$RUN"; mkdir -p "$RUN"
+RESULTS="$RUN/results"
 if [ "${NO_BUILD:-0}" != 1 ]; then
   dotnet build Security.sln -c "$CFG" -v q -nologo || { echo "0 passed, 1 failed"; exit 1; }
 fi
@@ -31,21 +33,21 @@ cleanup() {
 }
 trap cleanup EXIT
 
-DISPLAY_NO=${DISPLAY_NO:-99}
 Xvfb ":$DISPLAY_NO" -screen 0 1024x768x24 -nolisten tcp >/dev/null 2>&1 & PIDS+=($!)
 until [ -S "/tmp/.X11-unix/X$DISPLAY_NO" ]; do sleep 0.1; done
 export DISPLAY=":$DISPLAY_NO"
 
-pgrep -x pcscd >/dev/null && [ -z "${IN_NS:-}" ] || rm -rf /run/pcscd/*
 if [ -n "${IN_NS:-}" ] || ! pgrep -x pcscd >/dev/null; then
-  pcscd --foreground --apdu --debug > "$ROOT/tests/pcscd.log" 2>&1 & PIDS+=($!)
+  [ -n "${IN_NS:-}" ] || rm -rf /run/pcscd      # a stale socket after an unclean stop
+  pcscd --foreground --apdu --debug > "$RUN/pcscd.log" 2>&1 & PIDS+=($!)
 fi
 until ss -ltn | grep -q ':35963 '; do sleep 0.1; done
 
 # The card stand-in; the tests restart it through this pid file when they need a fresh card.
 export VIRTUALCARD_DLL="$ROOT/stubs/VirtualCard/bin/$CFG/net10.0/VirtualCard.dll"
-export VIRTUALCARD_PIDFILE="$ROOT/tests/virtualcard.pid"
-dotnet "$VIRTUALCARD_DLL" > "$ROOT/tests/virtualcard.log" 2>&1 & echo $! > "$VIRTUALCARD_PIDFILE"
+export VIRTUALCARD_PIDFILE="$RUN/virtualcard.pid"
+dotnet "$VIRTUALCARD_DLL" > "$RUN/virtualcard.log" 2>&1 & echo $! > "$VIRTUALCARD_PIDFILE"
+for i in $(seq 300); do grep -q READY "$RUN/virtualcard.log" 2>/dev/null && break; sleep 0.1; done
 
 dotnet test tests/Tests.csproj -c "$CFG" --no-build --logger "trx;LogFileName=results.trx" \
   --results-directory "$RESULTS" "$@"
@@ -59,8 +61,6 @@ for t in glob.glob(sys.argv[1] + "/*.trx"):
     if m:
         c = dict(re.findall(r'(\w+)="(\d+)"', m.group(0)))
         p += int(c.get("passed", 0)); f += int(c.get("failed", 0)) + int(c.get("error", 0)) + int(c.get("timeout", 0))
-if p + f == 0 and True:
-    f = f  # no results: the exit code decides
 print(f"{p} passed, {f} failed")
 PY
 exit $RC
