@@ -48,7 +48,7 @@ namespace libPCSC.pcscRemote
         {
             // Decoded on each read, so every call returns a new array.
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return HexPDU.HexStringToByteArray(apdu); }
+            get { return HelperClass.HexStringToByte(apdu); }
         }
 
         public string Hash
