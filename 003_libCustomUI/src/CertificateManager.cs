@@ -413,9 +413,8 @@ namespace libCustomUI
                 if (!myCard.SelectFilebyID(SBConvert.HexStringToByte(FID)).Success)
                     return false;
 
-                // Only three bytes are read. CertOK needs index 3 as well, so a three-byte
-                // response makes it throw and the method returns false.
-                CardResponse cr = myCard.readBinaryFile(3);
+                // The whole file is read: CertOK needs the full encoded length.
+                CardResponse cr = myCard.readBinaryFile();
                 if (!cr.Success) return false;
 
                 return CertOK(cr.Response);
@@ -1083,7 +1082,7 @@ namespace libCustomUI
                     return false;
                 // FIDPublic is selected only to prove it exists before the key is read; a missing
                 // public key file aborts the import.
-                CardResponse resp = myCard.SelectFilebyID(FIDPublic, eFileInfo.FileInfo);
+                CardResponse resp = myCard.SelectFilebyID(FIDPublic, eFileInfo.FileInfo_FCP);
                 if (!resp.Success)
                     return false;
 
@@ -1161,7 +1160,7 @@ namespace libCustomUI
                     // The FCP of the target file is read for its size. For a deletable file a
                     // failed select is allowed here, and the file is just created without a
                     // delete.
-                    resp = myCard.SelectFilebyID(FID, eFileInfo.FileInfo);
+                    resp = myCard.SelectFilebyID(FID, eFileInfo.FileInfo_FCP);
                     if (resp == null)
                         return false;
                     FCP fcp = myCard.getFCPFromData(resp.Response);
@@ -1250,7 +1249,7 @@ namespace libCustomUI
             {
                 bool bDone = false;
 
-                CardResponse resp = myCard.SelectFilebyID(FID, eFileInfo.FileInfo);
+                CardResponse resp = myCard.SelectFilebyID(FID, eFileInfo.FileInfo_FCP);
                 if (resp == null)
                     return false;
                 FCP fcp = myCard.getFCPFromData(resp.Response);

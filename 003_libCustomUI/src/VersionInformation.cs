@@ -118,9 +118,7 @@ namespace libCustomUI
 
         public static string Separator
         {
-            // Returns a two-character string on Unix, so joining paths with it yields a doubled
-            // slash there.
-            get { if (Unix) return "//"; else return "\\"; }
+            get { if (Unix) return "/"; else return "\\"; }
         }
 
         public static string Platform

@@ -74,7 +74,7 @@ namespace LorreLia
 
 
 				UIFunctions.LoginReturn ret;
-				libCustomUI.Utility.PinRuleReturnValue ruleRet = new libCustomUI.Utility.PinRuleReturnValue();
+				libCustomUI.Utility.PinRuleReturnValue ruleRet = new libCustomUI.Utility.PinRuleReturnValue(null, libCustomUI.Utility.PinVerifyReturn.Ok);
 				short sw = new short();
 
 				if (soloReset)
