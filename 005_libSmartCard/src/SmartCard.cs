@@ -43,6 +43,7 @@ namespace libSmartCard
         {
             byte[] r = pcsc.Transmit(hCard, commandApdu, protocol);
             if (r.Length < 2) throw new InvalidOperationException("The card gave no status word.");
+            Logger?.Log(commandApdu, r);
             return r;
         }
 
