@@ -17,9 +17,10 @@ public partial class SmartApdu : BasePage
         set => DataContext = value;
     }
 
-    public SmartApdu(IFileSaver fileSaver)
+    public SmartApdu(IFileSaver fileSaver) : base(fileSaver)
     {
         InitializeComponent();
+        Model = new SmartApduViewModel();
         Init();
     }
 
@@ -27,7 +28,7 @@ public partial class SmartApdu : BasePage
     /// Order matters: the view model must be set up before SmartAPDU_Initial runs, and the output
     /// handler is attached before the logs are cleared.
     /// </summary>
-    protected void Init()
+    protected override void Init()
     {
         DebugMessages.Singleton.Info(Lloc.L("page_loaded", "SmartAPDU"), DebugMessages.Object.App);
         OutputEditor.TextChanged += OutputEditor_TextChanged;
@@ -87,7 +88,7 @@ public partial class SmartApdu : BasePage
     /// DebugMessages may raise OnAdd off the UI thread, so the output update is marshalled through
     /// the Dispatcher.
     /// </summary>
-    private void SmartAPDU_OutputAdd(object? sender, SmartAPDUEventArgs e) => Dispatcher.Dispatch(() => Output.R(e.Output));
+    private void SmartAPDU_OutputAdd(object? sender, SmartAPDUEventArgs e) => Dispatcher.Dispatch(() => OutputEditor.R(e.Output));
 
     private void ButtonClearOutput_Clicked(object? sender, EventArgs e) => ResetOutputAndScript();
     private void ButtonOpenScript_Clicked(object? sender, EventArgs e) => OpenScript();
