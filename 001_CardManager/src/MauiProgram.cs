@@ -1,7 +1,9 @@
 using Microsoft.Extensions.Logging;
 
 using CommunityToolkit.Maui;
+using CommunityToolkit.Maui.Storage;
 using UraniumUI;
+using CardManager.Views;
 
 namespace CardManager;
 
@@ -21,7 +23,7 @@ public static class MauiProgram
         }
         catch (Exception ex){ Console.WriteLine(ex.Message); }
 #endif
-        if(Shell.Current.CanGoBack)
+        if(Shell.Current.Navigation.NavigationStack.Count > 1)
             Shell.Current.Navigation.RemovePage(Shell.Current.Navigation.NavigationStack.Last());
         Microsoft.Maui.Controls.Application.Current.Quit();
     }
@@ -44,6 +46,10 @@ public static class MauiProgram
 				fonts.AddFont("OpenSans-Regular.ttf", "OpenSansRegular");
 				fonts.AddFont("OpenSans-Semibold.ttf", "OpenSansSemibold");
 			});
+		// Shell creates the pages of its ShellContents through these services (constructors may take IFileSaver).
+		// The pages of the other flyout items are registered when they join the build.
+		builder.Services.AddSingleton<IFileSaver>(FileSaver.Default);
+		builder.Services.AddTransient<MainPage>();
 
 #if DEBUG
     		builder.Logging.AddDebug();

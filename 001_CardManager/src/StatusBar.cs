@@ -1,9 +1,3 @@
-using Microsoft.Maui.Graphics;
-
-using CommunityToolkit.Maui.Core.Extensions;
-
-using CardManager.Resources.Localization;
-
 namespace CardManager;
 
 /// <summary>

@@ -1,7 +1,4 @@
-using System.Security;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using System.Security.Principal;
 
 namespace CardManager.Classes
 {

@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-using System.Security.AccessControl;
 using System.Security.Cryptography;
 
 namespace CardManager.Classes

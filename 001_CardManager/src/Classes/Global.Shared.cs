@@ -1,8 +1,4 @@
 using System;
-using System.Text.Json;
-using CardManager.Classes;
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Graphics;
 
 namespace CardManager.Classes
 {

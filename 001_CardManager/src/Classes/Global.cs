@@ -1,4 +1,3 @@
-using libPCSC;
 using libSmartCard;
 using System;
 using System.Diagnostics;
@@ -193,6 +192,11 @@ namespace CardManager.Classes
                 CurrentSReader = myFactory.ListSmartCardReaders[0];
                 myCard = myFactory.GetSharedSmartCard(CurrentSReader);
                 Debug.WriteLine("SetSmartCardReader set Reader: " + (CurrentSReader ?? "null"));
+            }
+            else
+            {
+                // No reader chosen: any card, as at the start (null once the card is gone).
+                myCard = myFactory.GetSharedCard();
             }
         }
     }

@@ -1,15 +1,3 @@
-using CardManager.Resources.Languages;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Storage;
-using libSmartCard;
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Graphics;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using UraniumUI.Material.Controls;
-using UraniumUI.Pages;
-
 namespace CardManager.Classes;
 
 /// <summary>

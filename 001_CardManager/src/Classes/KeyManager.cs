@@ -1,4 +1,3 @@
-using libPCSC;
 using libSmartCard;
 
 namespace CardManager.Classes
@@ -31,10 +30,6 @@ namespace CardManager.Classes
         }
 
         private SmartCard MyCard;
-        /// <summary>
-        /// Static, so every instance writes to the same logger.
-        /// </summary>
-        private static pcscLogging MyLogger;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public KeyManager(SmartCard card) { }

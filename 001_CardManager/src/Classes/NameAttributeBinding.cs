@@ -1,13 +1,3 @@
-using CardManager.Popups;
-using CardManager.Resources.Languages;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
-using Microsoft.Maui.Controls;
-using libSmartCard;
-using System.Security.Cryptography.X509Certificates;
-using System.Security.Cryptography;
-using UraniumUI.Controls;
-
 namespace CardManager.Classes
 {
     /// <summary>

@@ -74,7 +74,7 @@ public class Notification
 		switch (type)
 		{
 			case NotificationType.Info: BackgroundColor = Color.FromArgb("#00acee"); break;
-			case NotificationType.Error: BackgroundColor = Color.FromArgb("#f75737"); break;
+			case NotificationType.Fail: BackgroundColor = Color.FromArgb("#f75737"); break;
 			case NotificationType.Warning: BackgroundColor = Color.FromArgb("#f1f164"); break;
 			case NotificationType.Success: BackgroundColor = Color.FromArgb("#28a745"); break;
 			// Any type not listed above falls back to RGB 23, 162, 184, which is "#17a2b8" in hex.
@@ -125,4 +125,12 @@ public class Notification
     #endregion
 
 
+}
+
+/// <summary>
+/// Text colour of a notification by its type: dark on the light warning background, white on the others.
+/// </summary>
+public static class NotificationColor
+{
+    public static Color GetColor(NotificationType type) => type == NotificationType.Warning ? Colors.Black : Colors.White;
 }

@@ -1,7 +1,4 @@
 using System.Security.Cryptography.X509Certificates;
-using CardManager.Resources.Languages;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 
 namespace CardManager.Classes;
 

@@ -1,7 +1,3 @@
-using CardManager.Resources.Languages;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
-
 namespace CardManager.Classes;
 
 /// <summary>

@@ -105,6 +105,39 @@ public class VersionInformation
 	}
 	
 	/// <summary>
+	/// Version of the card: its type text from the ATR ("NAME major.minor") gives name, IccType and the
+	/// version numbers; the card name stands for the manufacturer.
+	/// </summary>
+	public VersionInformation(SmartCard card)
+	{
+		this._IccType = card.getCardType() ?? "";
+		string[] parts = this._IccType.Split(' ');
+		this._VersionName = this._Manufacturer = parts[0];
+		string[] version = parts[parts.Length - 1].Split('.');
+		this._MajorVersion = card.getMajorVersion();
+		this._MinorVersion = version.Length > 1 && int.TryParse(version[1], out int minor) ? minor : 0;
+	}
+
+	private string _IccType;
+	private string _Manufacturer;
+
+	/// <summary>
+	/// Card type text, e.g. "TCOS 3.0".
+	/// </summary>
+	public string IccType
+	{
+		get { return this._IccType; }
+	}
+
+	/// <summary>
+	/// Maker of the card (registry sub-key of its driver settings); empty when unknown.
+	/// </summary>
+	public string Manufacturer
+	{
+		get { return this._Manufacturer; }
+	}
+
+	/// <summary>
 	/// Kopiert die Einstellungen von einer Version in die andere Version.
 	/// </summary>
 	/// <param name="oldSettings">Quellversion.</param>

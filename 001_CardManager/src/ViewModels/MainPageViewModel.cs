@@ -1,16 +1,4 @@
-using CommunityToolkit.Maui.Core.Extensions;
-using UraniumUI.Material.Controls;
-using libSmartCard.Utility;
 using libSmartCard.UI;
-using CardManager.Classes;
-using CardManager.CustomControls;
-using CardManager.Popups;
-using CardManager.Translate;
-using CardManager.Pages;
-using CardManager.ViewModels;
-using System.Windows;
-using CardManager.Maui.Classes;
-using libSmartCard.Version;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
@@ -31,12 +19,14 @@ namespace CardManager.ViewModels
         /// </summary>
         public List<ReaderListItem> Readers
         {
+            get => readers;
             set { readers = value; OnPropertyChanged(); }
         }
 
         private List<ReaderListItem> emptyReaders;
         public List<ReaderListItem> EmptyReaders
         {
+            get => emptyReaders;
             set { emptyReaders = value; OnPropertyChanged(); }
         }
 
@@ -48,6 +38,7 @@ namespace CardManager.ViewModels
         /// </summary>
         public ReaderListItem SelectedReader
         {
+            get => selectedReader;
             set { selectedReader = value; OnPropertyChanged(); }
         }
 
@@ -55,6 +46,7 @@ namespace CardManager.ViewModels
 
         public string Cardnumber
         {
+            get => cardnumber;
             set { cardnumber = value; OnPropertyChanged(); }
         }
 
@@ -62,6 +54,7 @@ namespace CardManager.ViewModels
 
         public string Cardtype
         {
+            get => cardtype;
             set { cardtype = value; OnPropertyChanged(); }
         }
 
@@ -69,6 +62,7 @@ namespace CardManager.ViewModels
 
         public string ChipType
         {
+            get => chipType;
             set { chipType = value; OnPropertyChanged(); }
         }
 
@@ -76,6 +70,7 @@ namespace CardManager.ViewModels
 
         public string ATR
         {
+            get => aTR;
             set { aTR = value; OnPropertyChanged(); }
         }
 
@@ -83,6 +78,7 @@ namespace CardManager.ViewModels
 
         public string Freememory
         {
+            get => freememory;
             set { freememory = value; OnPropertyChanged(); }
         }
 
@@ -90,6 +86,7 @@ namespace CardManager.ViewModels
 
         public string Cardmemory
         {
+            get => cardmemory;
             set { cardmemory = value; OnPropertyChanged(); }
         }
 
@@ -101,23 +98,44 @@ namespace CardManager.ViewModels
 
         public string TCOSVersion
         {
+            get => tCOSVersion;
             set { tCOSVersion = value; OnPropertyChanged(); }
         }
 
         #region Methods
 
         /// <summary>
-        /// The body is empty, so switching readers here does not refresh the card fields.
+        /// Lists the PC/SC readers again (CardFactory.ListReaders); EmptyReaders are those without a card.
         /// </summary>
-        public void ChangeReader()
+        public void LoadReaders()
         {
+            var all = GlobalIni.MyFactory.ListReaders().Cast<ReaderListItem>().ToList();
+            EmptyReaders = all.Where(r => r.IsEmpty).ToList();
+            Readers = all;
         }
 
         /// <summary>
-        /// The body is empty, so the card fields keep whatever values were last assigned.
+        /// Global switches to the card in the selected reader, then the card fields show that card.
+        /// </summary>
+        public void ChangeReader()
+        {
+            GlobalIni.ChangeReader(selectedReader?.ReaderName);
+            UpdateCardInfo();
+        }
+
+        /// <summary>
+        /// Reads the card fields from Global's current card; with no card they are empty.
         /// </summary>
         public void UpdateCardInfo()
         {
+            var card = GlobalIni?.MyCard;
+            Cardnumber = card?.getCardNumber();
+            Cardtype = card?.getCardType();
+            ATR = card?.getATRAsString();
+            ChipType = card?.GetChipType();
+            Cardmemory = card?.GetCardMemory() is int total && total >= 0 ? total.ToString() : null;
+            Freememory = card?.GetFreeMemory() is int free && free >= 0 ? free.ToString() : null;
+            TCOSVersion = card?.GetOSVersion();
         }
         #endregion Methods
         #region INotifyPropertyChanged

@@ -1,10 +1,12 @@
-using CardManager.Classes;
 using CardManager.ViewModels;
+using libSmartCard.UI;
 
 namespace CardManager.Views;
 
 public partial class MainPage : BasePage
 {
+    private MainPageViewModel _model;
+
     public MainPageViewModel Model
     {
         set
@@ -18,16 +20,16 @@ public partial class MainPage : BasePage
         Init();
     }
 
-    protected void Init()
+    protected override void Init()
     {
         new CardManagerDesktopBrowserText();
 
         InitializeComponent();
 
-        BindingContext = Model = new MainPageViewModel();
+        Model = new MainPageViewModel();
     }
 
-    protected void Load()
+    protected override void Load()
     {
         if (Device.Idiom == TargetIdiom.Desktop)
         {
@@ -39,59 +41,51 @@ public partial class MainPage : BasePage
         }
         else
         {
-            if (DeviceInfo.Platform == DevicePlatform.Android)
-                BrowserTextHistory.Source += "mobile/";
+            if (DeviceInfo.Platform == DevicePlatform.Android && BrowserTextHistory.Source is UrlWebViewSource source)
+                source.Url += "mobile/";
         }
+        _model.GlobalIni = _global;
+        _model.LoadReaders();
+        ReInit();
     }
 
+    /// <summary>
+    /// After a reader scan: shows the background picture when there is no reader, keeps the selected reader
+    /// (or takes the first) and shows the card in it.
+    /// </summary>
     public void ReInit()
     {
         ReadersCollectionView.SelectionChanged -= SelectedReader_Changed;
 
-        BackgroundClip.IsVisible = _model.ReadersListOriginal!.Count == 0;
+        BackgroundClip.IsVisible = _model.Readers.Count == 0;
 
-        _model.IsReload = false;
-
-        _model.DefaultReader = _model.SelectedReader = _model.ReadersListOriginal.FirstOrDefault() ?? "";
-
-#if WINDOWS
-        if (PcscReaders.LastReaders != null)
-        {
-            PcscReaders.LastReaders.ForEach(reader =>
-            {
-                var i = PcscReaders.Readers.IndexOf(reader);
-
-                if ((i > -1) && (_model.CspReadersList[i].Type == CspReadersModel.Icon_NFC))
-                    _model.CspReadersList[i].Type = CspReadersModel.Icon_RFID;
-
-                if ((i == -1) && PcscReaders.Readers.Any(r => !r.StartsWith(OmnikeyBug.ReaderName)))
-                    _model.CspReadersList.Add(new CspReadersModel()
-                    {
-                        Type = CspReadersModel.Icon_NFC,
-                        Name = reader
-                    });
-            });
-        }
-#endif
+        _model.SelectedReader = _model.Readers.FirstOrDefault(r => r.ReaderName == _model.SelectedReader?.ReaderName)
+            ?? _model.Readers.FirstOrDefault();
+        ReadersCollectionView.SelectedItem = _model.SelectedReader;
+        _model.ChangeReader();
 
         ReadersCollectionView.SelectionChanged += SelectedReader_Changed;
     }
 
     private void ReloadMain_Clicked(object? sender, EventArgs e)
     {
-        _model.IsReload = true;
-        _ = Task.Run(() => _getReaders());
+        _ = Task.Run(() =>
+        {
+            _model.LoadReaders();
+            Dispatcher.Dispatch(ReInit);
+        });
     }
 
     private void SelectedReader_Changed(object? sender, SelectionChangedEventArgs e)
     {
-        if (Device.Idiom != TargetIdiom.Desktop)
+        // Picking a reader works on every idiom (Mac Catalyst may report Tablet).
+        if (ReadersCollectionView.SelectedItem is not ReaderListItem reader)
             return;
 
         ReadersCollectionView.SelectionChanged -= SelectedReader_Changed;
 
-        _global.DesiredReader = PcscReaders.SelectedReader =
-            ((CspReadersModel)ReadersCollectionView.SelectedItem).Name ?? "";
+        _model.SelectedReader = reader;
+        _model.ChangeReader();
 
         ReadersCollectionView.SelectionChanged += SelectedReader_Changed;
     }

@@ -20,6 +20,8 @@ namespace CardManager.Views.Popups
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InitPinPinPadPopup : BasePopup
     {
+        private PinHandlingViewModel pinHandlingViewModel;
+
         public PinHandlingViewModel Model
         {
             set
@@ -35,6 +37,13 @@ namespace CardManager.Views.Popups
             InitializeComponent();
 
             Model = m;
+
+            // The pad's OK button runs the popup's OK command, and the confirmation PIN starts as a
+            // copy of the PIN list.
+            pinPad.OkButton.Command = PopupOkButton.Command;
+            pinPad.OkButton.CommandParameter = PopupOkButton.CommandParameter;
+
+            pinPad.RePinDefault = pinPad.PinDefault!.ToList();
         }
     }
 }

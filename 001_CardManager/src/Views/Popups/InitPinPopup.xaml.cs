@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using CardManager.ViewModels;
 using Microsoft.Maui.Controls;
 using CardManager.Classes;
@@ -11,6 +12,8 @@ namespace CardManager.Views.Popups
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InitPinPopup : BasePopup
     {
+        private PinHandlingViewModel pinHandlingViewModel;
+
         public PinHandlingViewModel Model
         {
             set
@@ -31,8 +34,16 @@ namespace CardManager.Views.Popups
 
             Model = m;
         }
+        /// <summary>
+        /// NewPinEntry is checked for null but NewPin2Entry is not. The returned PIN comes from
+        /// PinDefault.
+        /// </summary>
         private void ButtonOk_Clicked(object sender, EventArgs e)
         {
+            if (NewPinEntry != null)
+                NewPinEntry!.Entry();
+            NewPin2Entry!.Entry();
+
             // Limits are read at click time, so a preference change applies to the next attempt
             // without reopening the popup.
             int nMin = UserPreferences.Instance.ReadPreferences().PinLenMin;
@@ -85,7 +96,10 @@ namespace CardManager.Views.Popups
             // an earlier use of the same view model.
             pinHandlingViewModel.BCanceled = false;
             pinHandlingViewModel.BOkClicked = true;
-            Dismiss(true);
+            if (DialogResult == Results.Ok)
+                Close(((PinHandlingViewModel)BindingContext!).PinDefault!.ToArray());
+            else
+                Close(null);
         }
 
         private void ButtonCancel_Clicked(object sender, EventArgs e)
@@ -93,15 +107,39 @@ namespace CardManager.Views.Popups
             pinHandlingViewModel.BCanceled = true;
             pinHandlingViewModel.BOkClicked = false;
 
-            Dismiss(true);
+            Close();
         }
 
-        private void Entry_Focused(object sender, FocusEventArgs e)
+        private void Entry_Focused(object? sender, FocusEventArgs e)
         {
+            if (NewPinEntry != null)
+            {
+                NewPinEntry.AlwaysShowBorder = true;
+                NewPinEntry.Background = Colors.White;
+                NewPinEntry.InputTransparent = false;
+            }
+            if (NewPin2Entry != null)
+            {
+                NewPin2Entry.AlwaysShowBorder = true;
+                NewPin2Entry.Background = Colors.White;
+                NewPin2Entry.InputTransparent = false;
+            }
         }
 
-        private void Entry_Unfocused(object sender, FocusEventArgs e)
+        private void Entry_Unfocused(object? sender, FocusEventArgs e)
         {
+            if (NewPinEntry != null)
+            {
+                NewPinEntry.AlwaysShowBorder = false;
+                NewPinEntry.Background = (Color)Application.Current!.Resources["popup_PrimaryBackground"];
+                NewPinEntry.InputTransparent = true;
+            }
+            if (NewPin2Entry != null)
+            {
+                NewPin2Entry.AlwaysShowBorder = false;
+                NewPin2Entry.Background = (Color)Application.Current!.Resources["popup_PrimaryBackground"];
+                NewPin2Entry.InputTransparent = true;
+            }
         }
         /// <summary>
         /// Runs when the popup is shown and resets the same marks as ButtonOk_Clicked, so a reused
@@ -113,6 +151,8 @@ namespace CardManager.Views.Popups
             NewPinEntryError.IsVisible = false;
             NewPin2EntryBorder.Stroke = Colors.Gray;
             NewPinEntryBorder.Stroke = Colors.Gray;
+            // Entries are cleared before focus goes to the first one.
+            ((PinHandlingViewModel)BindingContext!).ClearPinEntries(false, NewPinEntry, NewPin2Entry);
             NewPinEntry.Focus();
         }
     }

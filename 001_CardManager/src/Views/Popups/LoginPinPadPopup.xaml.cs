@@ -13,6 +13,8 @@ namespace CardManager.Views.Popups
 
     public partial class LoginPinPadPopup : BasePopup
     {
+        private PinHandlingViewModel pinHandlingViewModel;
+
         public PinHandlingViewModel Model
         {
             set

@@ -1,4 +1,5 @@
 using System;
+using AppCultureLanguage;
 using CardManager.ViewModels;
 using Microsoft.Maui.Controls;
 using CardManager.Classes;
@@ -10,6 +11,8 @@ namespace CardManager.Views.Popups
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LoginPopup : BasePopup
     {
+        private PinHandlingViewModel pinHandlingViewModel;
+
         public PinHandlingViewModel Model
         {
             set
@@ -26,8 +29,13 @@ namespace CardManager.Views.Popups
         {
             Instance = this;
             InitializeComponent();
+            // ModalPinPopup refers to this popup.
+            this.ModalPinPopup = this;
 
             Model = m;
+
+            // The handler is never removed, so the culture event keeps this popup alive.
+            CultureItem.ActualCultureChanged += CultureLanguageChanged;
         }
         private void ButtonOk_Clicked(object sender, EventArgs e)
         {
@@ -61,6 +69,11 @@ namespace CardManager.Views.Popups
             // reused view model.
             pinHandlingViewModel.BCanceled = false;
             pinHandlingViewModel.BOkClicked = true;
+            // The caller is released first, then the popup removes itself from its Border.
+            AutoResetEvent.Set();
+
+            if (this.Parent is Border border)
+                border.Content = null;
             Dismiss(true);
         }
 
@@ -69,6 +82,10 @@ namespace CardManager.Views.Popups
             pinHandlingViewModel.BCanceled = true;
             pinHandlingViewModel.BOkClicked = false;
 
+            AutoResetEvent.Set();
+
+            if (this.Parent is Border border)
+                border.Content = null;
             Dismiss(true);
         }
 

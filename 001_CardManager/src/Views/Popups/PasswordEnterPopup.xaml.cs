@@ -34,6 +34,8 @@ namespace CardManager.Views.Popups
         public PasswordEnterPopup(string t)
         {
             InitializeComponent();
+            // The popup is its own binding context.
+            BindingContext = this;
 
             Instance = this;
             Text = t;
@@ -67,12 +69,14 @@ namespace CardManager.Views.Popups
             // Success dismisses with the password string, while cancel dismisses with an
             // ExceptionProperty, so callers must test the result type.
             BOkClicked = true;
+            AutoResetEvent.Set();
             Dismiss(PasswordEntry.Text);
         }
 
         private void ButtonCancel_Clicked(object sender, EventArgs e)
         {
             BOkClicked = false;
+            AutoResetEvent.Set();
             Dismiss(new ExceptionProperty(0,"User canceled", true));
         }
 

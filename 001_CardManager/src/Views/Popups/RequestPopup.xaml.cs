@@ -16,6 +16,14 @@ using System.Linq;
 using System.Runtime.Intrinsics.X86;
 using System.Security.Cryptography;
 using System.Text;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Diagnostics.CodeAnalysis;
+using AppCultureLanguage;
+using SharedCore;
+using SmartCardManager.Controls;
+using CardManager.ViewModels;
+using static CardManager.Views.Personal.RequestKeyPage;
 using static CardManager.Views.BasePage;
 
 namespace CardManager.Views.Popups
@@ -23,6 +31,17 @@ namespace CardManager.Views.Popups
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RequestPopup : BasePopup
     {
+        SmartCard myCard;
+        Personal myParentPage;
+        KeyInfo keyInfo;
+        string config;
+        bool bCreateCSR;
+        int attributeRow;
+        Dictionary<string, NameAttributeEntry> nameAttributesEntries = new();
+
+        ObservableCollection<CertificateOutputFormatObj> m_lCertificateOutputFormats = new();
+        ObservableCollection<MemberValues> m_lInitalValues = new();
+
         public SmartCard MyCard
         {
             set
@@ -90,11 +109,25 @@ namespace CardManager.Views.Popups
             this.config = config;
             this.bCreateCSR = bCreateCSR;
 
+            // ModalPinPopup is set before BindingContext, so bindings evaluated during setup see it.
+            this.ModalPinPopup = this;
+            BindingContext = this;
+            CultureItem.ActualCultureChanged += CultureLanguageChanged;
+
+            m_lCertificateOutputFormats.Add(new CertificateOutputFormatObj(CResources.GetString("X509_DER_format"), CertificateOutputFormat.DER));
+            m_lCertificateOutputFormats.Add(new CertificateOutputFormatObj(CResources.GetString("X509_PEM_format"), CertificateOutputFormat.PEM));
+            // This placeholder row is cleared by ReadCsrConfigFromCard before any rows are drawn.
+            m_lInitalValues.Add(new MemberValues("", ""));
+
             CreateUI("Requesting");
 
             PublicKeyEditor.Text = "";
             PublicKeyEditor.Focus();
-            ReadConfig();
+            // Without a config argument the attribute configuration is read from the card.
+            if (string.IsNullOrEmpty(config))
+                ReadCsrConfigFromCard();
+            else
+                ReadConfig();
 
 
             NameAttributesGrid.Add(new Label
@@ -106,6 +139,9 @@ namespace CardManager.Views.Popups
                 FontSize = 15,
             }, 0, attributeRow);
             attributeRow++;
+            // Called without a name, so the caller's member name is used and bindings on
+            // "RequestPopup" are told to refresh.
+            OnPropertyChanged();
         }
 
         private void PublicKeyEditor_TextChanged(object sender, TextChangedEventArgs e)
@@ -149,6 +185,28 @@ namespace CardManager.Views.Popups
                 DisplayAlert("PublicKeyEditor_TextChanged", ex.Message, "OK");
                 return ;
             }
+
+            if (sender is not Editor editor) return;
+
+            string temp = editor.Text.Replace(" ", "");
+            temp = temp.Replace("\r", "", StringComparison.Ordinal);
+            temp = temp.Replace("\n", "", StringComparison.Ordinal);
+
+            // Empty or odd-length input is not a whole run of hex bytes yet, so it is not checked.
+            if ((temp.Length <= 0) || (temp.Length % 2) != 0)
+                return;
+
+            for (int i = 0; i < temp.Length; i++)
+            {
+                bool bRes = SharedCore.StringByteArrayConverter.ByteArrayToHexString(Convert.ToByte(temp[i]), out string g2);
+                if (bRes == false)
+                {
+                    // Unlike PublicKeyPopup, this restores the whole previous text instead of dropping
+                    // one character.
+                    SetPublicKeyText(e.OldTextValue);
+                    break;
+                }
+            }
         }
 
         private void ButtonGenerate_Clicked(object sender, EventArgs e)
@@ -173,6 +231,7 @@ namespace CardManager.Views.Popups
                     }
                 }
 
+                AutoResetEvent.Set();
                 Dismiss(true);
             }
             catch (Exception ex)
@@ -192,6 +251,7 @@ namespace CardManager.Views.Popups
 
         private void ButtonCancel_Clicked(object sender, EventArgs e)
         {
+            AutoResetEvent.Set();
             Dismiss(true);
         }
 
@@ -359,9 +419,75 @@ namespace CardManager.Views.Popups
             }
         }
 
-        private void SetPublicKeyText(String sTemp)
+        private void ReadCsrConfigFromCard()
         {
-            PublicKeyEditor.Text = sTemp;
+            // The UI stays blocked while the card is read. If an exception is thrown, UnblockUI is
+            // never reached.
+            ProgressBarPanel.BlockUIbyObject(PopupBorder);
+            byte[] cfgbytes = myCard.GetCsrAttributeConfig(CardFileSystemInfo.MgmSlot);
+            // A null result from the card becomes a WarningException with a localized message.
+            config = Encoding.UTF8.GetString(cfgbytes ?? throw new WarningException(CResources.GetString("M_ERROR_X")));
+
+            // The config is a space-separated list of name=value pairs. Example: "CN=Max O=Org" gives
+            // the rows (CN, Max) and (O, Org).
+            string[] config_split = config.Split(" ");
+
+            m_lInitalValues.Clear();
+            foreach (string t in config_split)
+            {
+                // A token without '=' makes IndexOf return -1 and the range throws. Two spaces in a
+                // row produce an empty token, which fails the same way.
+                string tempName = t[..t.IndexOf("=", StringComparison.Ordinal)];
+                // Only the first '=' splits the pair, so the value may contain further '=' characters.
+                string tempValue = t[(t.IndexOf("=", StringComparison.Ordinal) + 1)..];
+                m_lInitalValues.Add(new MemberValues(tempName, tempValue));
+            }
+            PushInitialValues();
+
+            ProgressBarPanel.UnblockUI();
+        }
+
+        private void PushInitialValues()
+        {
+            // The grid is rebuilt from scratch each time. Row 0 holds the headers, so attribute rows
+            // start at row 1.
+            NameAttributesGrid.Children.Clear();
+            NameAttributesGrid.Add(new Label { Text = ViewModels.CResources.GetString("NameAttribute") }, 0, 0);
+            NameAttributesGrid.Add(new Label { Text = ViewModels.CResources.GetString("NameAttributeType") }, 1, 0);
+            NameAttributesGrid.Add(new Label { Text = ViewModels.CResources.GetString("NameAttributePrint") }, 2, 0);
+
+            int i = 1;
+            foreach (MemberValues mv in m_lInitalValues)
+            {
+                // Column 0 gets a blank label so the row has a cell in every column.
+                NameAttributesGrid.Add(new Label { Text = " " }, 0, i);
+                Entry t = new()
+                {
+                    Text = mv.value,
+                    MaxLength = 256,
+                };
+                t.Focused += Entry_Focused;
+                t.Unfocused += Entry_Unfocused;
+                t.TextChanged += NameAttribute_Changed;
+                NameAttributesGrid.Add(t, 1, i);
+                NameAttributesGrid.Add(new Label { Text = mv.name }, 2, i);
+                ++i;
+            }
+        }
+
+        private void SetPublicKeyText(string sTemp)
+        {
+            int iCursorPos = PublicKeyEditor.CursorPosition;
+            PublicKeyEditor.Text = SharedCore.StringByteArrayConverter.HexStringAddSpaceEveryByte(sTemp, 64);
+            // Same cursor rule as PublicKeyPopup.SetText: at the end it stays at the end, otherwise it
+            // moves to the start of the current group.
+            if (iCursorPos == sTemp.Length)
+                PublicKeyEditor.CursorPosition = PublicKeyEditor.Text.Length;
+            else
+            {
+                int i = PublicKeyEditor.Text.Remove(iCursorPos).LastIndexOf(' ');
+                PublicKeyEditor.CursorPosition = (i < 0) ? 0 : i + 1;
+            }
         }
     }
 }

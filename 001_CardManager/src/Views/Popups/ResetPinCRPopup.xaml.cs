@@ -1,4 +1,5 @@
 using System;
+using AppCultureLanguage;
 using CardManager.ViewModels;
 using Microsoft.Maui.Controls;
 using CardManager.Classes;
@@ -10,6 +11,8 @@ namespace CardManager.Views.Popups
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ResetPinCRPopup : BasePopup
     {
+        private PinHandlingViewModel pinHandlingViewModel;
+
         public PinHandlingViewModel Model
         {
             set
@@ -26,8 +29,12 @@ namespace CardManager.Views.Popups
         {
             Instance = this;
             InitializeComponent();
+            // ModalPinPopup refers to this popup.
+            this.ModalPinPopup = this;
 
             Model = m;
+
+            CultureItem.ActualCultureChanged += CultureLanguageChanged;
         }
         private void ButtonOk_Clicked(object sender, EventArgs e)
         {
@@ -78,6 +85,11 @@ namespace CardManager.Views.Popups
             // Both flags are written so that no earlier result leaks into this one.
             pinHandlingViewModel.BCanceled = false;
             pinHandlingViewModel.BOkClicked = true;
+            // The caller is released before the popup detaches from its Border host.
+            AutoResetEvent.Set();
+
+            if (this.Parent is Border border)
+                border.Content = null;
             Dismiss(true);
         }
 
@@ -86,6 +98,10 @@ namespace CardManager.Views.Popups
             pinHandlingViewModel.BCanceled = true;
             pinHandlingViewModel.BOkClicked = false;
 
+            AutoResetEvent.Set();
+
+            if (this.Parent is Border border)
+                border.Content = null;
             Dismiss(true);
         }
 

@@ -9,6 +9,8 @@ namespace CardManager.Views.Popups
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ResetPinPinPadPopup : BasePopup
     {
+        private PinHandlingViewModel pinHandlingViewModel;
+
         public PinHandlingViewModel Model
         {
             set
@@ -25,6 +27,8 @@ namespace CardManager.Views.Popups
         {
             Instance = this;
             InitializeComponent();
+            // ModalPinPopup refers to this popup.
+            ModalPinPopup = this;
 
             Model = m;
         }

@@ -10,6 +10,9 @@ namespace CardManager.Views.Popups
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ResetPinPopup : BasePopup
     {
+        private PinHandlingViewModel pinHandlingViewModel;
+        private int resetPinMin, resetPinMax;
+
         public PinHandlingViewModel Model
         {
             set
@@ -46,6 +49,7 @@ namespace CardManager.Views.Popups
         {
             Instance = this;
             InitializeComponent();
+            this.ModalPinPopup = this;
 
             Model = m;
             ResetPinMin = iMin;
@@ -139,6 +143,7 @@ namespace CardManager.Views.Popups
             // Both flags are written so the caller sees a definite result.
             pinHandlingViewModel.BCanceled = false;
             pinHandlingViewModel.BOkClicked = true;
+            AutoResetEvent.Set();
             Dismiss(true);
         }
 
@@ -147,6 +152,7 @@ namespace CardManager.Views.Popups
             pinHandlingViewModel.BCanceled = true;
             pinHandlingViewModel.BOkClicked = false;
 
+            AutoResetEvent.Set();
             Dismiss(true);
         }
 

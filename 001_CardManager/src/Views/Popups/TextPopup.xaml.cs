@@ -28,6 +28,7 @@ namespace CardManager.Views.Popups
         public TextPopup(string label, String text)
         {
             InitializeComponent();
+            BindingContext = this;
 
             Label = label;
             Text = text;
@@ -35,6 +36,8 @@ namespace CardManager.Views.Popups
 
         private void ButtonOk_Clicked(object sender, EventArgs e)
         {
+            // The caller waiting on AutoResetEvent is released, then the popup closes.
+            AutoResetEvent.Set();
             Dismiss();
         }
     }

@@ -9,4 +9,5 @@ namespace CardManager;
 [Register("AppDelegate")]
 public class AppDelegate : MauiUIApplicationDelegate
 {
+    protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp();
 }
