@@ -33,15 +33,16 @@ cleanup() {
 }
 trap cleanup EXIT
 
+pgrep -f "Xvfb :$DISPLAY_NO " >/dev/null || rm -f "/tmp/.X$DISPLAY_NO-lock" "/tmp/.X11-unix/X$DISPLAY_NO"   # stale after an unclean stop
 Xvfb ":$DISPLAY_NO" -screen 0 1024x768x24 -nolisten tcp >/dev/null 2>&1 & PIDS+=($!)
-until [ -S "/tmp/.X11-unix/X$DISPLAY_NO" ]; do sleep 0.1; done
+for i in $(seq 300); do [ -S "/tmp/.X11-unix/X$DISPLAY_NO" ] && break; sleep 0.1; done
 export DISPLAY=":$DISPLAY_NO"
 
 if [ -n "${IN_NS:-}" ] || ! pgrep -x pcscd >/dev/null; then
   [ -n "${IN_NS:-}" ] || rm -rf /run/pcscd      # a stale socket after an unclean stop
   pcscd --foreground --apdu --debug > "$RUN/pcscd.log" 2>&1 & PIDS+=($!)
 fi
-until ss -ltn | grep -q ':35963 '; do sleep 0.1; done
+for i in $(seq 300); do ss -ltn | grep -q ':35963 ' && break; sleep 0.1; done
 
 # The card stand-in; the tests restart it through this pid file when they need a fresh card.
 export VIRTUALCARD_DLL="$ROOT/stubs/VirtualCard/bin/$CFG/net10.0/VirtualCard.dll"
@@ -49,7 +50,7 @@ export VIRTUALCARD_PIDFILE="$RUN/virtualcard.pid"
 dotnet "$VIRTUALCARD_DLL" > "$RUN/virtualcard.log" 2>&1 & echo $! > "$VIRTUALCARD_PIDFILE"
 for i in $(seq 300); do grep -q READY "$RUN/virtualcard.log" 2>/dev/null && break; sleep 0.1; done
 
-dotnet test tests/Tests.csproj -c "$CFG" --no-build --logger "trx;LogFileName=results.trx" \
+timeout 2400 dotnet test tests/Tests.csproj -c "$CFG" --no-build --logger "trx;LogFileName=results.trx" \
   --results-directory "$RESULTS" "$@"
 RC=$?
 python3 - "$RESULTS" <<'PY'
