@@ -25,8 +25,8 @@ public partial class SmartApdu : BasePage
     }
 
     /// <summary>
-    /// Order matters: the view model must be set up before SmartAPDU_Initial runs, and the output
-    /// handler is attached before the logs are cleared.
+    /// Order matters: the view model must be set up before SmartAPDU_Initial runs. The output handler
+    /// is attached by OnAppearing only (paired with OnDisappearing), so each line arrives once.
     /// </summary>
     protected override void Init()
     {
@@ -36,9 +36,6 @@ public partial class SmartApdu : BasePage
         LoadScriptPicker.I(SmartApduViewModel.scriptPaths, PickerLoadScript_Changed);
         (DataContext as BaseViewModel)?.I(this);
         SmartAPDU_Initial();
-        // OnAppearing attaches this same handler again, so a first appearance after Init leaves it
-        // attached twice until OnDisappearing removes one.
-        DebugMessages.Singleton.OnAdd += SmartAPDU_OutputAdd;
         ((DataContext as SmartApduViewModel)?._smartCard?.Logger as SmartApduLogger)?.ClearLogs();
     }
 
