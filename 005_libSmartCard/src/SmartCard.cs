@@ -47,12 +47,14 @@ namespace libSmartCard
         }
 
         /// <summary>
-        /// Builds and sends one command (short APDU, extended when data > 255 bytes or le > 256); le -1: no Le,
+        /// Builds and sends one command (short APDU, extended when data > 255 bytes or le > 256 and ExtendedLength); le -1: no Le,
         /// 0: Le=00 (up to 256, or 65536 in an extended APDU). Answers 61xx are collected with GET RESPONSE,
         /// 6Cxx repeats the command with Le=xx.
         /// </summary>
         internal CardResponse Send(byte cla, byte ins, byte p1, byte p2, byte[] data = null, int le = -1, [CallerMemberName] string function = null)
         {
+            CardResponse chained = ExtendedLength ? null : ShortOnly(cla, ins, p1, p2, ref data, ref le, function);
+            if (chained != null) return chained;
             bool ext = (data != null && data.Length > 255) || le > 256;
             List<byte> c = new List<byte> { cla, ins, p1, p2 };
             if (data != null && data.Length > 0)
