@@ -1,4 +1,5 @@
 using System.Globalization;
+using CardManager.Classes;
 
 namespace CardManager;
 
@@ -8,6 +9,9 @@ namespace CardManager;
 public class App : Application
 {
     private AppShell Shell => Windows.Count > 0 ? Windows[0].Page as AppShell : null;
+
+    /// <summary>The settings saved by the Settings page are read back at the start.</summary>
+    public App() => Global.AppGlobalSettings.Load();
 
     protected override Window CreateWindow(IActivationState activationState) => new Window(new AppShell());
 
@@ -22,7 +26,7 @@ public class App : Application
     public void NotifyMenuLockChanged()
     {
         if (Shell == null) return;
-        Shell.Model.FlyoutMode = Shell.Model.FlyoutMode == FlyoutBehavior.Locked ? FlyoutBehavior.Flyout : FlyoutBehavior.Locked;
+        Shell.Model.FlyoutMode = Global.AppGlobalSettings.LockMenu ? FlyoutBehavior.Locked : FlyoutBehavior.Flyout;
         Shell.UpdateMenu(false);
     }
 }

@@ -51,11 +51,12 @@ namespace CardManager
             {
                 AppName = typeof(AppShell).Assembly.GetName().Name,
                 AppVersion = BuildInfo.Version,
-                FlyoutMode = FlyoutBehavior.Flyout
+                FlyoutMode = Global.AppGlobalSettings.LockMenu ? FlyoutBehavior.Locked : FlyoutBehavior.Flyout
             };
             BindingContext = Model;
             GlobalIni = Global.Instance;
             UpdateMenu();
+            ChangeLanguage();
         }
 
         /// <summary>

@@ -1,5 +1,3 @@
-using System.Resources;
-
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 
@@ -14,15 +12,13 @@ public class TranslateExtension : IMarkupExtension<BindingBase>
     private string mTmpStr;
 
     /// <summary>
-    /// Write-only. The string is looked up at once in the current UI culture and kept for
-    /// ProvideValue.
+    /// Write-only. The resource key, kept for ProvideValue.
     /// </summary>
     public string Name 
     {
         set
         {
-            ResourceManager manager = new ResourceManager(typeof(CardManager.Resources.Localization.LocalizedResources));
-            mTmpStr = manager.GetString(value);
+            mTmpStr = value;
         }
     }
 
@@ -30,13 +26,12 @@ public class TranslateExtension : IMarkupExtension<BindingBase>
 
     public BindingBase ProvideValue(IServiceProvider serviceProvider)
     {
-        // A key with no text, or only whitespace, gives no binding, so the target keeps its
-        // default value.
+        // An empty or whitespace key gives no binding, so the target keeps its default value.
         if (string.IsNullOrWhiteSpace(mTmpStr))
             return null;
-        // The binding source is the localization singleton, so this binding takes part in its
-        // culture-change notifications.
-        return new Binding(mTmpStr, BindingMode.OneWay, source: LocalizationResourceManager.Instance);
+        // The binding source is the localization singleton and the path its indexer with the key, so this binding takes
+        // part in its culture-change notifications.
+        return new Binding($"[{mTmpStr}]", BindingMode.OneWay, source: LocalizationResourceManager.Instance);
     }
 
     object IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => ProvideValue(serviceProvider);

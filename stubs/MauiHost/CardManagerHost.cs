@@ -101,7 +101,7 @@ public static class CardManagerHost
         return shell.CurrentPage;
     }
 
-    /// <summary>The texts the page shows: its visible labels, buttons and entries, list items as their templates show them.</summary>
+    /// <summary>The texts the page shows: its visible labels, buttons, entries and check boxes ([x] / [ ]), list items as their templates show them.</summary>
     public static List<string> Texts(Element element)
     {
         var texts = new List<string>();
@@ -111,6 +111,7 @@ public static class CardManagerHost
             case Label l: if (!string.IsNullOrEmpty(l.Text)) texts.Add(l.Text); break;
             case Button b: texts.Add("[" + b.Text + "]"); break;
             case Entry e: texts.Add(e.Text); break;
+            case CheckBox c: texts.Add(c.IsChecked ? "[x]" : "[ ]"); break;
             case ItemsView v when v.ItemsSource != null && v.ItemTemplate != null:
                 foreach (var data in v.ItemsSource)
                 {

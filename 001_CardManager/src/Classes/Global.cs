@@ -9,7 +9,7 @@ namespace CardManager.Classes
     /// Lazily created, process-wide holder of the card factory, the current card and its version;
     /// this is not thread-safe.
     /// </summary>
-    public class Global
+    public partial class Global
     {
         private static Global instance;
 

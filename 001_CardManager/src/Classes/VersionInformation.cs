@@ -73,19 +73,11 @@ public class VersionInformation
 
 	private bool _UseAccessControl;
 
-	private bool _UsePinPad;
-
-	private bool _OnlineCertCheck;
-
 	private bool _ExtendedView;
 
 	private bool _IsElevated;
 
 	private bool _UseElevated;
-
-	private bool _ExtendedLength;
-
-	private bool _OnlyMSCPCerts;
 
 	#endregion
 
@@ -143,16 +135,13 @@ public class VersionInformation
 	/// <param name="oldSettings">Quellversion.</param>
 	public void CopySettings(VersionInformation oldSettings)
 	{
-		// Only the eight settings flags are copied. Name, version numbers, paths and Applications
-		// stay as they are. A null oldSettings throws.
+		// Only the settings flags are copied; UsePinPad, OnlineCertCheck, ExtendedLength and OnlyMSCPCerts are kept in the
+		// settings file (Global.AppGlobalSettings). Name, version numbers, paths and Applications stay as they are.
+		// A null oldSettings throws.
 		this._UseAccessControl = oldSettings._UseAccessControl;
-		this._UsePinPad = oldSettings._UsePinPad;
-		this._OnlineCertCheck = oldSettings._OnlineCertCheck;
 		this._ExtendedView = oldSettings._ExtendedView;
 		this._IsElevated = oldSettings._IsElevated;
 		this._UseElevated = oldSettings._UseElevated;
-		this._ExtendedLength = oldSettings._ExtendedLength;
-		this._OnlyMSCPCerts = oldSettings._OnlyMSCPCerts;
 	}
 	#endregion
 
@@ -301,12 +290,12 @@ public class VersionInformation
 
 	public bool UsePinPad
 	{
-		set { this._UsePinPad = value; }
+		set { Global.AppGlobalSettings.UsePinPad = value; }
 	}
 
 	public bool OnlineCertCheck
 	{
-		set { this._OnlineCertCheck = value; }
+		set { Global.AppGlobalSettings.OnlineCertCheck = value; }
 	}
 
 	public bool ExtendedView
@@ -327,12 +316,12 @@ public class VersionInformation
 
 	public bool ExtendedLength
 	{
-		set { this._ExtendedLength = value; }
+		set { Global.AppGlobalSettings.ExtendedLength = value; }
 	}
 
 	public bool OnlyMSCPCerts
 	{
-		set { this._OnlyMSCPCerts = value; }
+		set { Global.AppGlobalSettings.OnlyMSCPCerts = value; }
 	}
 	#endregion
 

@@ -1,18 +1,21 @@
+using CardManager.Classes;
 using CardManager.ViewModels;
-using SmartCard.EventHandling;
-using SmartCard.Reader;
+using CardManager.Views.Popups;
+using CommunityToolkit.Maui.Views;
 using System.Globalization;
+using LanguageResource = CardManager.Resources.Localization.LocalizedResources;
 
 namespace CardManager.Views;
 
 public partial class Settings : BasePage
 {
 	/// <summary>
-	/// Write-only setter; handlers go through BindingContext.
+	/// Write-only setter; handlers go through BindingContext. It is the layout's own, so it stays while the layout is
+	/// moved into a wrapper (BasePage.LoadBaseLayout); an inherited one would go and reset the check boxes.
 	/// </summary>
 	public SettingsViewModel Model
 	{
-		set => BindingContext = value;
+		set => Layout.BindingContext = value;
 	}
 
     public Settings()
@@ -33,7 +36,7 @@ public partial class Settings : BasePage
         }
     }
 
-    protected void Init()
+    protected override void Init()
     {
     }
 
@@ -60,44 +63,39 @@ public partial class Settings : BasePage
         CultureInfo.DefaultThreadCurrentCulture = currentCulture;
         CultureInfo.DefaultThreadCurrentUICulture = currentCulture;
         LanguageResource.Culture = new CultureInfo(currentCulture.Name);  // Bind C key does not work with CultureInfo.DefaultThreadCurrentUICulture
+        Global.AppGlobalSettings.Language = currentCulture.Name;
         (Application.Current as App).NotifyCultureChanged();
+        DetailTitle = LanguageResource.SettingsPage_Title;
     }
 
     private void LockMenu_Changed(object sender, CheckedChangedEventArgs e)
     {
+        Global.AppGlobalSettings.LockMenu = e.Value;
         (Application.Current as App).NotifyMenuLockChanged();
     }
 
     private void UsePinPad_Changed(object sender, CheckedChangedEventArgs e)
     {
-        CardReaderPool.AssumedPinPad = e.Value;
+        Global.AppGlobalSettings.UsePinPad = e.Value;
     }
 
     private void UseExtendedLength_Changed(object sender, CheckedChangedEventArgs e)
     {
-        CardReaderPool.AssumeExtendedLengthSupport = e.Value;
+        Global.AppGlobalSettings.ExtendedLength = e.Value;
     }
 
     private void OnlyValidMSCPEntries_Changed(object sender, CheckedChangedEventArgs e)
     {
-        // Do nothing
+        Global.AppGlobalSettings.OnlyMSCPCerts = e.Value;
     }
 
     private void OnlineCheck_Changed(object sender, CheckedChangedEventArgs e)
     {
+        Global.AppGlobalSettings.OnlineCertCheck = e.Value;
         // The notice is shown only when the online check is turned off.
         if (e.Value == false)
         {
-            PopupHandling.ShowMessage(new()
-            {
-                IsCancelable = false,
-                Label = LanguageResource.SettingsPage_OnlineCheck_Help,
-                NextPopupDelay = 50,
-                PopupHelpButtonEnabled = false,
-                PopupResult = PopupResult.Cancel, // Will be the one selected
-                PopupYesNoCancel = (int)PopupAction.Cancel + (int)PopupAction.Yes * 16,
-                Title = LanguageResource.SettingsPage_OnlineCheck_Title,
-            });
+            _ = this.ShowPopupAsync(new TextPopup(LanguageResource.SettingsPage_OnlineCheck_Title, LanguageResource.SettingsPage_OnlineCheck_Help));
         }
     }
 

@@ -2,7 +2,7 @@ using UIKit;
 
 namespace CardManager;
 
-public class Program
+public partial class Program
 {
     /// <summary>
     /// Mac Catalyst entry point. AppDelegate is passed as the delegate type, so UIKit starts MAUI

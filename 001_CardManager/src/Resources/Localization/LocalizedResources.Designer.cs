@@ -26,7 +26,7 @@ namespace CardManager.Resources.Localization {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("CardManager.Resources.Localization.LocalizedResources.Resources", typeof(LocalizedResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("CardManager.Resources.Localization.LocalizedResources", typeof(LocalizedResources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -46,5 +46,9 @@ namespace CardManager.Resources.Localization {
                 resourceCulture = value;
             }
         }
+        
+        public static string SettingsPage_Title => ResourceManager.GetString("SettingsPage_Title", resourceCulture);
+        public static string SettingsPage_OnlineCheck_Title => ResourceManager.GetString("SettingsPage_OnlineCheck_Title", resourceCulture);
+        public static string SettingsPage_OnlineCheck_Help => ResourceManager.GetString("SettingsPage_OnlineCheck_Help", resourceCulture);
     }
 }

@@ -8,6 +8,12 @@ namespace CardManager.Views.Popups;
 /// </summary>
 public class BasePopup : CommunityToolkit.Maui.Views.Popup
 {
+    /// <summary>Set when the popup is done, for a caller that waits on it.</summary>
+    protected AutoResetEvent AutoResetEvent { get; } = new(false);
+
+    /// <summary>Closes the popup with the result (the toolkit's former name of Close).</summary>
+    public void Dismiss(object result = null) => Close(result);
+
     public BasePopup()
     {
         Closed += async (b, __) =>
