@@ -51,6 +51,7 @@ public static class MauiProgram
 		builder.Services.AddSingleton<IFileSaver>(FileSaver.Default);
 		builder.Services.AddTransient<MainPage>();
 		builder.Services.AddTransient<SmartApdu>();
+		builder.Services.AddTransient<Settings>();
 
 #if DEBUG
     		builder.Logging.AddDebug();
