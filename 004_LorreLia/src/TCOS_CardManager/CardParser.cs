@@ -33,7 +33,7 @@ namespace TCOS_CardManager
             byte[] fcp = SelectDF(path);
             byte[] aid = Tag(fcp, 0x84);
             if (aid != null) node.SetAttribute("aid", HelperClass.HexValuesToHexString(aid));
-            List<string> dfs = List(0x01), efs = List(0x02);
+            List<string> dfs = card.ListDirectory(true), efs = card.ListDirectory(false);
             foreach (string ef in efs) node.AppendChild(FileNode(ef, doc));
             foreach (string df in dfs.Where(d => !path.Contains(d)))
             {
@@ -49,15 +49,6 @@ namespace TCOS_CardManager
                 : Apdu.Send(card, 0xA4, 0x08, 0x04, HelperClass.HexStringToByte(string.Concat(path.Skip(1))), true);
             if (Apdu.SW(r) != unchecked((short)0x9000)) throw new System.Exception("SELECT " + string.Join("/", path) + " failed | SW: " + Apdu.SW(r).ToString("X4"));
             return Apdu.Data(r);
-        }
-
-        List<string> List(byte p1)
-        {
-            byte[] r = Apdu.Send(card, 0xAA, p1, 0x00, null, true);
-            List<string> fids = new List<string>();
-            for (int i = 0; Apdu.SW(r) == unchecked((short)0x9000) && i + 1 < r.Length - 2; i += 2)
-                fids.Add(HelperClass.HexValuesToHexString(r, i, 2));
-            return fids;
         }
 
         XmlElement FileNode(string fid, XmlDocument doc)

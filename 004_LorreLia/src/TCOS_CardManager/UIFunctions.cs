@@ -80,13 +80,13 @@ namespace TCOS_CardManager
         }
     }
 
-    /// <summary>Builds a short APDU (CLA 00, or 80 for the proprietary INS AA) and sends it through SmartCard.Transmit.</summary>
+    /// <summary>Builds a short APDU (CLA 00) and sends it through SmartCard.Transmit.</summary>
     internal static class Apdu
     {
         public static byte[] Send(SmartCard card, byte ins, byte p1, byte p2, byte[] data, bool le)
         {
             data = data ?? new byte[0];
-            byte[] head = { (byte)(ins == 0xAA ? 0x80 : 0x00), ins, p1, p2 };
+            byte[] head = { 0x00, ins, p1, p2 };
             byte[] lc = data.Length > 0 ? new[] { (byte)data.Length } : new byte[0];
             return card.Transmit(head.Concat(lc).Concat(data).Concat(le ? new byte[] { 0 } : new byte[0]).ToArray());
         }
