@@ -3,13 +3,15 @@ using System.Runtime.CompilerServices;
 namespace CardManager.Classes
 {
     /// <summary>
-    /// Display entry for the file browser; all of its fields are strings set from outside.
+    /// Display entry for the file browser; all of its fields are strings set from outside
+    /// (the card's file browser: Name the FID, Tag "DF" or "EF", Text its size, Tooltip its path).
     /// </summary>
     public class FileBrowserItem
     {
         private string _Name;
         public string Name
         {
+            get => _Name;
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -20,6 +22,7 @@ namespace CardManager.Classes
         private string _Tag;
         public string Tag
         {
+            get => _Tag;
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -30,6 +33,7 @@ namespace CardManager.Classes
         private string _Text;
         public string Text
         {
+            get => _Text;
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -50,6 +54,7 @@ namespace CardManager.Classes
         private string _Tooltip;
         public string Tooltip
         {
+            get => _Tooltip;
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {

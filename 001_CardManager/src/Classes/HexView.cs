@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Core.Extensions;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -14,6 +13,7 @@ namespace CardManager.Classes
         private string _Name;
         public string Name
         {
+            get => _Name;
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -34,6 +34,7 @@ namespace CardManager.Classes
         private List<HexViewRow> _HexViewRow;
         public List<HexViewRow> Rows
         {
+            get => _HexViewRow;
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -76,9 +77,8 @@ namespace CardManager.Classes
             foreach (byte b in _myData)
             {
                 sHex.Append(b.ToString("X2"));
-                // Bytes 0x80 and above turn into '?' under ASCII decoding, and control bytes show
-                // as '.'.
-                if (b >= 32)
+                // Printable ASCII shows as itself, every other byte as '.'.
+                if (b >= 32 && b < 0x7F)
                 {
                     sASCII.Append(Encoding.ASCII.GetString(new[] { b }));
                 }

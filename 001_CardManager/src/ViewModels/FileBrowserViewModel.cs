@@ -1,21 +1,20 @@
-using CommunityToolkit.Maui.Core.Extensions;
 using libSmartCard;
-using libSmartCard.Utility;
-using Microsoft.Maui.Controls;
+using libSmartCard.Types;
 using CardManager.Classes;
-using CardManager.CustomControls;
-using CardManager.Translate;
-using CardManager.ViewModels;
-using CardManager.Controls;
-using CardManager.Services;
+using CardManager.Views.Popups;
+using CommunityToolkit.Maui.Storage;
+using CommunityToolkit.Maui.Views;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Windows.Input;
 
 namespace CardManager.ViewModels
 {
     /// <summary>
     /// View model for browsing the card's file system one directory at a time. The current path is
-    /// kept in currentDir with '/' as separator.
+    /// kept in currentDir with '/' as separator: "/" is the MF, "/4101/4120" the DF 3F00/4101/4120.
+    /// Nodes are the DFs and EFs of the current DF (FileBrowserItem: Name FID, Tag "DF"/"EF", Text
+    /// the size or "records", Tooltip the node's path); below the MF the first node is "..".
     /// </summary>
     public class FileBrowserViewModel : INotifyPropertyChanged
     {
@@ -27,46 +26,69 @@ namespace CardManager.ViewModels
         private string currentDirText;
         private List<FileBrowserItem> myNodes;
 
-        private browserCache myCache;
+        private Classes.Notification notification;
 
         public string MFNodeName
         {
+            get => mFNodeName;
             set
             { mFNodeName = value; OnPropertyChanged(); }
         }
 
         public string CurrentDir
         {
+            get => currentDir;
             set { currentDir = value; OnPropertyChanged(); }
         }
 
         public string CurrentDirText
         {
+            get => currentDirText;
             set { currentDirText = value; OnPropertyChanged(); }
         }
 
         public List<FileBrowserItem> MyNodes
         {
+            get => myNodes;
             set { myNodes = value; OnPropertyChanged(); }
         }
-        
-        public browserCache MyCache
+
+        /// <summary>The card's last error (create, delete, listing); null when the last action worked.</summary>
+        public Classes.Notification Notification
         {
-            set { myCache = value; OnPropertyChanged(); }
+            get => notification;
+            set { notification = value; OnPropertyChanged(); }
         }
-        
+
+        /// <summary>Handed on to the file view popup for saving a file's content.</summary>
+        public IFileSaver FileSaver { get; set; }
+
+        /// <summary>Raised after each listing.</summary>
+        public event Action DirectoryLoad;
+
+        /// <summary>Open the node given (FileBrowserItem) in the file view popup.</summary>
+        public ICommand FileCommand { get; }
+        /// <summary>The node given (FileBrowserItem) with its properties in the file view popup.</summary>
+        public ICommand FileDetailsCommand { get; }
+        /// <summary>Delete the node given (FileBrowserItem) from the current DF.</summary>
+        public ICommand DeleteCommand { get; }
+
+        public FileBrowserViewModel()
+        {
+            FileCommand = FileDetailsCommand = new Command<FileBrowserItem>(ShowFile);
+            DeleteCommand = new Command<FileBrowserItem>(Delete);
+        }
+
         /// <summary>
-        /// Removes every trailing '/' and pads the display text to 18 characters. For example,
-        /// "/3F00/" becomes "/3F00" and the display text "/3F00" plus 13 spaces. The fields are
-        /// written directly, so no change is raised. An empty path or one made only of slashes
-        /// fails on Substring.
+        /// Removes every trailing '/' (the root "/" stays) and pads the display text to 18 characters.
+        /// For example, "/4101/" becomes "/4101" and the display text "/4101" plus 13 spaces.
         /// </summary>
         private void PathChange(string sPath)
         {
             bool bPath = true;
             while (bPath)
             {
-                if (sPath.Substring(sPath.Length - 1, 1) == "/")
+                if (sPath.Length > 1 && sPath.Substring(sPath.Length - 1, 1) == "/")
                 {
                     sPath = sPath.Substring(0, sPath.Length - 1);
                     bPath = true;
@@ -74,12 +96,10 @@ namespace CardManager.ViewModels
                 else
                     bPath = false;
             }
-            currentDir = sPath;
-            currentDirText = currentDir;
+            CurrentDir = sPath;
             // Padding makes short paths take a fixed width, while longer paths are left as they
             // are.
-            while (currentDirText.Length < 18)
-                currentDirText += " ";
+            CurrentDirText = currentDir.PadRight(18);
         }
 
         public void ListMF()
@@ -89,12 +109,19 @@ namespace CardManager.ViewModels
 
         public void ListSubDir(string fileID)
         {
-            // At the root or before any listing, the ID becomes the whole path. It is upper-cased
-            // and gets no leading '/'.
+            // At the root or before any listing, the ID becomes the whole path, upper-cased, with
+            // its leading '/'.
             if (currentDir == "/" || currentDir == null)
             {
-                currentDir = fileID.ToUpper();
-                ListDirectory(true);
+                try
+                {
+                    PathChange("/" + fileID.ToUpper());
+                    ListDirectory(true);
+                }
+                catch
+                {
+                    ListDirectory(false);
+                }
             }
             else if (fileID == "..")
             {
@@ -112,9 +139,8 @@ namespace CardManager.ViewModels
                     }
                     catch
                     {
-                        // The same path is set again and listed as the root, so a failed
-                        // subdirectory listing still leaves a listing on screen.
-                        PathChange(currentDir.Substring(0, pos));
+                        // A failed subdirectory listing shows the root, so a listing stays on
+                        // screen.
                         ListDirectory(false);
                     }
                 }
@@ -130,26 +156,98 @@ namespace CardManager.ViewModels
                 }
                 catch
                 {
-                    PathChange(currentDir + "/" + fileID.ToUpper());
                     ListDirectory(false);
                 }
             }
         }
         
         /// <summary>
-        /// Builds an empty list. Only the root case stores it, and it writes the field, so no
-        /// change is raised for MyNodes.
+        /// Lists the current DF (isSubDir) or the MF (the path becomes "/"): its DFs, then its EFs
+        /// with their size from the FCP. A DF the card cannot select throws (the callers then list
+        /// the MF); any other error of the card is put into Notification.
         /// </summary>
         private void ListDirectory(bool isSubDir)
         {
             var nodes = new List<FileBrowserItem>();
-            
+            var card = GlobalIni?.MyCard;
             if (!isSubDir)
+                PathChange("/");
+            else
+                nodes.Add(new FileBrowserItem { Name = "..", Tag = "DF", Text = "..", Tooltip = currentDir.Substring(0, Math.Max(1, currentDir.LastIndexOf('/'))) });
+            Notification = card == null ? new Classes.Notification("No card", true, NotificationType.Fail) : null;
+            CardResponse r = card?.SelectFilePath(currentDir);
+            if (r != null && !r.Success)
             {
-                myNodes = nodes;
+                if (isSubDir) throw new InvalidOperationException($"SELECT {currentDir}: {r.SW:X4}");
+                Report(r);
             }
+            if (r != null && r.Success)
+            {
+                string dir = currentDir == "/" ? "/" : currentDir + "/";
+                foreach (string fid in card.ListDirectory(true))
+                    nodes.Add(new FileBrowserItem { Name = fid, Tag = "DF", Text = "", Tooltip = dir + fid });
+                foreach (string fid in card.ListDirectory(false))
+                {
+                    r = card.SelectFilebyID(fid, libPCSC.eFileInfo.FileInfo_FCP);
+                    FCP fcp = r.Success ? card.getFCPFromData(r.Response) : null;
+                    string text = fcp == null ? "" : (fcp.FileDescriptor & 0x07) != 0x01 ? "records" : fcp.FileSize + " bytes";
+                    nodes.Add(new FileBrowserItem { Name = fid, Tag = "EF", Text = text, Tooltip = dir + fid });
+                }
+            }
+            MyNodes = nodes;
+            DirectoryLoad?.Invoke();
         }
-        
+
+        /// <summary>
+        /// Creates a DF (or, with isFile, a transparent EF of 32 bytes, readable and writable by
+        /// all) in the current DF, under the first FID from 1000 that is not listed, and lists
+        /// again.
+        /// </summary>
+        public void Add(bool isFile = false)
+        {
+            var card = GlobalIni?.MyCard;
+            if (card == null) return;
+            ushort fid = 0x1000;
+            while (myNodes != null && myNodes.Any(n => n.Name == fid.ToString("X4")))
+                fid++;
+            CardResponse r = card.SelectFilePath(currentDir ?? "/");
+            if (r.Success)
+                r = card.createFile(isFile ? card.createBinaryFCP(32, fid, 0, LifeCycleStatus.OperationalActivated, InternalFileType.Transparent, false, false, ACL.Certificate_TCOS3)
+                    : new FCP { FID = fid, FileDescriptor = 0x38, LifeCycle = (byte)LifeCycleStatus.OperationalActivated });
+            Relist(r);
+        }
+
+        private void Delete(FileBrowserItem node)
+        {
+            var card = GlobalIni?.MyCard;
+            if (card == null || node == null || node.Name == "..") return;
+            CardResponse r = card.SelectFilePath(currentDir ?? "/");
+            if (r.Success)
+                r = card.deleteFile(node.Name);
+            Relist(r);
+        }
+
+        /// <summary>Lists the current DF again (the MF if that fails), then shows the card's error of r.</summary>
+        private void Relist(CardResponse r)
+        {
+            try { ListDirectory(currentDir != null && currentDir != "/"); }
+            catch { ListDirectory(false); }
+            if (!r.Success) Report(r);
+        }
+
+        private void Report(CardResponse r)
+        {
+            Notification = new Classes.Notification($"{r.Function}: {r.SW:X4}", true, NotificationType.Fail);
+        }
+
+        /// <summary>Opens the node in the file view popup over the current page (the MF's DFs and EFs, or those of the current DF).</summary>
+        private void ShowFile(FileBrowserItem node)
+        {
+            if (node == null || node.Name == ".." || GlobalIni?.MyCard == null) return;
+            var page = Shell.Current?.CurrentPage;
+            _ = page?.ShowPopupAsync(new FileViewPopup(FileSaver, GlobalIni.MyCard, currentDir ?? "/", node.Name) { Title = node.Tooltip });
+        }
+
         #region INotifyPropertyChanged
         public event PropertyChangedEventHandler PropertyChanged;
 
