@@ -91,6 +91,7 @@ public class Notification
     /// </summary>
     public FormattedString Message
     {
+        get { return this._Message; }
         set { this._Message = value; }
     }
     public FormattedString AdditionalText

@@ -34,7 +34,7 @@ namespace CardManager.ViewModels
         public HexView ControlParameterHexView { get => controlParameterHexView; set { controlParameterHexView = value; OnPropertyChanged(); } }
         public HexView AccessRightsHexView { get => accessRightsHexView; set { accessRightsHexView = value; OnPropertyChanged(); } }
         public List<HexView> ContentHexViewList { get => contentHexViewList; set { contentHexViewList = value; OnPropertyChanged(); } }
-        public string FileContent => File == null ? null : HelperClass.HexValuesToHexString(File);
+        public string FileContent => File == null ? null : libPCSC.HelperClass.HexValuesToHexString(File);
         /// <summary>Folder the content is saved to (the user's documents folder unless set).</summary>
         public string AppStorageDirectory { get; set; } = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
 

@@ -1,6 +1,5 @@
-using CardManager.Constants;
+using CardManager.Classes;
 using CardManager.ViewModels;
-using CardManager.Pages.Frames;
 using CommunityToolkit.Maui.Storage;
 
 
@@ -8,6 +7,8 @@ namespace CardManager.Views;
 
 public partial class FileBrowser : BasePage
 {
+    private FileBrowserViewModel _model;
+
     public FileBrowserViewModel Model
     {
         set
@@ -19,20 +20,16 @@ public partial class FileBrowser : BasePage
         }
     }
 
-    public FileBrowser(IFileSaver fileSaver)
+    public FileBrowser(IFileSaver fileSaver) : base(fileSaver)
     {
-        _fileSaver = fileSaver;
         Init();
-        // Init creates the model before the saver is set, so the saver is assigned again here.
-        _model.FileSaver = _fileSaver;
     }
 
-    protected void Init()
+    protected override void Init()
     {
         InitializeComponent();
 
-        BindingContext = Model = new FileBrowserViewModel();
-        _model.FileSaver = _fileSaver;
+        Model = new FileBrowserViewModel();
 
         if (Device.Idiom == TargetIdiom.Desktop)
         {
@@ -53,36 +50,28 @@ public partial class FileBrowser : BasePage
 
         _model.DirectoryLoad += () =>
         {
-            // New-folder and new-file appear only at the drive root or in a directory that has no
-            // subdirectories. Delete and the detail frame appear in exactly the opposite case.
+            // A DF of the card holds DFs and EFs alike: new-folder and new-file are always offered;
+            // delete and the detail frame appear when the folder shows a file or folder.
             NewFolder.IsVisible =
-            NewFile.IsVisible = _model.CurrentPath == Path.GetPathRoot(_model.CurrentPath) || !_model.Nodes.Any(node => node.IsDirectory);
+            NewFile.IsVisible = true;
 
-            Delete.IsVisible = !NewFolder.IsVisible;
+            Delete.IsVisible = _model.MyNodes.Any(node => node.Name != "..");
 
-            // The path is given a trailing delimiter so it matches directory node paths in the
-            // lookup below.
-            if (!_model.CurrentPath.EndsWith(PathDelimiter))
-                _model.CurrentPath += PathDelimiter;
-
-            DetailFrame.IsVisible = !NewFolder.IsVisible;
+            DetailFrame.IsVisible = Delete.IsVisible;
 
             // The last directory node that matches the current path is selected. If none matches,
             // the first node is used, which is null when the list is empty.
             Nodes.SelectedItem =
-            _model.Nodes.LastOrDefault(e => e.IsDirectory && e.Path == _model.CurrentPath) ??
-            _model.Nodes.FirstOrDefault()!;
+            _model.MyNodes.LastOrDefault(e => e.Tag == "DF" && e.Tooltip == _model.CurrentDir) ??
+            _model.MyNodes.FirstOrDefault()!;
         };
     }
 
-    protected void Load()
+    /// <summary>Lists the MF of the card Global holds.</summary>
+    protected override void Load()
     {
-        
-    }
-
-    protected void AfterLoad()
-    {
-        
+        _model.GlobalIni = _global;
+        _model.ListMF();
     }
 
     private void NewFolder_Clicked(object? sender, EventArgs e)
@@ -99,32 +88,30 @@ public partial class FileBrowser : BasePage
 
     private void Folder_Clicked(object? sender, EventArgs e)
     {
-        // The pattern match already rejects null, so model is never null after it.
-        if (Nodes.SelectedItem is not CspFileDataModel model)
+        if (Nodes.SelectedItem is not FileBrowserItem { Tag: "DF" } model)
             return;
 
-        if (model is not null)
-            _model.DirectoryCommand.Execute(model.Path);
+        _model.ListSubDir(model.Name);
 
         Nodes.BackgroundColor = Colors.LightGray;
     }
 
     private void File_Clicked(object? sender, EventArgs e)
     {
-        var model = Nodes.SelectedItem as CspFileDataModel;
+        var model = Nodes.SelectedItem as FileBrowserItem;
         _model.FileCommand.Execute(model);
         Nodes.BackgroundColor = Colors.LightGray;
     }
 
     private void Details_Clicked(object? sender, EventArgs e)
     {
-        _model.FileDetailsCommand.Execute(null);
+        _model.FileDetailsCommand.Execute(Nodes.SelectedItem);
         Nodes.BackgroundColor = Colors.LightGray;
     }
 
     private void Delete_Clicked(object? sender, EventArgs e)
     {
-        _model.DeleteCommand.Execute(null);
+        _model.DeleteCommand.Execute(Nodes.SelectedItem);
         Nodes.BackgroundColor = Colors.LightGray;
     }
 
@@ -138,18 +125,11 @@ public partial class FileBrowser : BasePage
             TapGestureRecognizer2.Margin = Device.Idiom == TargetIdiom.Desktop ? PaddingWeb : PaddingMobilPortrait;
             ButtonStackLayout.HeightRequest = 44;
             ButtonStackLayout.Orientation = StackOrientation.Horizontal;
-            SelectFrame.Grid.RowDefinitions[0].Height = new GridLength(1, GridUnitType.Auto);
+            SelectFrame.RowDefinitions[0].Height = new GridLength(1, GridUnitType.Auto);
         }
             
         else
         {
-
-            // Both branches build the same template for now.
-            Nodes.ItemTemplate =
-                Device.Idiom == TargetIdiom.Desktop ?
-                    new DataTemplate(() => new CspFileFrameView()) :
-                    new DataTemplate(() => new CspFileFrameView());
-
             StackLayoutRow.IsVisible = true;
             NodesGrid.Margin =
             TapGestureRecognizer.Margin =
@@ -157,7 +137,7 @@ public partial class FileBrowser : BasePage
             ButtonStackLayout.HeightRequest = 88;
             ButtonStackLayout.Orientation = StackOrientation.Vertical;
 
-            SelectFrame.Grid.RowDefinitions[0].Height = new GridLength(1, GridUnitType.Star);
+            SelectFrame.RowDefinitions[0].Height = new GridLength(1, GridUnitType.Star);
         }
 
     }
