@@ -177,7 +177,10 @@ namespace Security.Tests
                 Assert.Equal("readBinaryFile: 6982", Text(file.Notification));
                 Assert.True(Shows(popup, "readBinaryFile: 6982"));
                 Assert.Empty(file.ContentHexViewList);
-                Assert.NotNull(file.FileFCP);
+                Assert.Equal((ushort)0x4002, file.FileFCP.FID);
+                Click(popup, "Dismiss");
+                Assert.Null(file.Notification);
+                Assert.DoesNotContain("[Dismiss]", CardManagerHost.Texts(popup));
             }
             finally { Click(popup, "OK"); }
         }
@@ -198,6 +201,24 @@ namespace Security.Tests
             Assert.Equal("deleteFile: 6A82", Text(model.Notification));
             Assert.True(Shows(page, "deleteFile: 6A82"));
             Assert.DoesNotContain(model.MyNodes, n => n.Name == "1000");
+        }
+
+        [Fact]
+        public void EnteringAFolderThatIsNoLongerThereShowsTheCardsErrorAndTheMF()
+        {
+            var page = Browser(out var model);
+            Open(page, model, "4101");
+            Click(page, "New folder");
+            Select(page, model, "1000");
+            var card = CardManagerHost.Shell.GlobalIni.MyCard;
+            Assert.True(card.SelectFilePath("/4101").Success && card.deleteFile("1000").Success);
+
+            Click(page, "Open folder");
+
+            Assert.Equal("/", model.CurrentDir);
+            Assert.Contains(model.MyNodes, n => n.Name == "4101");
+            Assert.Equal("SELECT /4101/1000: 6A82", Text(model.Notification));
+            Assert.True(Shows(page, "SELECT /4101/1000: 6A82"));
         }
     }
 }

@@ -101,6 +101,7 @@ public class Notification
 
     public bool CanBeDismissed
     {
+        get { return this._CanBeDismissed; }
         set { this._CanBeDismissed = value; }
     }
 

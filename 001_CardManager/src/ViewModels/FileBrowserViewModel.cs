@@ -118,9 +118,9 @@ namespace CardManager.ViewModels
                     PathChange("/" + fileID.ToUpper());
                     ListDirectory(true);
                 }
-                catch
+                catch (Exception e)
                 {
-                    ListDirectory(false);
+                    ListRoot(e);
                 }
             }
             else if (fileID == "..")
@@ -137,11 +137,11 @@ namespace CardManager.ViewModels
                         PathChange(currentDir.Substring(0, pos));
                         ListDirectory(true);
                     }
-                    catch
+                    catch (Exception e)
                     {
                         // A failed subdirectory listing shows the root, so a listing stays on
                         // screen.
-                        ListDirectory(false);
+                        ListRoot(e);
                     }
                 }
             }
@@ -154,9 +154,9 @@ namespace CardManager.ViewModels
                     PathChange(currentDir + "/" + fileID.ToUpper());
                     ListDirectory(true);
                 }
-                catch
+                catch (Exception e)
                 {
-                    ListDirectory(false);
+                    ListRoot(e);
                 }
             }
         }
@@ -231,8 +231,15 @@ namespace CardManager.ViewModels
         private void Relist(CardResponse r)
         {
             try { ListDirectory(currentDir != null && currentDir != "/"); }
-            catch { ListDirectory(false); }
+            catch (Exception e) { ListRoot(e); }
             if (!r.Success) Report(r);
+        }
+
+        /// <summary>Lists the MF after a DF could not be listed, and shows why.</summary>
+        private void ListRoot(Exception e)
+        {
+            ListDirectory(false);
+            Notification = new Classes.Notification(e.Message, true, NotificationType.Fail);
         }
 
         private void Report(CardResponse r)
