@@ -17,17 +17,18 @@ public partial class SmartApdu : BasePage
         set => DataContext = value;
     }
 
-    public SmartApdu(IFileSaver fileSaver)
+    public SmartApdu(IFileSaver fileSaver) : base(fileSaver)
     {
         InitializeComponent();
+        Model = new SmartApduViewModel();
         Init();
     }
 
     /// <summary>
-    /// Order matters: the view model must be set up before SmartAPDU_Initial runs, and the output
-    /// handler is attached before the logs are cleared.
+    /// Order matters: the view model must be set up before SmartAPDU_Initial runs. The output handler
+    /// is attached by OnAppearing only (paired with OnDisappearing), so each line arrives once.
     /// </summary>
-    protected void Init()
+    protected override void Init()
     {
         DebugMessages.Singleton.Info(Lloc.L("page_loaded", "SmartAPDU"), DebugMessages.Object.App);
         OutputEditor.TextChanged += OutputEditor_TextChanged;
@@ -35,9 +36,6 @@ public partial class SmartApdu : BasePage
         LoadScriptPicker.I(SmartApduViewModel.scriptPaths, PickerLoadScript_Changed);
         (DataContext as BaseViewModel)?.I(this);
         SmartAPDU_Initial();
-        // OnAppearing attaches this same handler again, so a first appearance after Init leaves it
-        // attached twice until OnDisappearing removes one.
-        DebugMessages.Singleton.OnAdd += SmartAPDU_OutputAdd;
         ((DataContext as SmartApduViewModel)?._smartCard?.Logger as SmartApduLogger)?.ClearLogs();
     }
 
@@ -87,7 +85,7 @@ public partial class SmartApdu : BasePage
     /// DebugMessages may raise OnAdd off the UI thread, so the output update is marshalled through
     /// the Dispatcher.
     /// </summary>
-    private void SmartAPDU_OutputAdd(object? sender, SmartAPDUEventArgs e) => Dispatcher.Dispatch(() => Output.R(e.Output));
+    private void SmartAPDU_OutputAdd(object? sender, SmartAPDUEventArgs e) => Dispatcher.Dispatch(() => OutputEditor.R(e.Output));
 
     private void ButtonClearOutput_Clicked(object? sender, EventArgs e) => ResetOutputAndScript();
     private void ButtonOpenScript_Clicked(object? sender, EventArgs e) => OpenScript();
