@@ -52,6 +52,7 @@ public static class MauiProgram
 		builder.Services.AddTransient<MainPage>();
 		builder.Services.AddTransient<SmartApdu>();
 		builder.Services.AddTransient<Settings>();
+		builder.Services.AddTransient<FileBrowser>();
 
 #if DEBUG
     		builder.Logging.AddDebug();

@@ -91,6 +91,7 @@ public class Notification
     /// </summary>
     public FormattedString Message
     {
+        get { return this._Message; }
         set { this._Message = value; }
     }
     public FormattedString AdditionalText
@@ -100,6 +101,7 @@ public class Notification
 
     public bool CanBeDismissed
     {
+        get { return this._CanBeDismissed; }
         set { this._CanBeDismissed = value; }
     }
 
