@@ -64,7 +64,8 @@ namespace Security.Tests.Support
         /// <summary>Waits for the window titled title, then types each text into it; "{Key}" presses Key (Tab, Return ...).</summary>
         public static void Answer(string title, params string[] input)
         {
-            string window = Xdotool("search", "--sync", "--name", "^" + title + "$").Split('\n')[0];
+            string window = Xdotool("search", "--sync", "--onlyvisible", "--name", "^" + title + "$").Split('\n')[0];
+            System.Threading.Thread.Sleep(300); // mapped is not yet ready for input
             foreach (string s in input)
                 if (s.StartsWith('{')) Xdotool("windowfocus", "--sync", window, "key", s.Trim('{', '}'));
                 else Xdotool("windowfocus", "--sync", window, "type", "--delay", "20", s);
