@@ -11,6 +11,8 @@
 //   B0/D6 READ/UPDATE BINARY (P1P2 offset), B2/DC READ/UPDATE RECORD nn 04, E2 APPEND RECORD, 0C ERASE RECORD nn 04
 //   (the record becomes empty), E0 CREATE FILE <FCP> in the current DF, E4 DELETE FILE [FID] (no data: current file)
 //   20 VERIFY, 24 CHANGE REFERENCE DATA (P1 01: set a transport PIN), 2C RESET RETRY COUNTER (P1 00 PUK||new, 01 PUK)
+//   (issue 7: challenge-response keys: 82 EXTERNAL AUTHENTICATE 00 ref <AES-ECB(key, last GET CHALLENGE)>, 24 01 ref
+//   <new key> once the key or its PUK is verified; 2C 02 ref <new PIN> once the PIN's unblocking key is authenticated)
 //   22 MSE SET 41 B6|B8 <84 keyref [80 algo]>, 2A PSO 9E 9A sign (RSA: PKCS#1 type-1 padding added; EC: r||s),
 //   2A PSO 80 86 <00||cryptogram> raw RSA decipher, 46 GENERATE KEY PAIR 00 00 <keyref> (answer 7F49 {81 n, 82 e}
 //   or {86 point}), 84 GET CHALLENGE, CA GET DATA 01 01 chip type (ASCII), 01 02 total memory, 01 03 free memory
@@ -75,7 +77,7 @@ class Node
     public IEnumerable<Node> All() => Children.SelectMany(c => c.All()).Prepend(this);
 }
 
-class Pin { public byte Ref, Puk; public byte[] Value; public int Max, Tries; public bool Transport, Verified; }
+class Pin { public byte Ref, Puk; public byte[] Value; public int Max, Tries; public bool Transport, Verified, Cr; }
 
 class Key { public byte Ref, Pin; public AsymmetricAlgorithm Alg; }
 
@@ -89,7 +91,7 @@ class Card
     readonly List<Key> keys = new();
     Node df, ef;
     Key sigKey, decKey;
-    byte[] pending;
+    byte[] pending, challenge;
     readonly List<byte> chain = new();
 
     public Card(string[] lines)
@@ -129,8 +131,10 @@ class Card
                 case "memory": memory = int.Parse(w[1]); break;
                 case "record": Path(w[1]).Records.Add(Convert.FromHexString(w[2])); break;
                 case "pin":
+                case "crkey":
                     int tries = int.Parse(opt.GetValueOrDefault("tries", "3"));
-                    pins.Add(new Pin { Ref = Convert.FromHexString(w[1])[0], Value = Encoding.ASCII.GetBytes(w[2]), Max = tries, Tries = tries, Puk = Ref("puk"), Transport = plain.Contains("transport") });
+                    bool cr = w[0] == "crkey";
+                    pins.Add(new Pin { Ref = Convert.FromHexString(w[1])[0], Value = cr ? Convert.FromHexString(w[2]) : Encoding.ASCII.GetBytes(w[2]), Max = tries, Tries = tries, Puk = Ref("puk"), Transport = plain.Contains("transport"), Cr = cr });
                     break;
                 case "key":
                     AsymmetricAlgorithm alg = w[2] == "rsa" ? RSA.Create() : ECDsa.Create();
@@ -147,7 +151,7 @@ class Card
     public void Reset()
     {
         pins.ForEach(p => p.Verified = false);
-        df = mf; ef = null; sigKey = decKey = null; pending = null; chain.Clear();
+        df = mf; ef = null; sigKey = decKey = null; pending = challenge = null; chain.Clear();
     }
 
     static (byte[], int) Sw(int sw) => (null, sw);
@@ -302,7 +306,8 @@ class Card
                 }
             case 0x20:
             case 0x24:
-            case 0x2C: return PinCommand(ins, p1, p2, d);
+            case 0x2C:
+            case 0x82: return PinCommand(ins, p1, p2, d);
             case 0x22:
                 {
                     if (p1 != 0x41 || (p2 != 0xB6 && p2 != 0xB8)) return Sw(0x6A86);
@@ -337,7 +342,7 @@ class Card
                 }
             case 0x84:
                 if (p1 != 0 || p2 != 0) return Sw(0x6A86);
-                return ne < 0 ? Sw(0x6700) : Ok(RandomNumberGenerator.GetBytes(ne));
+                return ne < 0 ? Sw(0x6700) : Ok(challenge = RandomNumberGenerator.GetBytes(ne));
             case 0xAA:
                 {
                     if ((p1 != 1 && p1 != 2) || p2 != 0) return Sw(0x6A86);
@@ -425,9 +430,28 @@ class Card
 
     (byte[], int) PinCommand(byte ins, byte p1, byte p2, byte[] d)
     {
-        if (p1 != 0 && !(p1 == 1 && ins != 0x20)) return Sw(0x6A86);
+        if (p1 != 0 && !(p1 == 1 && ins != 0x20) && !(p1 == 2 && ins == 0x2C)) return Sw(0x6A86);
         var pin = pins.Find(p => p.Ref == p2);
         if (pin == null) return Sw(0x6A88);
+        bool ByPuk() => pins.Find(p => p.Ref == pin.Puk && pin.Puk != 0)?.Verified == true;
+        if (ins == 0x82)
+        {
+            if (!pin.Cr) return Sw(0x6A88);
+            if (pin.Tries == 0) return Sw(0x6983);
+            if (challenge == null || challenge.Length != 16) return Sw(0x6985);
+            using var aes = Aes.Create();
+            aes.Key = pin.Value;
+            int sw = Check(pin, aes.EncryptEcb(challenge, PaddingMode.None).SequenceEqual(d) ? pin.Value : Array.Empty<byte>());
+            challenge = null;
+            return Sw(sw);
+        }
+        if (ins == 0x2C && p1 == 2)
+        {
+            if (!ByPuk()) return Sw(0x6982);
+            if (d.Length == 0) return Sw(0x6700);
+            pin.Value = d; pin.Transport = false; pin.Tries = pin.Max;
+            return Sw(0x9000);
+        }
         if (ins == 0x2C)
         {
             var puk = pins.Find(p => p.Ref == pin.Puk && pin.Puk != 0);
@@ -446,11 +470,12 @@ class Card
         {
             if (pin.Transport) return Sw(0x6984);
             if (d.Length == 0) return Sw(pin.Verified ? 0x9000 : 0x63C0 | Math.Min(pin.Tries, 15));
-            return Sw(Check(pin, d));
+            return pin.Cr ? Sw(0x6985) : Sw(Check(pin, d));
         }
         if (p1 == 1)
         {
-            if (!pin.Transport) return Sw(0x6985);
+            if (pin.Cr && !pin.Verified && !ByPuk()) return Sw(0x6982);
+            if (!pin.Transport && !pin.Cr) return Sw(0x6985);
             if (d.Length == 0) return Sw(0x6700);
         }
         else

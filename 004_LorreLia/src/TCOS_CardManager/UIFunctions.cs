@@ -72,8 +72,7 @@ namespace TCOS_CardManager
 
         static LoginReturn PinCommand(SmartCard card, byte ins, byte p1, byte pinRef, string pins, out short sw)
         {
-            byte[] r = Apdu.Send(card, ins, p1, pinRef, Encoding.ASCII.GetBytes(pins), false);
-            sw = Apdu.SW(r);
+            sw = card.PinCommand(ins, p1, pinRef, Encoding.ASCII.GetBytes(pins)).SW;
             if (sw == unchecked((short)0x9000)) return LoginReturn.LOGINSUCCESS;
             if ((sw & 0xFFF0) == 0x63C0) return LoginReturn.WRONGPIN;
             return sw == 0x6983 ? LoginReturn.LOCKED : LoginReturn.CARDERROR;
