@@ -82,17 +82,18 @@ namespace libSmartCard
         }
 
         /// <summary>
-        /// VERIFY (00 20 00 pinRef) with the PIN typed on the reader's pad: a PC/SC part 10 PIN_VERIFY_STRUCTURE
-        /// (ASCII PIN of minLen..maxLen digits, 30 s) sent with SCardControl; the card's answer.
+        /// A PIN command (see PinCommand: VERIFY 20 00, CHANGE REFERENCE DATA 24 01, RESET RETRY COUNTER 2C 01) whose one
+        /// PIN is typed on the reader's pad: a PC/SC part 10 PIN_VERIFY_STRUCTURE (ASCII PIN of minLen..maxLen digits,
+        /// 30 s) sent with SCardControl; the card's answer.
         /// </summary>
-        public CardResponse VerifyPinPad(byte pinRef, int minLen, int maxLen)
+        public CardResponse PinPadCommand(byte ins, byte p1, byte pinRef, int minLen, int maxLen)
         {
-            byte[] apdu = { 0x00, 0x20, 0x00, pinRef, 0x00 };
+            byte[] apdu = { 0x00, ins, p1, pinRef, 0x00 };
             List<byte> s = new List<byte> { 30, 0, 0x82, 0x00, 0x00, (byte)maxLen, (byte)minLen, 0x02, 0x01, 0x09, 0x04, 0x00, 0, 0, 0 };
             s.AddRange(BitConverter.GetBytes(apdu.Length));
             s.AddRange(apdu);
             UIntPtr code = pcsc.getTerminalFeatures(hCard).pVerifyPinDirect;
-            return new CardResponse(pcsc.SCardControl(hCard, code, s.ToArray(), (UIntPtr)(uint)s.Count), "VerifyPinPad");
+            return new CardResponse(pcsc.SCardControl(hCard, code, s.ToArray(), (UIntPtr)(uint)s.Count), "PinPadCommand");
         }
     }
 }
