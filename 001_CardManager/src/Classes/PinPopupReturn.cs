@@ -1,22 +1,16 @@
-using CardManager.Resources.Languages;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
-using libSmartCard.Utility;
-
 namespace CardManager.Classes;
 
 /// <summary>
-/// Result of the PIN dialog: the login outcome, the PIN rule check and a message. All members are
-/// write-only.
+/// Result of the PIN dialog: how it was closed and what was entered; also the login outcome and a message.
 /// </summary>
 public class PinPopupReturn
 {
+	public PopupResult Result { get; set; }
+	public string InputValue { get; set; }
+
 	#region Privater Datenspeicher der Klasse PinPopupReturn
 
 	private LoginReturn _Login;
-	
-
-	private PinRuleReturnValue _Rule;
 
 	/// <summary>
 	/// Nachricht.
@@ -33,14 +27,12 @@ public class PinPopupReturn
 		set { this._Login = value; }
 
 	}
-	public PinRuleReturnValue Rule
-	{
-		set { this._Rule = value; }
-
-	}
 	public String Message
 	{
 		set { this._Message = value; }
 	}
 	#endregion
 }
+
+/// <summary>How a PIN popup was closed.</summary>
+public enum PopupResult { Ok, Cancel, Help }

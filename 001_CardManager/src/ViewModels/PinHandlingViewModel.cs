@@ -1,17 +1,9 @@
 using CardManager.Classes;
-using CardManager.Messages;
-using CardManager.Strings;
-using IO = System.IO;
 using System.ComponentModel;
 using System.Data;
 using System.Runtime.CompilerServices;
+using System.Windows.Input;
 using libSmartCard;
-using libSmartCard.Exceptions;
-using libSmartCard.I18N;
-using libSmartCard.SmartCards;
-using libSmartCard.Types;
-using libSmartCard.Utility;
-using Microsoft.Maui.Platform;
 
 namespace CardManager.ViewModels;
 
@@ -28,6 +20,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public List<object> PinAndCrKeyInfos
     {
+        get => pinAndCrKeyInfos;
         set
         {
             pinAndCrKeyInfos = value;
@@ -39,10 +32,19 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public object SelectedPinOrCrKey
     {
+        get => selectedPinOrCrKey;
         set
         {
             selectedPinOrCrKey = value;
             OnPropertyChanged();
+            SelectedPin = value as PinInfo;
+            SelectedCrKey = value as CRKeyInfo;
+            byte resetBy = selectedPin?.ResetByID ?? selectedCrKey?.ResetByID ?? 0;
+            SelectedResetByPin = Pkcs15Pins.Find(p => p.PinID == resetBy);
+            ResetByList = pinAndCrKeyInfos.Where(o => (o as PinInfo)?.PinID == resetBy || (o as CRKeyInfo)?.CrKeyID == resetBy).Select(o => o.ToString()).ToList();
+            OnPropertyChanged(nameof(SelectedPinDescription));
+            OnPropertyChanged(nameof(SelectedPinIndex));
+            UpdatePin();
         }
     }
 
@@ -50,6 +52,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public PinInfo SelectedResetByPin
     {
+        get => selectedResetByPin;
         set
         {
             selectedResetByPin = value;
@@ -61,6 +64,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public PinInfo SelectedPin
     {
+        get => selectedPin;
         set
         {
             selectedPin = value;
@@ -72,6 +76,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public CRKeyInfo SelectedCrKey
     {
+        get => selectedCrKey;
         set
         {
             selectedCrKey = value;
@@ -83,6 +88,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public PinStatus PinStatus
     {
+        get => pinStatus;
         set
         {
             pinStatus = value;
@@ -95,6 +101,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public KeyDRecord KeyDRecord
     {
+        get => keyDRecord;
         set
         {
             keyDRecord = value;
@@ -111,6 +118,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public List<string> ResetByList
     {
+        get => resetByList;
         set
         {
             resetByList = value;
@@ -129,6 +137,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public bool IsEnabledPinEnter
     {
+        get => isEnabledPinEnter;
         set
         {
             isEnabledPinEnter = value;
@@ -138,6 +147,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public bool IsEnabledPinChange
     {
+        get => isEnabledPinChange;
         set
         {
             isEnabledPinChange = value;
@@ -147,6 +157,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public bool IsEnabledResetCount
     {
+        get => isEnabledResetCount;
         set
         {
             isEnabledResetCount = value;
@@ -156,6 +167,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public bool IsVisiblePinInit
     {
+        get => isVisiblePinInit;
         set
         {
             isVisiblePinInit = value;
@@ -165,6 +177,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public bool IsEnabledPinInit
     {
+        get => isEnabledPinInit;
         set
         {
             isEnabledPinInit = value;
@@ -174,6 +187,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public bool IsEnabledPinUnlock
     {
+        get => isEnabledPinUnlock;
         set
         {
             isEnabledPinUnlock = value;
@@ -183,6 +197,7 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public bool IsEnabledCrKeyEnter
     {
+        get => isEnabledCrKeyEnter;
         set
         {
             isEnabledCrKeyEnter = value;
@@ -192,11 +207,85 @@ public class PinHandlingViewModel : INotifyPropertyChanged
 
     public bool IsEnabledCrKeyChange
     {
+        get => isEnabledCrKeyChange;
         set
         {
             isEnabledCrKeyChange = value;
             OnPropertyChanged();
         }
+    }
+
+    /// <summary>The PINs of the card's list (PUKs included).</summary>
+    public List<PinInfo> Pkcs15Pins => pinAndCrKeyInfos?.OfType<PinInfo>().ToList() ?? new List<PinInfo>();
+    /// <summary>Index of the selected PIN in Pkcs15Pins; -1 when a challenge-response key (or nothing) is selected.</summary>
+    public int SelectedPinIndex => Pkcs15Pins.IndexOf(selectedPin);
+    /// <summary>The label of the selected PIN or key ("PUK", "CR" ...).</summary>
+    public string SelectedPinDescription => selectedPin?.Label ?? selectedCrKey?.Label ?? "";
+    /// <summary>The card knows the selected PIN or key.</summary>
+    public bool PinOK => pinStatus?.Found == true;
+    public bool SelectedPinIsLocked => pinStatus?.Locked == true;
+    /// <summary>Found, not blocked and not in its transport state.</summary>
+    public bool SelectedPinIsUsable => PinOK && !pinStatus.Locked && !pinStatus.NullPin;
+    /// <summary>What the card tells about the selected PIN: its transport state, blocked, verified or the tries left.</summary>
+    public string PinStateText => pinStatus == null ? "" : !pinStatus.Found ? "unknown to the card (" + pinStatus.statusword.ToString("X4") + ")"
+        : pinStatus.NullPin ? "transport state: initialise it" : pinStatus.Locked ? "blocked"
+        : pinStatus.statusword == 0x9000 ? "verified" : pinStatus.RetryCount + " tries left";
+
+    /// <summary>Reads the PINs and keys from the card (Global's card); the first one is selected.</summary>
+    public void LoadPins()
+    {
+        PinAndCrKeyInfos = GlobalIni?.MyCard?.getPinsAndCrKeys() ?? new List<object>();
+        OnPropertyChanged(nameof(Pkcs15Pins));
+        SelectedPinOrCrKey = pinAndCrKeyInfos.FirstOrDefault();
+    }
+
+    /// <summary>Reads the selected PIN's or key's state from the card again and sets the buttons from it.</summary>
+    public void UpdatePin()
+    {
+        byte id = selectedPin?.PinID ?? selectedCrKey?.CrKeyID ?? 0;
+        PinStatus = id == 0 || GlobalIni?.MyCard == null ? null : GlobalIni.MyCard.getPinStatus(id);
+        IsEnabledPinEnter = IsEnabledPinChange = SelectedPinIsUsable;
+        IsEnabledResetCount = IsEnabledPinUnlock = PinOK && (selectedPin?.ResetByID ?? selectedCrKey?.ResetByID ?? 0) != 0;
+        IsVisiblePinInit = IsEnabledPinInit = pinStatus?.NullPin == true;
+        IsEnabledCrKeyEnter = selectedCrKey != null && SelectedPinIsUsable;
+        IsEnabledCrKeyChange = selectedCrKey != null && PinOK;
+        OnPropertyChanged(nameof(PinOK));
+        OnPropertyChanged(nameof(PinStateText));
+    }
+
+    /// <summary>Smallest and largest length of the selected PIN (from the card's list); the popups check new PINs against them.</summary>
+    public int PinLenMin => selectedPin?.MinLength ?? 0;
+    public int PinLenMax => selectedPin?.StoredLength > 0 ? selectedPin.StoredLength : 16;
+
+    private string pinVerifyResult, pinChangeResult, pinResetCountResult, crKeyChangeResult;
+    /// <summary>Results of the last command ("OK", "" after a failure, null when none ran).</summary>
+    public string PinVerifyResult { get => pinVerifyResult; set { pinVerifyResult = value; OnPropertyChanged(); } }
+    public string PinChangeResult { get => pinChangeResult; set { pinChangeResult = value; OnPropertyChanged(); } }
+    public string PinResetCountResult { get => pinResetCountResult; set { pinResetCountResult = value; OnPropertyChanged(); } }
+    public string CrKeyChangeResult { get => crKeyChangeResult; set { crKeyChangeResult = value; OnPropertyChanged(); } }
+    public bool ButtonPinUnblockUnlockEnabled { set => IsEnabledPinUnlock = value; }
+
+    // What the popups' entries hold; the popups check them, the page sends them.
+    private string pin = "", newPin = "", newPin2 = "", resetPin = "", defaultCr = "";
+    public string Pin { get => pin; set { pin = value ?? ""; OnPropertyChanged(); } }
+    public string NewPin { get => newPin; set { newPin = value ?? ""; OnPropertyChanged(); } }
+    public string NewPin2 { get => newPin2; set { newPin2 = value ?? ""; OnPropertyChanged(); } }
+    public string ResetPin { get => resetPin; set { resetPin = value ?? ""; OnPropertyChanged(); } }
+    public string DefaultCr { get => defaultCr; set { defaultCr = value ?? ""; OnPropertyChanged(); } }
+    /// <summary>The (old) PIN and the new PIN as characters (ChangePinPopup returns them).</summary>
+    public IList<char> PinDefault { get => Pin.ToList(); set => Pin = value == null ? "" : new string(value.ToArray()); }
+    public IList<char> RePinDefault { get => NewPin.ToList(); set => NewPin = value == null ? "" : new string(value.ToArray()); }
+    public bool BCanceled { get; set; }
+    public bool BOkClicked { get; set; }
+    /// <summary>The pad popups' OK: closes the popup given as parameter with true.</summary>
+    public ICommand PopupOkCommand { get; } = new Command<CommunityToolkit.Maui.Views.Popup>(p => p.Close(true));
+
+    /// <summary>Empties what the popups hold (the CR key too when withCr) and the given entries.</summary>
+    public void ClearPinEntries(bool withCr, params Entry[] entries)
+    {
+        Pin = NewPin = NewPin2 = ResetPin = "";
+        if (withCr) DefaultCr = "";
+        foreach (Entry e in entries) if (e != null) e.Text = "";
     }
 
     /// <summary>
@@ -234,4 +323,11 @@ public class PinHandlingViewModel : INotifyPropertyChanged
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
+}
+
+/// <summary>The old and the new PIN that ChangePinPopup returns.</summary>
+public class PinDataPair
+{
+    public char[] OldPin { get; set; }
+    public char[] NewPin { get; set; }
 }
