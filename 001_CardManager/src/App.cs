@@ -9,6 +9,13 @@ public class App : Application
 {
     private AppShell Shell => Windows.Count > 0 ? Windows[0].Page as AppShell : null;
 
+    public App()
+    {
+        // Colours the PIN popups read from the application's resources (there is no App.xaml).
+        Resources["popup_PrimaryBackground"] = Colors.WhiteSmoke;
+        Resources["popup_PrimarySolidBrush"] = Colors.White;
+    }
+
     protected override Window CreateWindow(IActivationState activationState) => new Window(new AppShell());
 
     /// <summary>The UI culture was changed: resources and the menu texts follow it.</summary>

@@ -1,8 +1,10 @@
+using System.Globalization;
+using System.Text;
 using CardManager.Classes;
 using CardManager.ViewModels;
-using SmartCard.EventHandling;
-using SmartCard.Reader;
-using SmartCard.Util;
+using CardManager.Views.Popups;
+using CommunityToolkit.Maui.Views;
+using libSmartCard;
 
 namespace CardManager.Views;
 
@@ -28,29 +30,54 @@ public partial class PinHandling : BasePage
         Model = new PinHandlingViewModel();
     }
 
-	protected void Init()
+	protected override void Init()
 	{
 		UpdatePinIcon();
 	}
 
+    /// <summary>The card's PINs and keys are read whenever the page gets Global (it is shown, the card changed).</summary>
+    protected override void Load()
+    {
+        PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
+        model.GlobalIni = _global;
+        model.LoadPins();
+        UpdatePinIcon();
+    }
+
+    private SmartCard Card => _global?.MyCard;
+
+    /// <summary>Reads the selected PIN's state from the card again, then the icon and the buttons follow it.</summary>
+    private void UpdatePin()
+    {
+        (BindingContext as PinHandlingViewModel).UpdatePin();
+        UpdatePinIcon();
+    }
+
     /// <summary>
     /// Picks the lock icon and the unlock label for the selected PIN; the label is visible only
-    /// while that PIN or PUK is locked.
+    /// while that PIN or PUK is locked. The buttons follow the PIN's state.
     /// </summary>
     private void UpdatePinIcon()
     {
-        if (CardInterface.SelectedPinIsPUK)
+        PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
+        if (model.SelectedPin?.IsPuk == true)
         {
-            ImagePinLockIcon.LoadFromAppResource("lock_pu.png");
+            ImagePinLockIcon.Source = "lock_pu.png";
             LabelPinLock.Text = LanguageResource.General_Unlock + " " + LanguageResource.SecureElementMenu_PUKBlocked;
-            LabelPinLock.IsVisible = CardInterface.SelectedPinIsLocked;
+            LabelPinLock.IsVisible = model.SelectedPinIsLocked;
         }
         else
         {
-            ImagePinLockIcon.LoadFromAppResource(CardInterface.SelectedPinIsLocked ? "lock_closed.png" : "lock_open.png");
+            ImagePinLockIcon.Source = model.SelectedPinIsLocked ? "lock_closed.png" : "lock_open.png";
             LabelPinLock.Text = LanguageResource.General_Unlock + " " + LanguageResource.SecureElementMenu_PINBlocked;
-            LabelPinLock.IsVisible = CardInterface.SelectedPinIsLocked;
+            LabelPinLock.IsVisible = model.SelectedPinIsLocked;
         }
+        // A "CR" entry needs a usable key, while a normal PIN must itself be usable; either way the card
+        // must know it.
+        ButtonPinEnter.IsEnabled = model.PinOK && ((model.SelectedPinDescription == "CR") ? model.IsEnabledCrKeyEnter : model.SelectedPinIsUsable);
+        ButtonPinChange.IsEnabled = model.PinOK && model.SelectedPinIsUsable && model.SelectedCrKey == null;
+        // The block button stays disabled for the PUK entry and for what nothing unblocks.
+        ButtonPinBlock.IsEnabled = model.SelectedPinDescription != "PUK" && model.IsEnabledResetCount;
     }
 
     /// <summary>
@@ -61,549 +88,283 @@ public partial class PinHandling : BasePage
     {
         UpdatePinIcon();
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-        // A "CR" entry needs the reader to support PIN verify, while a normal PIN must itself be
-        // usable; either way the entered PIN must be OK.
-        ButtonPinEnter.IsEnabled = model.PinOK && ((model.SelectedPinDescription == "CR") ? CardInterface.CtSupportsPinVerify : CardInterface.SelectedPinIsUsable);
-        ButtonPinChange.IsEnabled = model.PinOK && CardInterface.SelectedPinIsUsable;
-        // The block button stays disabled only for the PUK entry.
-        ButtonPinBlock.IsEnabled = model.SelectedPinDescription != "PUK";
         model.PinVerifyResult = null;
         model.PinChangeResult = null;
         model.PinResetCountResult = null;
     }
 
     /// <summary>
+    /// Shows a PIN popup over the page and waits until it closes; Ok when the popup reports OK (its flag, or a
+    /// result it closes with), the input as the popup's input gives it.
+    /// </summary>
+    private async Task<PinPopupReturn> ShowPinPopup(BasePopup popup, Func<object, string> input)
+    {
+        PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
+        model.BOkClicked = false;
+        model.ClearPinEntries(true);
+        object result = await this.ShowPopupAsync(popup);
+        bool ok = model.BOkClicked || result is PinDataPair || result is string { Length: > 0 };
+        return new PinPopupReturn { Result = ok ? PopupResult.Ok : PopupResult.Cancel, InputValue = ok ? input(result) : null };
+    }
+
+    /// <summary>
+    /// Runs one PIN command with the PIN typed on the reader's pad while the pad popup is shown; the card's answer.
+    /// </summary>
+    private async Task<CardResponse> OnPinPad(BasePopup popup, Func<CardResponse> command)
+    {
+        _ = this.ShowPopupAsync(popup);
+        try { return await Task.Run(command); }
+        finally { popup.Close(); }
+    }
+
+    /// <summary>A failed command whose status word is no wrong-PIN count (63Cx) is shown in a TextPopup.</summary>
+    private void ShowCardError(CardResponse r, string title)
+    {
+        if (!r.Success && (r.SW & 0xFFF0) != 0x63C0)
+            _ = this.ShowPopupAsync(new TextPopup(title, "The card refused the command: " + ((ushort)r.SW).ToString("X4")
+                + (r.SW == 0x6983 ? " (blocked)" : r.SW == 0x6982 ? " (not allowed)" : "")));
+    }
+
+    private static byte[] Bytes(string pin) => Encoding.UTF8.GetBytes(pin);
+
+    /// <summary>
     /// A description starting with "CR" takes the challenge-response path, anything else the PIN
     /// verify path; each has a PIN pad branch and a keyboard branch.
     /// </summary>
-    private void ButtonPinEnter_Clicked(object sender, EventArgs e)
+    private async void ButtonPinEnter_Clicked(object sender, EventArgs e)
     {
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
+        if (Card == null) return;
         if (model.SelectedPinDescription.StartsWith("CR"))
         {
-            if (CardReaderPool.AssumedPinPad)
-            {
-                GenerateSecureEntryRequest request = null;
-                // Only PKCS15 cards take the request from the selected key; other card types use
-                // the fixed request below with 4 to 8 digits and a 45000 ms (45 s) timeout.
-                if (CardInterface.CurrentCardType == CardType.PKCS15)
-                {
-                    request = CardInterface.PinPad_CR_Enter(model.SelectedCrKey);
-                }
-                else
-                {
-                    request = new GenerateSecureEntryRequest
-                    {
-                        CardPin = new byte[] { 0xA0, 0x03 },
-                        KeyNo = 0x0F,
-                        MinPinLength = 4,
-                        MaxPinLength = 8,
-                        Timeout = 45000,
-                    };
-                }
-                Action<byte[]> resultAction = delegate (byte[] response)
-                {
-                    PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-                    // The last two bytes of the response are dropped as the status word; a
-                    // response shorter than two bytes makes this length negative and throws.
-                    byte[] respOnly = new byte[response.Length - 2];
-                    Array.Copy(response, 0, respOnly, 0, respOnly.Length);
-                    CardInterface.CardInfo.LastCrKeyChallenge = respOnly;
-
-                    // The hex string gets a line break after every 32 characters (16 bytes); the
-                    // step of 33 skips the inserted newline. For example, 40 bytes give 80
-                    // characters shown as 32 + 32 + 16.
-                    string cv = Utilities.ToHexString(respOnly);
-                    int pos = 0;
-                    while (pos < cv.Length)
-                    {
-                        if (pos + 32 < cv.Length)
-                        {
-                            cv = cv[..(pos + 32)] + "\n" + cv[(pos + 32)..];
-                            pos += 33;
-                        }
-                        else
-                        {
-                            pos = cv.Length;
-                        }
-                    }
-
-                    PopupHandling.ShowMessage(new() { Title = LanguageResource.PinHandlingPage_CrKeyResult_Title, Label = cv }, (PopupReturn r, EventArgs e) =>
-                    {
-                        model.PinVerifyResult = "OK";
-                    });
-                };
-                // Errors from the PIN pad are ignored on the challenge-response path, so no result
-                // is shown.
-                Action errorAction = delegate ()
-                {
-                };
-                CardInterface.GetCardResponse(Channel.PinPad, request, resultAction, errorAction);
-            }
-            else
-            {
-                // In the keyboard branch this request is built but not used afterwards.
-                GenerateInputRequest request = CardInterface.GenerateCrKeyChallengeRequest();
-                PopupHandling.ShowInput(new() {
-                        IsCancelable = true,
-                        Title = LanguageResource.PinHandlingPage_CrKeyEnter_Title,
-                        Label = LanguageResource.PinHandlingPage_CrKeyEnter_Name,
-                        MaxLength = (CardInterface.CurrentCardType == CardType.PKCS15) ? 255 : 8,
-                        OtherAllowedText = ((CardInterface.CurrentCardType == CardType.PKCS15) ? "0123456789" : ""),
-                        Placeholder = (CardInterface.CurrentCardType == CardType.PKCS15) ? LanguageResource.PinHandlingPage_CrKeyEnter_Placeholder : "",
-                        RequestedLength = (CardInterface.CurrentCardType == CardType.PKCS15) ? 255 : 8,
-                        SpecificLength = (CardInterface.CurrentCardType == CardType.PKCS15) ? false : true,
-                    },
-                    CheckCrKeyEnterResponse);
-            }
+            ButtonCrKeyEnter_Clicked(sender, e);
+        }
+        else if (CardReaderPool.AssumedPinPad)
+        {
+            PinInfo pin = model.Pkcs15Pins[model.SelectedPinIndex];
+            CardResponse r = await OnPinPad(new LoginPinPadPopup(model), () => Card.PinPadCommand(0x20, 0x00, pin.PinID, pin.MinLength, pin.StoredLength));
+            model.PinVerifyResult = r.Success ? "OK" : "";
+            // The PIN state is refreshed after every attempt, including errors, because a
+            // failed try can change the lock count.
+            UpdatePin();
+            ShowCardError(r, model.SelectedPinDescription + " " + LanguageResource.PinHandlingPage_PinEnter_Title);
         }
         else
         {
-            if (CardReaderPool.AssumedPinPad)
-            {
-                GenerateSecureEntryRequest request = CardInterface.PinPad_PIN_Enter(model.SelectedPinDescription);
-                Action<byte[]> resultAction = delegate (byte[] response)
-                {
-                    PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-                    if (CardInterface.CurrentCardType == CardType.PKCS15)
-                    {
-                        CardInterface.VerifyPin(PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]), out var success);
-                    }
-                    else
-                    {
-                        CardInterface.VerifyPin(CardInterface.SelectedPinNumber, out var success);
-                    }
-                    // Success needs both a zero lock count and status word 0x9000; any other
-                    // status word gives an empty result.
-                    if (CardInterface.SelectedPinLockcountReached == 0 && CardInterface.LastCommandStatus.SW == 0x9000)
-                    {
-                        model.PinVerifyResult = "OK";
-                    }
-                    else
-                    {
-                        model.PinVerifyResult = "";
-                    }
-                    // The PIN state is refreshed after every attempt, including errors, because a
-                    // failed try can change the lock count.
-                    UpdatePin();
-                };
-                Action errorAction = delegate ()
-                {
-                    UpdatePin();
-                };
-                CardInterface.GetCardResponse(Channel.PinPad, request, resultAction, errorAction);
-            }
-            else
-            {
-                PopupHandling.ShowInput(new() {
-                        IsCancelable = true,
-                        Title = model.SelectedPinDescription + " " + LanguageResource.PinHandlingPage_PinEnter_Title,
-                        Label = model.SelectedPinDescription,
-                        MaxLength = 8,
-                        OtherAllowedText = "",
-                        Placeholder = LanguageResource.PinHandlingPage_PinEnter_Information,
-                        RequestedLength = 8,
-                        SpecificLength = false,
-                    },
-                    CheckLoginResponse);
-            }
+            CheckLoginResponse(await ShowPinPopup(new LoginPopup(model), _ => model.Pin), null);
         }
     }
 
     /// <summary>
-    /// The keyboard verify path always uses the PKCS15 reference data, for every card type.
+    /// VERIFY with the PIN the popup took; the result label and the PIN's state show the answer.
     /// </summary>
     private void CheckLoginResponse(PinPopupReturn popupResponse, EventArgs e)
     {
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
         if (popupResponse.Result == PopupResult.Ok)
         {
-            CardInterface.VerifyPin(PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]), popupResponse.InputValue, out var success);
-            if (CardInterface.SelectedPinLockcountReached == 0 && CardInterface.LastCommandStatus.SW == 0x9000)
-            {
-                model.PinVerifyResult = "OK";
-            }
-            else
-            {
-                model.PinVerifyResult = "";
-            }
+            PinInfo pin = model.Pkcs15Pins[model.SelectedPinIndex];
+            CardResponse r = Card.PinCommand(0x20, 0x00, pin.PinID, Bytes(popupResponse.InputValue));
+            model.PinVerifyResult = r.Success ? "OK" : "";
+            if (r.Success) _global.LoggedInPinID = pin.PinID;
             UpdatePin();
+            ShowCardError(r, model.SelectedPinDescription + " " + LanguageResource.PinHandlingPage_PinEnter_Title);
         }
     }
 
-    private void ButtonPinChange_Clicked(object sender, EventArgs e)
+    private async void ButtonPinChange_Clicked(object sender, EventArgs e)
     {
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
+        if (Card == null || model.SelectedPinIndex < 0) return;
+        model.ChangePin();
         if (CardReaderPool.AssumedPinPad)
         {
-            GenerateSecureEntryRequest request = CardInterface.PinPad_PIN_Replace(model.SelectedPinDescription);
-            Action<byte[]> resultAction = delegate (byte[] response)
-            {
-                PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-                if (CardInterface.CurrentCardType == CardType.PKCS15)
-                {
-                    // On the PIN pad path the new PIN comes from the pad, so only the reference
-                    // data is passed, once for the old PIN and once for the new one.
-                    model.PinChangeResult = (CardInterface.ChangePin(PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]), PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex])) == 0) ? "OK" : "";
-                }
-                else
-                {
-                    model.PinChangeResult = (CardInterface.ChangePin(CardInterface.SelectedPinNumber) == 0) ? "OK" : "";
-                }
-                UpdatePin();
-            };
-            Action errorAction = delegate ()
-            {
-                UpdatePin();
-            };
-            CardInterface.GetCardResponse(Channel.PinPad, request, resultAction, errorAction);
+            // The old PIN is verified on the pad, then the new one is set on it (CHANGE REFERENCE DATA, new PIN only).
+            if (await this.ShowPopupAsync(new ChangePinPinPadPopup(model)) is not true) return;
+            PinInfo pin = model.Pkcs15Pins[model.SelectedPinIndex];
+            CardResponse r = await OnPinPad(new LoginPinPadPopup(model), () => Card.PinPadCommand(0x20, 0x00, pin.PinID, pin.MinLength, pin.StoredLength) is { Success: false } v ? v
+                : Card.PinPadCommand(0x24, 0x01, pin.PinID, pin.MinLength, pin.StoredLength));
+            model.PinChangeResult = r.Success ? "OK" : "";
+            UpdatePin();
+            ShowCardError(r, model.SelectedPinDescription + " " + LanguageResource.PinHandlingPage_PinChange_Title);
         }
         else
         {
-            // Builds a comma-separated list of hex values around byte 3 of the selected PIN
-            // number, from minus to plus StoredLength, capped at 0x9F and floored at 0. For
-            // example, byte 0x10 with length 1 gives "10,10,11,0F".
-            string NotAllowedPinPattern = "";
-            for (int radius = 0; radius <= model.Pkcs15Pins[model.SelectedPinIndex].StoredLength; radius++)
-            {
-                if (CardInterface.SelectedPinNumber[3] + radius <= 0x9F)
-                {
-                    NotAllowedPinPattern += (((int)(CardInterface.SelectedPinNumber[3] + radius)).ToString("X2") + ",");
-                }
-                if (CardInterface.SelectedPinNumber[3] >= radius)
-                {
-                    NotAllowedPinPattern += (((int)(CardInterface.SelectedPinNumber[3] - radius)).ToString("X2") + ",");
-                }
-            }
-            // Removes the trailing comma; the loop always adds at least one entry because radius 0
-            // runs at least once.
-            NotAllowedPinPattern = NotAllowedPinPattern[..^1];
-            PopupHandling.ShowInput(new()
-            {
-                IsCancelable = true,
-                Title = model.SelectedPinDescription + " " + LanguageResource.PinHandlingPage_PinChange_Title,
-                Label = LanguageResource.General_New + " " + model.SelectedPinDescription,
-                MaxLength = model.Pkcs15Pins[model.SelectedPinIndex].MinLength,
-                NotAllowedPattern = (CardInterface.CurrentCardType == CardType.PKCS15) ? NotAllowedPinPattern : "",
-                OtherAllowedText = (CardInterface.CurrentCardType == CardType.PKCS15) ? "0123456789" : "",
-                Placeholder = (CardInterface.CurrentCardType == CardType.PKCS15) ? string.Format(LanguageResource.PinHandlingPage_PinEnter_Information, model.Pkcs15Pins[model.SelectedPinIndex].MinLength) : "",
-                RequestedLength = model.Pkcs15Pins[model.SelectedPinIndex].MinLength,
-                SpecificLength = true,
-            }, CheckPinChangeResponse);
+            CheckPinChangeResponse(await ShowPinPopup(new ChangePinPopup(model), r => new string(((PinDataPair)r).NewPin)), null);
         }
     }
 
     /// <summary>
-    /// Only reached from the keyboard branch, yet it checks AssumedPinPad again because the setting
-    /// may have been changed while the popup was open.
+    /// CHANGE REFERENCE DATA with the old PIN and the new one; a new PIN out of the PIN's length range, or not
+    /// typed the same twice, is refused before the card sees it.
     /// </summary>
     private void CheckPinChangeResponse(PinPopupReturn popupResponse, EventArgs e)
     {
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
         if (popupResponse.Result == PopupResult.Ok)
         {
-            if (!CardReaderPool.AssumedPinPad)
+            PinInfo pin = model.Pkcs15Pins[model.SelectedPinIndex];
+            string newPin = popupResponse.InputValue;
+            if (newPin.Length < pin.MinLength || newPin.Length > pin.StoredLength || newPin != model.NewPin2)
             {
-                if (CardInterface.CurrentCardType == CardType.PKCS15)
-                {
-                    model.PinChangeResult = (CardInterface.ChangePin(PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]), popupResponse.InputValue) == 0) ? "OK" : "";
-                }
-                else
-                {
-                    model.PinChangeResult = (CardInterface.ChangePin(popupResponse.InputValue) == 0) ? "OK" : "";
-                }
-                UpdatePin();
+                model.PinChangeResult = "";
+                _ = this.ShowPopupAsync(new TextPopup(model.SelectedPinDescription + " " + LanguageResource.PinHandlingPage_PinChange_Title,
+                    string.Format(LanguageResource.PinHandlingPage_PinEnter_Information, pin.MinLength, pin.StoredLength)));
+                return;
             }
-            else
-            {
-                GenerateSecureEntryRequest request = CardInterface.PinPad_PIN_Replace(model.SelectedPinDescription, PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]));
-                Action<byte[]> resultAction = delegate (byte[] response)
-                {
-                    PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-                    if (CardInterface.CurrentCardType == CardType.PKCS15)
-                    {
-                        model.PinChangeResult = (CardInterface.ChangePin(PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]), PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex])) == 0) ? "OK" : "";
-                    }
-                    else
-                    {
-                        model.PinChangeResult = (CardInterface.ChangePin(CardInterface.SelectedPinNumber) == 0) ? "OK" : "";
-                    }
-                    UpdatePin();
-                };
-                Action errorAction = delegate ()
-                {
-                    UpdatePin();
-                };
-                CardInterface.GetCardResponse(Channel.PinPad, request, resultAction, errorAction);
-            }
+            CardResponse r = Card.PinCommand(0x24, 0x00, pin.PinID, Bytes(model.Pin + newPin));
+            model.PinChangeResult = r.Success ? "OK" : "";
+            UpdatePin();
+            ShowCardError(r, model.SelectedPinDescription + " " + LanguageResource.PinHandlingPage_PinChange_Title);
         }
     }
 
-    private void ButtonResetCount_Clicked(object sender, EventArgs e)
+    /// <summary>
+    /// Unlocks the selected PIN by what the card names as its unblocking object: a challenge-response key
+    /// (authenticated, then a new PIN), the PUK typed on the reader's pad (the retry counter is reset) or the PUK and
+    /// a new PIN typed in the app.
+    /// </summary>
+    private async void ButtonResetCount_Clicked(object sender, EventArgs e)
     {
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-        byte[] secondPin = null;
-        // secondPin is set for every known card type, not only PKCS15; a "CR" entry resets through
-        // the challenge-response authentication PIN.
-        if (CardInterface.CurrentCardType != null)
+        if (Card == null) return;
+        byte resetBy = model.SelectedPin?.ResetByID ?? model.SelectedCrKey?.ResetByID ?? 0;
+        CRKeyInfo crKey = model.PinAndCrKeyInfos.OfType<CRKeyInfo>().FirstOrDefault(k => k.CrKeyID == resetBy);
+        PinInfo puk = model.SelectedResetByPin;
+        if (model.SelectedPin == null) return;
+        if (crKey != null)
         {
-            secondPin = PKCS15.GetRefData(model.SelectedPinDescription.StartsWith ("CR") ? CardInterface.CrAuthenticationPin : CardInterface.SelectedPinReferenceData);
+            PinPopupReturn key = await ShowPinPopup(new AuthenticateCRPopup(model, true), r => (string)r);
+            if (key.Result != PopupResult.Ok) return;
+            CardResponse a = Card.AuthenticateCrKey(crKey.CrKeyID, libPCSC.HelperClass.HexStringToByte(key.InputValue) ?? new byte[16]);
+            if (!a.Success) { model.PinResetCountResult = ""; ShowCardError(a, crKey.Label); UpdatePin(); return; }
+            CheckPinResetResponse(await ShowPinPopup(new ResetPinCRPopup(model), _ => model.NewPin), null);
         }
-        PopupHandling.ShowGeneratePin(new()
+        else if (puk != null && CardReaderPool.AssumedPinPad)
         {
-            IsCancelable = true,
-            Title = model.SelectedPinDescription + " " + LanguageResource.General_Unlock,
-            Label = model.SelectedPinDescription,
-            MaxLength = 8,
-            AllowedCharacters = "\ud800",   // 0x0D800 or 0x10000 means: Only digits, as many as given by MinLength
-            Placeholder = LanguageResource.PinHandlingPage_ResetCount_Information,
-            RequestedLength = 8,
-            SpecificLength = false,
-            WithConfirm = false,
-        }, CheckResetCountResponse, secondPin);
+            CardResponse r = await OnPinPad(new ResetPinPinPadPopup(model), () => Card.PinPadCommand(0x2C, 0x01, model.SelectedPin.PinID, puk.MinLength, puk.StoredLength));
+            model.PinResetCountResult = r.Success ? "OK" : "";
+            UpdatePin();
+            ShowCardError(r, model.SelectedPinDescription + " " + LanguageResource.General_Unlock);
+        }
+        else if (puk != null)
+        {
+            CheckResetCountResponse(await ShowPinPopup(new ResetPinPopup(model, puk.MinLength, puk.StoredLength), _ => model.ResetPin + model.NewPin), null);
+        }
     }
 
+    /// <summary>RESET RETRY COUNTER with the PUK followed by the new PIN.</summary>
     private void CheckResetCountResponse(PinPopupReturn popupResponse, EventArgs e)
     {
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
         if (popupResponse.Result == PopupResult.Ok)
         {
-            if (CardReaderPool.AssumedPinPad)
-            {
-                // PKCS15 cards pass no extra reference byte; other card types pass byte 3 of the
-                // selected PIN number.
-                GenerateSecureEntryRequest request = CardInterface.PinPad_PIN_UnblockWithOldPin(PKCS15.GetRefData(model.SelectedPinDescription.StartsWith ("CR") ? CardInterface.CrAuthenticationPin : CardInterface.SelectedPinReferenceData), (CardInterface.CurrentCardType == CardType.PKCS15) ? null : new byte[] { CardInterface.SelectedPinNumber[3] });
-                Action<byte[]> resultAction = delegate (byte[] response)
-                {
-                    PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-                    if (CardInterface.CurrentCardType == CardType.PKCS15)
-                    {
-                        CardInterface.ResetPinRetryCount(PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]), out var success);
-                        model.PinResetCountResult = success ? "OK" : "";
-                    }
-                    else
-                    {
-                        CardInterface.ResetPinRetryCount(out var success);
-                        model.PinResetCountResult = success ? "OK" : "";
-                    }
-                    UpdatePin();
-                };
-                Action errorAction = delegate ()
-                {
-                    UpdatePin();
-                };
-                CardInterface.GetCardResponse(Channel.PinPad, request, resultAction, errorAction);
-            }
-            else
-            {
-                if (CardInterface.CurrentCardType == CardType.PKCS15)
-                {
-                    CardInterface.ResetPinRetryCount(PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]), popupResponse.InputValue, out var success);
-                    model.PinResetCountResult = success ? "OK" : "";
-                }
-                else
-                {
-                    // On cards other than PKCS15 the entered value is not sent; only the PIN
-                    // number is passed.
-                    CardInterface.ResetPinRetryCount(CardInterface.SelectedPinNumber, out var success);
-                    model.PinResetCountResult = success ? "OK" : "";
-                }
-                UpdatePin();
-            }
-        }
-        else if (popupResponse.Result == PopupResult.Help)
-        {
-            PopupHandling.ShowMessage(new()
-            {
-                IsCancelable = true,
-                Title = LanguageResource.PinHandlingPage_Help_Title,
-                Label = string.Format(LanguageResource.PinHandlingPage_ResetCount_Help, model.SelectedPinDescription),
-            });
+            CardResponse r = Card.PinCommand(0x2C, 0x00, model.SelectedPin.PinID, Bytes(popupResponse.InputValue));
+            model.PinResetCountResult = r.Success ? "OK" : "";
+            UpdatePin();
+            ShowCardError(r, model.SelectedPinDescription + " " + LanguageResource.General_Unlock);
         }
     }
 
-    private void ButtonPinInit_Clicked(object sender, EventArgs e)
+    private async void ButtonPinInit_Clicked(object sender, EventArgs e)
     {
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-        PopupHandling.ShowGeneratePin(new()
+        if (Card == null || model.SelectedPinIndex < 0) return;
+        if (CardReaderPool.AssumedPinPad)
         {
-            IsCancelable = true,
-            Title = LanguageResource.PinHandlingPage_PinInit_Title,
-            Label = model.SelectedPinDescription,
-            MaxLength = 8,
-            AllowedCharacters = "\ud800",   // 0x0D800 or 0x10000 means: Only digits, as many as given by MinLength
-            Placeholder = LanguageResource.PinHandlingPage_PinInit_Information,
-            RequestedLength = 8,
-            SpecificLength = false,
-            WithConfirm = false,
-        }, CheckPinInitResponse);
+            if (await this.ShowPopupAsync(new InitPinPinPadPopup(model)) is not true) return;
+            PinInfo pin = model.Pkcs15Pins[model.SelectedPinIndex];
+            CardResponse r = await OnPinPad(new LoginPinPadPopup(model), () => Card.PinPadCommand(0x24, 0x01, pin.PinID, pin.MinLength, pin.StoredLength));
+            // Initialization reports through PinResetCountResult, the same field as
+            // unblocking, so both show in one result slot.
+            model.PinResetCountResult = r.Success ? "OK" : "";
+            UpdatePin();
+            ShowCardError(r, LanguageResource.PinHandlingPage_PinInit_Title);
+        }
+        else
+        {
+            CheckPinInitResponse(await ShowPinPopup(new InitPinPopup(model), _ => model.NewPin), null);
+        }
     }
 
+    /// <summary>Sets the first PIN of a PIN in its transport state: CHANGE REFERENCE DATA, P1 01, the new PIN only.</summary>
     private void CheckPinInitResponse(PinPopupReturn popupResponse, EventArgs e)
     {
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
         if (popupResponse.Result == PopupResult.Ok)
         {
-            if (CardReaderPool.AssumedPinPad)
-            {
-                GenerateSecureEntryRequest request = CardInterface.PinPad_PIN_InitWithNewPin(PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]), popupResponse.InputValue);
-                Action<byte[]> resultAction = delegate (byte[] response)
-                {
-                    PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-                    if (CardInterface.CurrentCardType == CardType.PKCS15)
-                    {
-                        CardInterface.InitializePin(PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]), PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]), null, out var success);
-                        // Initialization reports through PinResetCountResult, the same field as
-                        // unblocking, so both show in one result slot.
-                        model.PinResetCountResult = success ? "OK" : "";
-                    }
-                    else
-                    {
-                        CardInterface.InitializePin(CardInterface.SelectedPinNumber, null, out var success);
-                        model.PinResetCountResult = success ? "OK" : "";
-                    }
-                    UpdatePin();
-                };
-                Action errorAction = delegate ()
-                {
-                    UpdatePin();
-                };
-                CardInterface.GetCardResponse(Channel.PinPad, request, resultAction, errorAction);
-            }
-            else
-            {
-                if (CardInterface.CurrentCardType == CardType.PKCS15)
-                {
-                    CardInterface.InitializePin(PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]), popupResponse.InputValue, PKCS15.GetRefData(model.Pkcs15Pins[model.SelectedPinIndex]), out var success);
-                    model.PinResetCountResult = success ? "OK" : "";
-                }
-                else if (CardInterface.CurrentCardType == CardType.eHBA)
-                {
-                    // On eHBA cards the stored PUK acts as the authorization for the
-                    // initialization.
-                    CardInterface.InitializePin(CardInterface.SelectedPinNumber, CardInterface.CardInfo.HBA.PUK, popupResponse.InputValue, out var success);
-                    if (success)
-                    {
-                        model.PinResetCountResult = "OK";
-                    }
-                    else if (CardInterface.LastCommandStatus.SW % 0x10 is < 1 or > 2)
-                    {
-                        CardInterface.CardInfo.HBA.PUK = null;
-                        model.PinResetCountResult = "";
-                    }
-                    else
-                    {
-                        model.PinResetCountResult = "";
-                    }
-                }
-                else
-                {
-                    CardInterface.InitializePin(CardInterface.SelectedPinNumber, popupResponse.InputValue, out var success);
-                    model.PinResetCountResult = success ? "OK" : "";
-                }
-                UpdatePin();
-            }
-        }
-        else if (popupResponse.Result == PopupResult.Help)
-        {
-            PopupHandling.ShowMessage(new()
-            {
-                IsCancelable = true,
-                Title = LanguageResource.PinHandlingPage_Help_Title,
-                Label = string.Format(LanguageResource.PinHandlingPage_PinInit_Help, model.SelectedPinDescription),
-            });
+            CardResponse r = Card.PinCommand(0x24, 0x01, model.Pkcs15Pins[model.SelectedPinIndex].PinID, Bytes(popupResponse.InputValue));
+            model.PinResetCountResult = r.Success ? "OK" : "";
+            UpdatePin();
+            ShowCardError(r, LanguageResource.PinHandlingPage_PinInit_Title);
         }
     }
 
     private void PickerPinUnlock_Changed(object sender, EventArgs e)
     {
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-        // The unlock button follows the chosen unlock method: challenge-response verification
-        // needs CanVerifyCr, every other method needs CanUnblockSelectedPin.
-        model.ButtonPinUnblockUnlockEnabled = (CardInterface.SelectedPinUnlockMethod == UnlockMethod.VerifyCr) ? CardInterface.CanVerifyCr : CardInterface.CanUnblockSelectedPin;
+        // The unlock button follows the chosen unlock method: there must be one, and the card must know the PIN.
+        model.ButtonPinUnblockUnlockEnabled = model.IsEnabledResetCount;
     }
 
+    /// <summary>After the challenge-response key was authenticated: RESET RETRY COUNTER, P1 02, with the new PIN.</summary>
     private void CheckPinResetResponse(PinPopupReturn popupResponse, EventArgs e)
     {
-        if (popupResponse.Result == PopupResult.Help)
+        PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
+        if (popupResponse.Result == PopupResult.Ok)
         {
-            PopupHandling.ShowMessage(new()
-            {
-                IsCancelable = true,
-                Title = LanguageResource.PinHandlingPage_Help_Title,
-                Label = popupResponse.Result.ToString(),
-            });
+            CardResponse r = Card.PinCommand(0x2C, 0x02, model.SelectedPin.PinID, Bytes(popupResponse.InputValue));
+            model.PinResetCountResult = r.Success ? "OK" : "";
+            UpdatePin();
+            ShowCardError(r, model.SelectedPinDescription + " " + LanguageResource.General_Unlock);
         }
     }
 
-    private void ButtonCrKeyEnter_Clicked(object sender, EventArgs e)
+    private async void ButtonCrKeyEnter_Clicked(object sender, EventArgs e)
     {
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-        GenerateSecureEntryRequest request = CardInterface.PinPad_CR_Enter(model.SelectedCrKey);
-        Action<byte[]> resultAction = delegate (byte[] response)
-        {
-            // As in the challenge-response verify path, the two trailing status bytes are dropped
-            // and the hex string is wrapped every 32 characters.
-            byte[] respOnly = new byte[response.Length - 2];
-            Array.Copy(response, 0, respOnly, 0, respOnly.Length);
-            CardInterface.CardInfo.LastCrKeyChallenge = respOnly;
-
-            string cv = Utilities.ToHexString(respOnly);
-            int pos = 0;
-            while (pos < cv.Length)
-            {
-                if (pos + 32 < cv.Length)
-                {
-                    cv = cv[..(pos + 32)] + "\n" + cv[(pos + 32)..];
-                    pos += 33;
-                }
-                else
-                {
-                    pos = cv.Length;
-                }
-            }
-
-            PopupHandling.ShowMessage(new()
-            {
-                Title = LanguageResource.PinHandlingPage_CrKeyResult_Title,
-                Label = cv,
-            });
-        };
-        Action errorAction = delegate ()
-        {
-        };
-        CardInterface.GetCardResponse(Channel.PinPad, request, resultAction, errorAction);
+        if (Card == null || model.SelectedCrKey == null) return;
+        CheckCrKeyEnterResponse(await ShowPinPopup(new AuthenticateCRPopup(model), r => (string)r), null);
     }
 
+    /// <summary>GET CHALLENGE and EXTERNAL AUTHENTICATE with the key the popup took (32 hex digits).</summary>
     private void CheckCrKeyEnterResponse(PinPopupReturn popupResponse, EventArgs e)
     {
+        PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
+        if (popupResponse.Result == PopupResult.Ok)
+        {
+            CardResponse r = Card.AuthenticateCrKey(model.SelectedCrKey.CrKeyID, libPCSC.HelperClass.HexStringToByte(popupResponse.InputValue) ?? new byte[16]);
+            model.PinVerifyResult = r.Success ? "OK" : "";
+            UpdatePin();
+            ShowCardError(r, LanguageResource.PinHandlingPage_CrKeyResult_Title);
+        }
     }
 
-    private void ButtonCrKeyChange_Clicked(object sender, EventArgs e)
+    private async void ButtonCrKeyChange_Clicked(object sender, EventArgs e)
     {
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-        GenerateSecureEntryRequest request = CardInterface.PinPad_CR_Replace(model.SelectedCrKey);
-        Action<byte[]> resultAction = delegate (byte[] response)
-        {
-            PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-            // The new key is entered on the PIN pad, so only the key reference is sent here.
-            CardInterface.ChangeCrKey(model.SelectedCrKey, out var success);
-            model.CrKeyChangeResult = success ? "OK" : "";
-        };
-        Action errorAction = delegate ()
-        {
-            PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
-            model.CrKeyChangeResult = "";
-        };
-        CardInterface.GetCardResponse(Channel.PinPad, request, resultAction, errorAction);
+        if (Card == null || model.SelectedCrKey == null) return;
+        model.ChangeCrKey();
+        CheckCrKeyChangeResponse(await ShowPinPopup(new ChangeCrKeyPopup(model), r => (string)r), null);
     }
 
-    private void CheckCrKeyChangeResponse(bool popupResponse, EventArgs e)
+    /// <summary>CHANGE REFERENCE DATA of the key (SecureMessaging.Parameter06) with the new key, once it is authenticated.</summary>
+    private void CheckCrKeyChangeResponse(PinPopupReturn popupResponse, EventArgs e)
     {
+        PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
+        if (popupResponse.Result == PopupResult.Ok)
+        {
+            byte[] key = libPCSC.HelperClass.HexStringToByte(popupResponse.InputValue);
+            CardResponse r = key?.Length == 16 ? Card.ChangeCrKey(key) : new CardResponse(0x6A, 0x80, null, "6A80", "ChangeCrKey");
+            model.CrKeyChangeResult = r.Success ? "OK" : "";
+            UpdatePin();
+            ShowCardError(r, LanguageResource.PinHandlingPage_CrKeyResult_Title);
+        }
     }
 
     protected override void OnAppearing()
     {
+        base.OnAppearing();
         // Queued on the main thread because the icon handler changes controls.
         MainThread.BeginInvokeOnMainThread(delegate {
             UpdatePinIcon();
@@ -612,7 +373,7 @@ public partial class PinHandling : BasePage
 
     protected override void OnDisappearing()
     {
-        // Do nothing
+        base.OnDisappearing();
     }
 
     /// <summary>
@@ -634,10 +395,25 @@ public partial class PinHandling : BasePage
         }
     }
 
+    /// <summary>A result string as a colour: "OK" green, "" (failed) red, null (nothing ran) transparent.</summary>
     public partial class IconColorConverter : IValueConverter
     {
         public IconColorConverter() : base()
         {
         }
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
+            value is not string s ? Colors.Transparent : s == "OK" ? Colors.Green : Colors.Red;
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+
+    /// <summary>The page's texts (English; there are no resource files).</summary>
+    private static class LanguageResource
+    {
+        public const string PinHandlingPage_Title = "PIN handling", General_Unlock = "Unlock", SecureElementMenu_PUKBlocked = "(PUK blocked)",
+            SecureElementMenu_PINBlocked = "(PIN blocked)", PinHandlingPage_CrKeyResult_Title = "Challenge-response key",
+            PinHandlingPage_PinEnter_Title = "verify", PinHandlingPage_PinEnter_Information = "The new PIN needs {0} to {1} characters, typed the same twice.",
+            PinHandlingPage_PinChange_Title = "change", PinHandlingPage_PinInit_Title = "Initialise PIN";
     }
 }

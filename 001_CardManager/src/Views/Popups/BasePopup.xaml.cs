@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace CardManager.Views.Popups;
@@ -8,6 +9,17 @@ namespace CardManager.Views.Popups;
 /// </summary>
 public class BasePopup : CommunityToolkit.Maui.Views.Popup
 {
+    /// <summary>The popup opened last.</summary>
+    public static BasePopup Instance { get; set; }
+    /// <summary>The popup shown modally (an inline host's reference).</summary>
+    public BasePopup ModalPinPopup { get; set; }
+    /// <summary>Released when the popup is done, for a caller that waits on it.</summary>
+    public AutoResetEvent AutoResetEvent { get; } = new(false);
+    /// <summary>Set by the popup's entries when OK is pressed (PopupEntry.Entry).</summary>
+    public Results DialogResult { get; set; }
+
+    public void Dismiss(object result = null) => Close(result);
+
     public BasePopup()
     {
         Closed += async (b, __) =>
@@ -23,3 +35,6 @@ public class BasePopup : CommunityToolkit.Maui.Views.Popup
         };
     }
 }
+
+/// <summary>What a popup's entries hold when OK is pressed: Ok when filled, Cancel when empty.</summary>
+public enum Results { None, Ok, Cancel }

@@ -1,6 +1,5 @@
 using CardManager.ViewModels;
 using System.Linq;
-using static libSmartCard.Constants.CardTypeDescriptors;
 
 namespace CardManager.Views.Popups;
 

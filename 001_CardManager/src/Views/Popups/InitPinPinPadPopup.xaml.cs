@@ -1,18 +1,4 @@
 using CardManager.ViewModels;
-using libASN1;
-using libASN1AlgorithmIdentifier;
-using libSmartCard;
-using libSmartCard.PKCS11;
-using libSmartCard.Utility;
-#if ANDROID
-using Java.Lang;
-#endif
-using Microsoft.Maui.Controls;
-using CardManager.Classes;
-using System.Security.Cryptography;
-using CommunityToolkit.Maui.Views;
-using CardManager.Views.Popups;
-using System.Runtime.InteropServices.ObjectiveC;
 
 
 namespace CardManager.Views.Popups

@@ -46,8 +46,8 @@ namespace CardManager.Views.Popups
 
             // Limits are read at click time, so a preference change applies to the next attempt
             // without reopening the popup.
-            int nMin = UserPreferences.Instance.ReadPreferences().PinLenMin;
-            int nMax = UserPreferences.Instance.ReadPreferences().PinLenMax;
+            int nMin = pinHandlingViewModel.PinLenMin;
+            int nMax = pinHandlingViewModel.PinLenMax;
 
             // Clear earlier error marks first so that only the field failing this attempt stays
             // highlighted.

@@ -1,11 +1,4 @@
 using CardManager.ViewModels;
-using CardManager.Views.Popups;
-using libASN1;
-using libASN1AlgorithmIdentifier;
-using libSmartCard;
-using libSmartCard.PKCS11;
-using libSmartCard.Utility;
-using Microsoft.Maui.Controls;
 
 namespace CardManager.Views.Popups
 {

@@ -1,5 +1,4 @@
 using System;
-using AppCultureLanguage;
 using CardManager.ViewModels;
 using Microsoft.Maui.Controls;
 using CardManager.Classes;
@@ -33,18 +32,15 @@ namespace CardManager.Views.Popups
             this.ModalPinPopup = this;
 
             Model = m;
-
-            // The handler is never removed, so the culture event keeps this popup alive.
-            CultureItem.ActualCultureChanged += CultureLanguageChanged;
         }
         private void ButtonOk_Clicked(object sender, EventArgs e)
         {
             PinEntryError.IsVisible = false;
             PinEntryBorder.Stroke = Colors.Gray;
 
-            // Bounds come from user preferences and are read again on each click.
-            int nMin = UserPreferences.Instance.ReadPreferences().PinLenMin;
-            int nMax = UserPreferences.Instance.ReadPreferences().PinLenMax;
+            // Bounds are the selected PIN's lengths from the card, read again on each click.
+            int nMin = pinHandlingViewModel.PinLenMin;
+            int nMax = pinHandlingViewModel.PinLenMax;
 
             // The PIN is only checked against the length range here; whether it is correct is
             // decided by the card after dismissal.

@@ -1,5 +1,4 @@
 using System;
-using AppCultureLanguage;
 using CardManager.ViewModels;
 using Microsoft.Maui.Controls;
 using CardManager.Classes;
@@ -33,14 +32,12 @@ namespace CardManager.Views.Popups
             this.ModalPinPopup = this;
 
             Model = m;
-
-            CultureItem.ActualCultureChanged += CultureLanguageChanged;
         }
         private void ButtonOk_Clicked(object sender, EventArgs e)
         {
             // Limits are read from preferences on every click.
-            int nMin = UserPreferences.Instance.ReadPreferences().PinLenMin;
-            int nMax = UserPreferences.Instance.ReadPreferences().PinLenMax;
+            int nMin = pinHandlingViewModel.PinLenMin;
+            int nMax = pinHandlingViewModel.PinLenMax;
 
             NewPinEntryError.IsVisible = false;
             NewPin2EntryError.IsVisible = false;

@@ -62,8 +62,8 @@ namespace CardManager.Views.Popups
         /// </summary>
         private void ButtonOk_Clicked(object sender, EventArgs e)
         {
-            int nMin = UserPreferences.Instance.ReadPreferences().PinLenMin;
-            int nMax = UserPreferences.Instance.ReadPreferences().PinLenMax;
+            int nMin = pinHandlingViewModel.PinLenMin;
+            int nMax = pinHandlingViewModel.PinLenMax;
 
             ResetPinEntryError.IsVisible = false;
             NewPinEntryError.IsVisible = false;
@@ -73,11 +73,11 @@ namespace CardManager.Views.Popups
             NewPin2EntryBorder.Stroke = Colors.Gray;
 
 
-            // The reset PIN uses the same preference range as the new PIN.
-            if (pinHandlingViewModel.ResetPin.Length < nMin)
+            // The reset PIN (PUK) has its own range, given by the opener.
+            if (pinHandlingViewModel.ResetPin.Length < resetPinMin)
             {
                 ResetPinEntryError.IsVisible = true;
-                ResetPinEntryError.Text = "please enter at least " + nMin.ToString() + " characters";
+                ResetPinEntryError.Text = "please enter at least " + resetPinMin.ToString() + " characters";
                 NewPinEntryError.Text = "";
                 NewPin2EntryError.Text = "";
                 ResetPinEntryBorder.Stroke = Colors.Red;
@@ -86,10 +86,10 @@ namespace CardManager.Views.Popups
                 ResetPinEntry.Focus();
                 return;
             }
-            else if (pinHandlingViewModel.ResetPin.Length > nMax)
+            else if (pinHandlingViewModel.ResetPin.Length > resetPinMax)
             {
                 ResetPinEntryError.IsVisible = true;
-                ResetPinEntryError.Text = "maximum length " + nMax.ToString();
+                ResetPinEntryError.Text = "maximum length " + resetPinMax.ToString();
                 NewPinEntryError.Text = "";
                 NewPin2EntryError.Text = "";
                 ResetPinEntryBorder.Stroke = Colors.Red;
