@@ -35,6 +35,8 @@ public class PinHandlingViewModel : INotifyPropertyChanged
         get => selectedPinOrCrKey;
         set
         {
+            // A picker that loses its items for a moment (its page moves under a popup) sets null: the selection stays.
+            if (value == null && pinAndCrKeyInfos?.Count > 0) return;
             selectedPinOrCrKey = value;
             OnPropertyChanged();
             SelectedPin = value as PinInfo;

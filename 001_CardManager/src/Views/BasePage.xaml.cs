@@ -57,15 +57,22 @@ public partial class BasePage : ContentPage
     /// <summary>Header title of the page.</summary>
     public string DetailTitle { set => Title = value; }
 
-    /// <summary>Binds the Text of each Label and Button whose StyleId names a resource key to that resource.</summary>
+    /// <summary>Binds the Text of each Label and Button whose StyleId names a resource key to that resource
+    /// (x:Name sets StyleId too: names that are no key are skipped).</summary>
     protected void BindText()
     {
-        foreach (var element in this.GetVisualTreeDescendants().OfType<View>().Where(v => !string.IsNullOrEmpty(v.StyleId)))
+        foreach (var element in this.GetVisualTreeDescendants().OfType<View>().Where(v => !string.IsNullOrEmpty(v.StyleId) && HasText(v.StyleId)))
         {
             var binding = new Binding($"[{element.StyleId}]", source: LocalizationResourceManager.Instance);
             if (element is Label) element.SetBinding(Label.TextProperty, binding);
             else if (element is Button) element.SetBinding(Button.TextProperty, binding);
         }
+    }
+
+    private static bool HasText(string key)
+    {
+        try { return LocalizationResourceManager.Instance[key] != null; }
+        catch (System.Resources.MissingManifestResourceException) { return false; }
     }
 
     #region Layout values (design size 1280 x 800, see Scaled)

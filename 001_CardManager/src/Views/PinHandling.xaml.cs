@@ -365,10 +365,8 @@ public partial class PinHandling : BasePage
     protected override void OnAppearing()
     {
         base.OnAppearing();
-        // Queued on the main thread because the icon handler changes controls.
-        MainThread.BeginInvokeOnMainThread(delegate {
-            UpdatePinIcon();
-        });
+        // Queued on the page's dispatcher because the icon handler changes controls.
+        Dispatcher.Dispatch(UpdatePinIcon);
     }
 
     protected override void OnDisappearing()
