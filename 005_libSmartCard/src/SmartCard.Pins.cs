@@ -75,12 +75,6 @@ namespace libSmartCard
             return Send(0x00, 0x24, 0x01, SecureMessaging.Parameter06, newKey);
         }
 
-        /// <summary>The reader offers PIN verification on its own pad (FEATURE_VERIFY_PIN_DIRECT).</summary>
-        public bool HasPinPad
-        {
-            get { return pcsc.getTerminalFeatures(hCard).pVerifyPinDirect != UIntPtr.Zero; }
-        }
-
         /// <summary>
         /// A PIN command (see PinCommand: VERIFY 20 00, CHANGE REFERENCE DATA 24 01, RESET RETRY COUNTER 2C 01) whose one
         /// PIN is typed on the reader's pad: a PC/SC part 10 PIN_VERIFY_STRUCTURE (ASCII PIN of minLen..maxLen digits,

@@ -44,8 +44,7 @@ namespace CardManager.Views.Popups
                 NewPinEntry!.Entry();
             NewPin2Entry!.Entry();
 
-            // Limits are read at click time, so a preference change applies to the next attempt
-            // without reopening the popup.
+            // Limits are the selected PIN's lengths from the card, read at click time.
             int nMin = pinHandlingViewModel.PinLenMin;
             int nMax = pinHandlingViewModel.PinLenMax;
 

@@ -35,7 +35,7 @@ namespace CardManager.Views.Popups
         }
         private void ButtonOk_Clicked(object sender, EventArgs e)
         {
-            // Limits are read from preferences on every click.
+            // Limits are the selected PIN's lengths from the card, read on every click.
             int nMin = pinHandlingViewModel.PinLenMin;
             int nMax = pinHandlingViewModel.PinLenMax;
 

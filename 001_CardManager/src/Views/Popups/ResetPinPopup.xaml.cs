@@ -42,8 +42,8 @@ namespace CardManager.Views.Popups
             }
         }
         /// <summary>
-        /// iMin and iMax bound the reset PIN, but ButtonOk_Clicked checks lengths against the
-        /// preference range.
+        /// iMin and iMax bound the reset PIN; the new PIN is checked against the selected PIN's
+        /// lengths from the card.
         /// </summary>
         public ResetPinPopup(PinHandlingViewModel m, int iMin, int iMax)
         {
