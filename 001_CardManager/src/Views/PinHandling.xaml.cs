@@ -139,7 +139,7 @@ public partial class PinHandling : BasePage
         {
             ButtonCrKeyEnter_Clicked(sender, e);
         }
-        else if (CardReaderPool.AssumedPinPad)
+        else if (Global.AppGlobalSettings.UsePinPad)
         {
             PinInfo pin = model.Pkcs15Pins[model.SelectedPinIndex];
             CardResponse r = await OnPinPad(new LoginPinPadPopup(model), () => Card.PinPadCommand(0x20, 0x00, pin.PinID, pin.MinLength, pin.StoredLength));
@@ -177,7 +177,7 @@ public partial class PinHandling : BasePage
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
         if (Card == null || model.SelectedPinIndex < 0) return;
         model.ChangePin();
-        if (CardReaderPool.AssumedPinPad)
+        if (Global.AppGlobalSettings.UsePinPad)
         {
             // The old PIN is verified on the pad, then the new one is set on it (CHANGE REFERENCE DATA, new PIN only).
             if (await this.ShowPopupAsync(new ChangePinPinPadPopup(model)) is not true) return;
@@ -240,7 +240,7 @@ public partial class PinHandling : BasePage
             if (!a.Success) { model.PinResetCountResult = ""; ShowCardError(a, crKey.Label); UpdatePin(); return; }
             CheckPinResetResponse(await ShowPinPopup(new ResetPinCRPopup(model), _ => model.NewPin), null);
         }
-        else if (puk != null && CardReaderPool.AssumedPinPad)
+        else if (puk != null && Global.AppGlobalSettings.UsePinPad)
         {
             CardResponse r = await OnPinPad(new ResetPinPinPadPopup(model), () => Card.PinPadCommand(0x2C, 0x01, model.SelectedPin.PinID, puk.MinLength, puk.StoredLength));
             model.PinResetCountResult = r.Success ? "OK" : "";
@@ -270,7 +270,7 @@ public partial class PinHandling : BasePage
     {
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
         if (Card == null || model.SelectedPinIndex < 0) return;
-        if (CardReaderPool.AssumedPinPad)
+        if (Global.AppGlobalSettings.UsePinPad)
         {
             if (await this.ShowPopupAsync(new InitPinPinPadPopup(model)) is not true) return;
             PinInfo pin = model.Pkcs15Pins[model.SelectedPinIndex];

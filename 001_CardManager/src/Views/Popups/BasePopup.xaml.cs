@@ -13,11 +13,12 @@ public class BasePopup : CommunityToolkit.Maui.Views.Popup
     public static BasePopup Instance { get; set; }
     /// <summary>The popup shown modally (an inline host's reference).</summary>
     public BasePopup ModalPinPopup { get; set; }
-    /// <summary>Released when the popup is done, for a caller that waits on it.</summary>
-    public AutoResetEvent AutoResetEvent { get; } = new(false);
+    /// <summary>Set when the popup is done, for a caller that waits on it.</summary>
+    protected AutoResetEvent AutoResetEvent { get; } = new(false);
     /// <summary>Set by the popup's entries when OK is pressed (PopupEntry.Entry).</summary>
     public Results DialogResult { get; set; }
 
+    /// <summary>Closes the popup with the result (the toolkit's former name of Close).</summary>
     public void Dismiss(object result = null) => Close(result);
 
     public BasePopup()
