@@ -163,6 +163,29 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void Unlock_APinUnblockedByTheChallengeResponseKey()
+        {
+            Open("Admin PIN"); // 83 = 111111, unblocked by the key 90
+            for (int i = 0; i < 3; i++) Verify("000000");
+            Assert.Equal("blocked", Label("LabelPinProtectionText"));
+
+            Click("ButtonPinBlock");
+            var auth = Popup<AuthenticateCRPopup>();
+            Type(auth, "CREntry", "00112233445566778899AABBCCDDEEFF");
+            Press(auth, "OK");
+            Assert.True(Closed(auth));
+            var reset = Popup<ResetPinCRPopup>();
+            Type(reset, "NewPinEntry", "777888");
+            Type(reset, "NewPin2Entry", "777888");
+            Press(reset, "OK");
+            Assert.True(WaitFor(() => model.PinResetCountResult == "OK"), "unlock failed");
+            Assert.Equal("3 tries left", Label("LabelPinProtectionText"));
+
+            Verify("777888");
+            Assert.Equal("OK", model.PinVerifyResult);
+        }
+
+        [Fact]
         public void Init_TransportPinGetsItsFirstPin()
         {
             Open("Transport PIN");
