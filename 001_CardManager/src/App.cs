@@ -11,7 +11,13 @@ public class App : Application
     private AppShell Shell => Windows.Count > 0 ? Windows[0].Page as AppShell : null;
 
     /// <summary>The settings saved by the Settings page are read back at the start.</summary>
-    public App() => Global.AppGlobalSettings.Load();
+    public App()
+    {
+        Global.AppGlobalSettings.Load();
+        // Colours the PIN popups read from the application's resources (there is no App.xaml).
+        Resources["popup_PrimaryBackground"] = Colors.WhiteSmoke;
+        Resources["popup_PrimarySolidBrush"] = Colors.White;
+    }
 
     protected override Window CreateWindow(IActivationState activationState) => new Window(new AppShell());
 

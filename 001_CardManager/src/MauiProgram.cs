@@ -53,6 +53,7 @@ public static class MauiProgram
 		builder.Services.AddTransient<SmartApdu>();
 		builder.Services.AddTransient<Settings>();
 		builder.Services.AddTransient<FileBrowser>();
+		builder.Services.AddTransient<PinHandling>();
 
 #if DEBUG
     		builder.Logging.AddDebug();

@@ -44,10 +44,9 @@ namespace CardManager.Views.Popups
                 NewPinEntry!.Entry();
             NewPin2Entry!.Entry();
 
-            // Limits are read at click time, so a preference change applies to the next attempt
-            // without reopening the popup.
-            int nMin = UserPreferences.Instance.ReadPreferences().PinLenMin;
-            int nMax = UserPreferences.Instance.ReadPreferences().PinLenMax;
+            // Limits are the selected PIN's lengths from the card, read at click time.
+            int nMin = pinHandlingViewModel.PinLenMin;
+            int nMax = pinHandlingViewModel.PinLenMax;
 
             // Clear earlier error marks first so that only the field failing this attempt stays
             // highlighted.
