@@ -85,7 +85,7 @@ public partial class NotificationView
 
     public void Dismiss()
     {
-
+        Hide();
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Controls;
 
 namespace CardManager;
@@ -106,5 +107,16 @@ public class PageActivityIndicator
             if (isAnimating)
                 growAnimation();
         });
+    }
+
+    /// <summary>The tag of the button chosen in a popup this indicator showed (see PopupContainer).</summary>
+    public event Action<string> TagSelected;
+
+    /// <summary>Shows the popup over the current page; the tag it closes with goes to TagSelected.</summary>
+    public async void ShowActivityIndicator(PopupContainer popup, object second = null, bool printchar = true, bool closeOnBackgroundTap = true)
+    {
+        var page = Shell.Current?.CurrentPage ?? Microsoft.Maui.Controls.Application.Current.Windows[0].Page;
+        if (await page.ShowPopupAsync(popup) is string tag)
+            TagSelected?.Invoke(tag);
     }
 }

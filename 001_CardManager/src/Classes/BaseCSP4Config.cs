@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using UraniumUI.Dialogs;
 
 namespace CardManager.Classes
 {
@@ -19,6 +18,7 @@ namespace CardManager.Classes
         private NotificationView _notificationView;
         public NotificationView NotificationView
         {
+            get { return _notificationView; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -29,6 +29,7 @@ namespace CardManager.Classes
         private SmartCard _myCard;
         public SmartCard MyCard
         {
+            get { return _myCard; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -39,6 +40,7 @@ namespace CardManager.Classes
         private VersionInformation _myVersion;
         public VersionInformation MyVersion
         {
+            get { return _myVersion; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -49,6 +51,7 @@ namespace CardManager.Classes
         private List<KeyValuePair<string, string>> _myValues;
         public List<KeyValuePair<string, string>> MyValues
         {
+            get { return _myValues; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -59,6 +62,7 @@ namespace CardManager.Classes
         private bool _regPinPad;
         public bool RegPinPad
         {
+            get { return _regPinPad; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -69,6 +73,7 @@ namespace CardManager.Classes
         private bool _regLogLevel;
         public bool RegLogLevel
         {
+            get { return _regLogLevel; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -78,6 +83,7 @@ namespace CardManager.Classes
         private bool _regTCOSCacheMode;
         public bool RegTCOSCacheMode
         {
+            get { return _regTCOSCacheMode; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -88,6 +94,7 @@ namespace CardManager.Classes
         private int _regCacheMode;
         public int RegCacheMode
         {
+            get { return _regCacheMode; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -97,6 +104,7 @@ namespace CardManager.Classes
         private bool _regKeyGen;
         public bool KeyGen
         {
+            get { return _regKeyGen; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -107,6 +115,7 @@ namespace CardManager.Classes
         private int _regPinCacheMode;
         public int RegPinCacheMode
         {
+            get { return _regPinCacheMode; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -150,14 +159,13 @@ namespace CardManager.Classes
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Refresh()
         {
-            // _regPinPad is not reset here, so ReadRegistry skips the PinPad entry once it has
-            // been read as true.
+            _regPinPad = false;
             _regTCOSCacheMode = false;
             _regLogLevel = false;
             _regCacheMode = 0;
             _regKeyGen = false;
             _regPinCacheMode = 0;
-            // MyValues is not cleared first, so every refresh appends a second full set of rows.
+            _myValues.Clear();
             ReadRegistry();
         }
 
@@ -308,7 +316,7 @@ namespace CardManager.Classes
                 // constructor sends this path into the constructor's catch.
                 _notificationView.DisplayNotification(
                     CardManager.Properties.Strings.str_MissingCSP,
-                    DriverKind.Info
+                    NotificationType.Info
                 );
             }
         }
@@ -332,8 +340,8 @@ namespace CardManager.Classes
             {
                 _regPinPad = (configValue & 2) != 0;
                 _regLogLevel = (configValue & 4) != 0;
-                // This keeps bits 3 to 6 still shifted; for example, flags 0x1A6 give 0x20, not 4.
-                _regCacheMode = configValue & 0x78;
+                // Bits 3 to 6 hold the cache mode; for example, flags 0x1A6 give 4.
+                _regCacheMode = (configValue & 0x78) >> 3;
                 _regTCOSCacheMode = (configValue & 0x80) != 0;
                 _regKeyGen = (configValue & 0x100) != 0;
             }
@@ -348,12 +356,14 @@ namespace CardManager.Classes
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CheckGAKPcfg()
         {
-            // Same reset and re-read as Refresh, including leaving _regPinPad untouched.
+            // Same reset and re-read as Refresh.
+            _regPinPad = false;
             _regTCOSCacheMode = false;
             _regLogLevel = false;
             _regCacheMode = 0;
             _regKeyGen = false;
             _regPinCacheMode = 0;
+            _myValues.Clear();
             ReadRegistry();
         }
 
@@ -506,14 +516,26 @@ namespace CardManager.Classes
             try
             {
                 VersionInformation versionInformation = ((_myVersion == null) ? new VersionInformation(_myCard) : _myVersion);
-                // This writes under the CachingMode key, while ReadRegistry reads GlobalachPinMode
-                // from the Gen4 key.
-                CardManager.HelperClass.SetValueInRegistry(CacheReg, "GlobalachPinMode", Mode);
+                string text = string.IsNullOrEmpty(versionInformation.Manufacturer) ? "SmartCards" : versionInformation.Manufacturer;
+                // The same Gen4 key that ReadRegistry reads GlobalachPinMode from.
+                CardManager.HelperClass.SetValueInRegistry(CyteNoReg + "\\" + text + "\\Gen4", "GlobalachPinMode", Mode);
             }
             catch (Exception ex)
             {
                 Debug.WriteLine(ex.ToString());
             }
+        }
+
+        /// <summary>
+        /// The value of the ID in the card's configuration file E003 (entries: id, length, value big-endian); -1 when
+        /// the ID is absent.
+        /// </summary>
+        private int GetConfigValue(byte[] configFile, ConfigID id)
+        {
+            for (int i = 0; configFile != null && i + 1 < configFile.Length && configFile[i] != 0; i += 2 + configFile[i + 1])
+                if (configFile[i] == (byte)id && i + 2 + configFile[i + 1] <= configFile.Length)
+                    return configFile.Skip(i + 2).Take(configFile[i + 1]).Aggregate(0, (v, b) => v << 8 | b);
+            return -1;
         }
     }
 }

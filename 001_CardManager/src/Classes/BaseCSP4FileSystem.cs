@@ -16,6 +16,7 @@ namespace CardManager.Classes
         private SmartCard _myCard;
         public SmartCard MyCard
         {
+            get { return _myCard; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -26,6 +27,7 @@ namespace CardManager.Classes
         private VersionInformation _myVersion;
         public VersionInformation MyVersion
         {
+            get { return _myVersion; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -36,6 +38,7 @@ namespace CardManager.Classes
         private List<FileEntry> _myFileEntries;
         public List<FileEntry> MyFileEntries
         {
+            get { return _myFileEntries; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -53,11 +56,12 @@ namespace CardManager.Classes
 
         // refresh data
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void Refresh()
+        public void Refresh()
         {
             // With no card present, _myFileEntries keeps its previous contents.
             if ((_myCard != null) && (_myCard.CardPresent != false))
             {
+                _myCard.SelectFileByID(new byte[] { 0x3F, 0x00 });
                 _myCard.SelectFileByID(Client.DefaultPinHelper.AdfByteArray);
                 Debug.WriteLine("");
                 _myFileEntries = _myCard.GetFileEntriesForCurrentDF();

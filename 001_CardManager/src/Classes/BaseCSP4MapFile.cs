@@ -15,6 +15,7 @@ namespace CardManager.Classes
         private SmartCard _myCard;
         public SmartCard MyCard
         {
+            get { return _myCard; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -25,6 +26,7 @@ namespace CardManager.Classes
         private VersionInformation _myVersion;
         public VersionInformation MyVersion
         {
+            get { return _myVersion; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -35,6 +37,7 @@ namespace CardManager.Classes
         private MiniDriverContainerInfo[] _myContainer;
         public MiniDriverContainerInfo[] MyContainer
         {
+            get { return _myContainer; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -45,6 +48,7 @@ namespace CardManager.Classes
         private List<BaseCSP4ViewModel.ContainerData> _myData;
         public List<BaseCSP4ViewModel.ContainerData> ContainerData
         {
+            get { return _myData; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {

@@ -17,6 +17,7 @@ namespace CardManager.Classes
         private SmartCard _myCard;
         public SmartCard MyCard
         {
+            get { return _myCard; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -27,6 +28,7 @@ namespace CardManager.Classes
         private VersionInformation _myVersion;
         public VersionInformation MyVersion
         {
+            get { return _myVersion; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -37,6 +39,7 @@ namespace CardManager.Classes
         private MiniDriverContainerInfo[] _myContainer;
         public MiniDriverContainerInfo[] MyContainer
         {
+            get { return _myContainer; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -47,6 +50,7 @@ namespace CardManager.Classes
         private List<BaseCSP4ViewModel.ContainerData> _myData;
         public List<BaseCSP4ViewModel.ContainerData> ContainerData
         {
+            get { return _myData; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -82,8 +86,8 @@ namespace CardManager.Classes
             if (CardManager.HelperClass.CheckAssociatedKeyReferenceRemoved(_myContainer, index))
             {
                 CardManager.HelperClass.DeleteContainer(_myCard, _myContainer[index]);
-                // The list is reloaded from the cached array, which is not re-read from the card
-                // here.
+                // The containers are read from the card again, so the list shows the deletion.
+                _myContainer = _myCard.GetMiniDriverContainers();
                 LoadData();
                 CardManager.PopupContainer popupContainer = new CardManager.PopupContainer(
                     CardManager.Properties.Strings.str_Container + " " + CardManager.Properties.Strings.str_successfullyDeleted

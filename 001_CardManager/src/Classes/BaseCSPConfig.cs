@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using UraniumUI.Dialogs;
 
 namespace CardManager.Classes
 {
@@ -18,6 +17,7 @@ namespace CardManager.Classes
         private NotificationView _notificationView;
         public NotificationView NotificationView
         {
+            get { return _notificationView; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -28,6 +28,7 @@ namespace CardManager.Classes
         private SmartCard _myCard;
         public SmartCard MyCard
         {
+            get { return _myCard; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -38,6 +39,7 @@ namespace CardManager.Classes
         private VersionInformation _myVersion;
         public VersionInformation MyVersion
         {
+            get { return _myVersion; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -48,6 +50,7 @@ namespace CardManager.Classes
         private List<KeyValuePair<string, string>> _myValues;
         public List<KeyValuePair<string, string>> MyValues
         {
+            get { return _myValues; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -58,6 +61,7 @@ namespace CardManager.Classes
         private bool _regPinPad;
         public bool RegPinPad
         {
+            get { return _regPinPad; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -68,6 +72,7 @@ namespace CardManager.Classes
         private bool _regLogLevel;
         public bool RegLogLevel
         {
+            get { return _regLogLevel; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -78,6 +83,7 @@ namespace CardManager.Classes
         private int _regCacheMode;
         public int RegCacheMode
         {
+            get { return _regCacheMode; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -88,6 +94,7 @@ namespace CardManager.Classes
         private int _regPinCacheMode;
         public int RegPinCacheMode
         {
+            get { return _regPinCacheMode; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -123,6 +130,7 @@ namespace CardManager.Classes
             _regLogLevel = false;
             _regCacheMode = 0;
             _regPinCacheMode = 0;
+            _myValues.Clear();
             ReadRegistry();
         }
 
@@ -219,7 +227,7 @@ namespace CardManager.Classes
             {
                 // This uses the global version, not _myVersion, and throws if that or its IccType
                 // is null.
-                if (Global.Instance.MyVersion.IccType.Equals("TCOS 3"))
+                if (myVersion.IccType.Equals("TCOS 3"))
                 {
                     _regCacheMode = (int)TCosCacheMode.TCOS3_CACHE_OFF;
                 }
@@ -249,7 +257,7 @@ namespace CardManager.Classes
             Debug.WriteLine("_regPinCacheMode: " + _regPinCacheMode);
             _myValues.Add(new KeyValuePair<string, string>(
                 CardManager.Properties.Strings.str_CardCFSectionPinCache,
-                ((SignatureVerificationPolicy)_regPinCacheMode).ToString()
+                ((PinCacheMode)_regPinCacheMode).ToString()
             ));
         }
 
@@ -277,7 +285,7 @@ namespace CardManager.Classes
             {
                 _notificationView.DisplayNotification(
                     CardManager.Properties.Strings.str_MissingCSP,
-                    DriverKind.Info
+                    NotificationType.Info
                 );
             }
         }
@@ -295,7 +303,8 @@ namespace CardManager.Classes
                     text = "SmartCards";
                 }
                 Debug.WriteLine("cManufacturer: " + text);
-                string sReg = CyteNoReg + "\\" + text + "\\Gen4\\";
+                // The same Gen4 or EC1 key that ReadRegistry reads LogLevel from.
+                string sReg = CyteNoReg + "\\" + text + (versionInformation.IccType is "TCOS 2.3" or "TCOS 2.3D" or "TCOS 3" ? "\\EC1\\" : "\\Gen4\\");
                 Debug.WriteLine(sReg);
                 CardManager.HelperClass.SetValueInRegistry(sReg, "LogLevel", bActivate ? 4 : 0);
             }
@@ -370,9 +379,9 @@ namespace CardManager.Classes
             try
             {
                 VersionInformation myVersion = _myVersion ?? new VersionInformation(_myCard);
-                // This writes to the Calais TCOS4 key, while ReadRegistry reads GlobalachPinMode
-                // from the manufacturer key.
-                CardManager.HelperClass.SetValueInRegistry(SmartCardsReg, "GlobalachPinMode", Mode);
+                string text = string.IsNullOrEmpty(myVersion.Manufacturer) ? "SmartCards" : myVersion.Manufacturer;
+                // The same Gen4 or EC1 key that ReadRegistry reads GlobalachPinMode from.
+                CardManager.HelperClass.SetValueInRegistry(CyteNoReg + "\\" + text + (myVersion.IccType is "TCOS 2.3" or "TCOS 2.3D" or "TCOS 3" ? "\\EC1\\" : "\\Gen4\\"), "GlobalachPinMode", Mode);
             }
             catch (Exception ex)
             {

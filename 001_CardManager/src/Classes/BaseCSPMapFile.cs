@@ -16,6 +16,7 @@ namespace CardManager.Classes
         private SmartCard _myCard;
         public SmartCard MyCard
         {
+            get { return _myCard; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -26,6 +27,7 @@ namespace CardManager.Classes
         private VersionInformation _myVersion;
         public VersionInformation MyVersion
         {
+            get { return _myVersion; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -36,6 +38,7 @@ namespace CardManager.Classes
         private ContainerInfo[] _myContainer;
         public ContainerInfo[] MyContainer
         {
+            get { return _myContainer; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -46,6 +49,7 @@ namespace CardManager.Classes
         private List<BaseCSPViewModel.ContainerData> _myData;
         public List<BaseCSPViewModel.ContainerData> ContainerData
         {
+            get { return _myData; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {

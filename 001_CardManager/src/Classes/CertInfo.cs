@@ -12,6 +12,7 @@ namespace CardManager.Classes
         private string _Subject;
         public string Subject        
         {
+            get { return _Subject; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -24,6 +25,7 @@ namespace CardManager.Classes
         private string _IssuedBy; 
         public string IssuedBy
         {
+            get { return _IssuedBy; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -34,6 +36,7 @@ namespace CardManager.Classes
         private string _ValidFrom; 
         public string ValidFrom
         {
+            get { return _ValidFrom; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -44,6 +47,7 @@ namespace CardManager.Classes
         private string _ValidTo;
         public string ValidTo
         {
+            get { return _ValidTo; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {

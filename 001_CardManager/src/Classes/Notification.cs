@@ -91,20 +91,24 @@ public class Notification
     /// </summary>
     public FormattedString Message
     {
+        get { return this._Message; }
         set { this._Message = value; }
     }
     public FormattedString AdditionalText
     {
+        get { return this._AdditionalText; }
         set { this._AdditionalText = value; }
     }
 
     public bool CanBeDismissed
     {
+        get { return this._CanBeDismissed; }
         set { this._CanBeDismissed = value; }
     }
 
     public NotificationType Type
     {
+        get { return this._Type; }
         set { this._Type = value; }
     }
     /// <summary>
@@ -112,14 +116,29 @@ public class Notification
     /// </summary>
     public Color Color
     {
-        private get;
+        get;
         set;
     }
     public Color BackgroundColor
     {
-        private get;
+        get;
         set;
     }
+
+    /// <summary>An empty, hidden notification.</summary>
+    public Notification() : this("", true, NotificationType.Info) { IsHidden = true; }
+
+    public bool IsHidden { get; set; }
+
+    /// <summary>The UI elements the notification is shown in (NotificationView).</summary>
+    public Border Border { get; private set; }
+    public Button ButtonElement { get; private set; }
+    public Label Notification1Label { get; private set; }
+    public Label Notification2Label { get; private set; }
+    public Notification SetBorder(Border b) { Border = b; return this; }
+    public Notification SetButtonElement(Button b) { ButtonElement = b; return this; }
+    public Notification SetNotification1Label(Label l) { Notification1Label = l; return this; }
+    public Notification SetNotification2Label(Label l) { Notification2Label = l; return this; }
 
 
     #endregion

@@ -1,14 +1,10 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-using Microsoft;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Graphics;
-using Microsoft.Maui.Platform;
 
 using CardManager.Classes;
-using CardManager.Resources.Localization;
 namespace CardManager.ViewModels;
 
 /// <summary>
@@ -22,14 +18,14 @@ public class BaseCSP4ViewModel : INotifyPropertyChanged
     public class SubmenuItem
     {
         private string _id;
-        public string Id { set => _id = value; }
+        public string Id { get => _id; set => _id = value; }
         private string _name;
-        public string Name { set => _name = value; }
+        public string Name { get => _name; set => _name = value; }
     }
     private List<SubmenuItem> submenu;
-    public List<SubmenuItem> Submenu { set { if (submenu != value) { submenu = value; OnPropertyChanged("Submenu"); } } }
+    public List<SubmenuItem> Submenu { get => submenu; set { if (submenu != value) { submenu = value; OnPropertyChanged("Submenu"); } } }
     private SubmenuItem selectedSubmenu;
-    public SubmenuItem SelectedSubmenu { set { if (selectedSubmenu != value) { selectedSubmenu = value; OnPropertyChanged(nameof(SelectedSubmenu)); } } }
+    public SubmenuItem SelectedSubmenu { get => selectedSubmenu; set { if (selectedSubmenu != value) { selectedSubmenu = value; OnPropertyChanged(nameof(SelectedSubmenu)); } } }
 
     /// <summary>
     /// One row of container data. Its setters store values but raise no change notification.
@@ -43,35 +39,45 @@ public class BaseCSP4ViewModel : INotifyPropertyChanged
         public ContainerData() => _associatedKeyList = new List<KeyValuePair<string, byte>>();
 
         private int _index;
-        public int Index { set => _index = value; }
+        public int Index { get => _index; set => _index = value; }
         private string? _name;
-        public string? Name { set => _name = value; }
+        public string? Name { get => _name; set => _name = value; }
         private string? _secretId;
-        public string? SecretId { set => _secretId = value; }
+        public string? SecretId { get => _secretId; set => _secretId = value; }
         private string? _application;
-        public string? Application { set => _application = value; }
+        public string? Application { get => _application; set => _application = value; }
         private byte? _pinId;
-        public byte? PinId { set => _pinId = value; }
+        public byte? PinId { get => _pinId; set => _pinId = value; }
         private string? _algoId;
-        public string? AlgoId { set => _algoId = value; }
+        public string? AlgoId { get => _algoId; set => _algoId = value; }
         private string? _keyType;
-        public string? KeyType { set => _keyType = value; }
+        public string? KeyType { get => _keyType; set => _keyType = value; }
         private int? _size;
-        public int? Size { set => _size = value; }
+        public int? Size { get => _size; set => _size = value; }
         private string? _certFile;
-        public string? CertFile { set => _certFile = value; }
+        public string? CertFile { get => _certFile; set => _certFile = value; }
         private string? _associatedKeyContainer;
-        public string? AssociatedKeyContainer { set => _associatedKeyContainer = value; }
+        public string? AssociatedKeyContainer { get => _associatedKeyContainer; set => _associatedKeyContainer = value; }
         private byte? _flags;
-        public byte? Flags { set => _flags = value; }
+        public byte? Flags { get => _flags; set => _flags = value; }
         private bool _showButtons;
-        public bool ShowButtons { set => _showButtons = value; }
+        public bool ShowButtons { get => _showButtons; set => _showButtons = value; }
         private bool _showSelectAssociatedKey;
-        public bool ShowSelectAssociatedKey { set => _showSelectAssociatedKey = value; }
+        public bool ShowSelectAssociatedKey { get => _showSelectAssociatedKey; set => _showSelectAssociatedKey = value; }
         private List<KeyValuePair<string, byte>> _associatedKeyList;
-        public List<KeyValuePair<string, byte>> AssociatedKeyList { set => _associatedKeyList = value; }
+        public List<KeyValuePair<string, byte>> AssociatedKeyList { get => _associatedKeyList; set => _associatedKeyList = value; }
         private Color? _rowColor;
-        public Color RowColor { set => _rowColor = value; }
+        public Color RowColor { get => _rowColor; set => _rowColor = value; }
+
+        /// <summary>The row of one container slot of the map and TSEC files.</summary>
+        public ContainerData(libSmartCard.SmartCard card, libSmartCard.Utility.MiniDriverContainerInfo info) : this()
+        {
+            (Index, Name, SecretId, Application, PinId, AlgoId) = (info.Index, info.Guid, info.SecretId.ToString("X2"), info.Application, info.PinId, info.AlgoId.ToString("X2"));
+            (KeyType, Size, CertFile, Flags) = (info.KeyType == 1 ? "RSA" : info.KeyType == 2 ? "EC" : "", info.KeySize, info.CertFile, info.MapFlags);
+            AssociatedKeyContainer = info.AssociatedKey == 0 ? "" : info.AssociatedKey.ToString("X2");
+            ShowButtons = ShowSelectAssociatedKey = info.Guid != "";
+            RowColor = info.IsDefault ? Colors.LightGreen : Colors.White;
+        }
 
         // INotifyPropertyChanged interface implementation
         public event PropertyChangedEventHandler PropertyChanged = null;
@@ -80,30 +86,33 @@ public class BaseCSP4ViewModel : INotifyPropertyChanged
     }
 
     private byte pinID;
-    public byte PinID { set => pinID = value; }
+    public byte PinID { get => pinID; set => pinID = value; }
     /// <summary>
     /// Auto-property with no notification, so changing it does not update bound views.
     /// </summary>
     public libSmartCard.Utility.MiniDriverContainerInfo[] MyContainer { set; get; }
+    /// <summary>The section chosen in the submenu: 1 config, 2 TSEC file, 3 map file, 4 file system (0: none).</summary>
+    public int SelectedSubmenuIndex { get; set; }
+    public bool CardConnected => GlobalIni?.MyCard != null;
     #region CSP Configuration
     private BaseCSP4Config cSPConfig;
     /// <summary>
     /// The comparison is by reference unless the type defines its own operator. Assigning the same
     /// object again raises nothing.
     /// </summary>
-    public BaseCSP4Config CSPConfig { set { if (cSPConfig != value) { cSPConfig = value; OnPropertyChanged(nameof(CSPConfig)); } } }
+    public BaseCSP4Config CSPConfig { get => cSPConfig; set { if (cSPConfig != value) { cSPConfig = value; OnPropertyChanged(nameof(CSPConfig)); } } }
     #endregion
     #region View TSEC-FILE
     private BaseCSP4TSECFileView tSECFile;
-    public BaseCSP4TSECFileView TSECFile { set { if (tSECFile != value) { tSECFile = value; OnPropertyChanged(nameof(TSECFile)); } } }
+    public BaseCSP4TSECFileView TSECFile { get => tSECFile; set { if (tSECFile != value) { tSECFile = value; OnPropertyChanged(nameof(TSECFile)); } } }
     #endregion
     #region View MAP-FILE
     private BaseCSP4MapFile mapFile;
-    public BaseCSP4MapFile MapFile { set { if (mapFile != value) { mapFile = value; OnPropertyChanged(nameof(MapFile)); } } }
+    public BaseCSP4MapFile MapFile { get => mapFile; set { if (mapFile != value) { mapFile = value; OnPropertyChanged(nameof(MapFile)); } } }
     #endregion
     #region FileSystem
     private BaseCSP4FileSystem fileSystem;
-    public BaseCSP4FileSystem FileSystem { set { if (fileSystem != value) { fileSystem = value; OnPropertyChanged(nameof(FileSystem)); } } }
+    public BaseCSP4FileSystem FileSystem { get => fileSystem; set { if (fileSystem != value) { fileSystem = value; OnPropertyChanged(nameof(FileSystem)); } } }
     #endregion
 
     public void RefreshData()

@@ -1,11 +1,5 @@
-using CommunityToolkit.Maui;
 using libSmartCard.Utility;
-using libSmartCard.Version;
 using CardManager.Classes;
-using CardManager.Classes.Auth;
-using CardManager.CustomControls;
-using CardManager.ViewModels;
-using CardManager.Templates.BaseCSP;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
@@ -36,16 +30,19 @@ namespace CardManager.ViewModels
         /// </summary>
         public List<SubmenuItem> Submenu
         {
+            get => submenu;
             set { submenu = value; OnPropertyChanged(); }
         }
 
         public SubmenuItem SelectedSubmenu
         {
+            get => selectedSubmenu;
             set { selectedSubmenu = value; OnPropertyChanged(); }
         }
 
         public byte PinID
         {
+            get => pinID;
             set { pinID = value; OnPropertyChanged(); }
         }
 
@@ -54,21 +51,25 @@ namespace CardManager.ViewModels
         /// </summary>
         public ContainerInfo[] MyContainer
         {
+            get => myContainer;
             set { myContainer = value; OnPropertyChanged(); }
         }
 
         public BaseCSPConfig CSPConfig
         {
+            get => cSPConfig;
             set { cSPConfig = value; OnPropertyChanged(); }
         }
 
         public BaseCSPMapFile MapFile
         {
+            get => mapFile;
             set { mapFile = value; OnPropertyChanged(); }
         }
 
         public bool MapFileExtendedView
         {
+            get => mapFileExtendedView;
             set { mapFileExtendedView = value; OnPropertyChanged(); }
         }
 
@@ -81,10 +82,12 @@ namespace CardManager.ViewModels
             private string id, name;
             public string Id
             {
+                get => id;
                 set => id = value;
             }
             public string Name
             {
+                get => name;
                 set => name = value;
             }
         }
@@ -106,14 +109,17 @@ namespace CardManager.ViewModels
 
             public string CertCheckIcon
             {
+                get => certCheck;
                 set => certCheck = value;
             }
             public string KeyCheckIcon
             {
+                get => keyCheck;
                 set => keyCheck = value;
             }
             public string ValidCheckIcon
             {
+                get => validCheck;
                 set => validCheck = value;
             }
 
@@ -123,6 +129,7 @@ namespace CardManager.ViewModels
             /// </summary>
             public string DefaultCheckIcon
             {
+                get => defaultCheck;
                 set
                 {
                     defaultCheck = value;
@@ -131,51 +138,61 @@ namespace CardManager.ViewModels
 
             public string Id
             {
+                get => id;
                 set => id = value;
             }
 
             public string Usage
             {
+                get => usage;
                 set => usage = value;
             }
 
             public string Application
             {
+                get => application;
                 set => application = value;
             }
 
             public string KeyId
             {
+                get => keyId;
                 set => keyId = value;
             }
 
             public string AlgoId
             {
+                get => algoId;
                 set => algoId = value;
             }
 
             public int Size
             {
+                get => size;
                 set => size = value;
             }
 
             public string KeyType
             {
+                get => keyType;
                 set => keyType = value;
             }
 
             public string CertFile
             {
+                get => certFile;
                 set => certFile = value;
             }
 
             public string GUID
             {
+                get => guid;
                 set => guid = value;
             }
 
             public int TSECId
             {
+                get => tsecid;
                 set => tsecid = value;
             }
 
@@ -185,6 +202,7 @@ namespace CardManager.ViewModels
             /// </summary>
             public Microsoft.Maui.Graphics.Color RowColor
             {
+                get => specialColor;
                 set => specialColor = value;
             }
             private Microsoft.Maui.Graphics.Color specialColor;
@@ -202,42 +220,65 @@ namespace CardManager.ViewModels
 
             public ContainerInfo ContainerInfo
             {
+                get => containerInfo;
                 set => containerInfo = value;
             }
 
             public bool IsEnabledCreateContainer
             {
+                get => isEnabledCreateContainer;
                 set => isEnabledCreateContainer = value;
             }
 
             public bool IsEnabledMarkDefault
             {
+                get => isEnabledMarkDefault;
                 set => isEnabledMarkDefault = value;
             }
 
             public bool IsEnabledDeleteContainer
             {
+                get => isEnabledDeleteContainer;
                 set => isEnabledDeleteContainer = value;
             }
 
             public bool IsEnabledViewCertificate
             {
+                get => isEnabledViewCertificate;
                 set => isEnabledViewCertificate = value;
             }
 
             public bool IsEnabledPrivateStorage
             {
+                get => isEnabledPrivateStorage;
                 set => isEnabledPrivateStorage = value;
             }
 
             public bool IsEnabledMachineStorage
             {
+                get => isEnabledMachineStorage;
                 set => isEnabledMachineStorage = value;
             }
 
             public bool IsEnabledRenewCertificate
             {
+                get => isEnabledRenewCertificate;
                 set => isEnabledRenewCertificate = value;
+            }
+
+            public ContainerData() { }
+
+            /// <summary>The row of one map file slot: its state as marks, its key and certificate, the actions it allows.</summary>
+            public ContainerData(libSmartCard.SmartCard card, ContainerInfo info)
+            {
+                bool used = info.Guid != "";
+                (ContainerInfo, Id, GUID, Application, CertFile, TSECId, Size) = (info, info.Index.ToString(), info.Guid, info.Application, info.CertFile, info.SecretId, info.KeySize);
+                (KeyId, AlgoId, KeyType) = (info.SecretId.ToString("X2"), info.AlgoId.ToString("X2"), info.KeyType == 1 ? "RSA" : info.KeyType == 2 ? "EC" : "");
+                Usage = info.KeyExchangeKeySize != 0 ? "Key exchange" : info.SignatureKeySize != 0 ? "Signature" : "";
+                (KeyCheckIcon, ValidCheckIcon, CertCheckIcon, DefaultCheckIcon) = (used ? "Key" : "", used ? "Valid" : "Free", info.HasCertificate ? "Cert" : "", info.IsDefault ? "Default" : "");
+                RowColor = info.IsDefault ? Microsoft.Maui.Graphics.Colors.LightGreen : Microsoft.Maui.Graphics.Colors.White;
+                (IsEnabledCreateContainer, IsEnabledMarkDefault, IsEnabledDeleteContainer) = (!used && info.SecretId != 0, used && !info.IsDefault, used);
+                IsEnabledViewCertificate = IsEnabledPrivateStorage = IsEnabledMachineStorage = IsEnabledRenewCertificate = info.HasCertificate;
             }
 
             public event PropertyChangedEventHandler PropertyChanged;

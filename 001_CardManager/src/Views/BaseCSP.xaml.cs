@@ -1,18 +1,11 @@
-using System;
-using System.Formats.Asn1;
+using System.Security.Cryptography.X509Certificates;
 using CommunityToolkit.Maui.Storage;
-using Microsoft.Maui.ApplicationModel;
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Storage;
-using Microsoft.Win32.SafeHandles;
-using SmartCard;
-using ASN1;
+using CommunityToolkit.Maui.Views;
 using CardManager.Classes;
-using CardManager.Controls;
-using CardManager.Resources.Styles;
-using CardManager.Resources.Languages;
-using CardManager.Services;
 using CardManager.ViewModels;
+using CardManager.Views.Popups;
+using libSmartCard;
+using libSmartCard.Utility;
 
 
 namespace CardManager.Views
@@ -20,6 +13,10 @@ namespace CardManager.Views
     public partial class BaseCSP : BasePage
     {
         public BaseCSPViewModel Model { get; set; }
+
+        // set while the pickers are filled from the settings, so their change handlers write nothing
+        private bool bIsLoading;
+        private SmartCard Card => _global?.MyCard;
 
 
         /// <summary>
@@ -30,6 +27,7 @@ namespace CardManager.Views
         public BaseCSP(IFileSaver fileSaver) : base(fileSaver)
         {
             InitializeComponent();
+            Init();
         }
 #pragma warning restore 8618
 
@@ -38,60 +36,173 @@ namespace CardManager.Views
         /// Init
         /// </summary>
 
-        protected void Init() { }
+        protected override void Init()
+        {
+            BindingContext = Model = new BaseCSPViewModel
+            {
+                Submenu = new() { new() { Id = "1", Name = "CSP config" }, new() { Id = "2", Name = "Map file" } }
+            };
+            PickerCacheMode.ItemsSource = Enum.GetNames<CacheMode>();
+            PickerPinCacheType.ItemsSource = Enum.GetNames<PinCacheMode>();
+        }
 
 
         /// <summary>
         /// Load
         /// </summary>
 
-        protected void Load() { }
+        protected override void Load()
+        {
+            Model.GlobalIni = _global;
+            // The driver settings; with no driver installed the config says so in the notification.
+            Model.CSPConfig = Card == null ? null : new BaseCSPConfig(NotificationView, Card, _global.MyVersion);
+            ShowSettings();
+            LoadMapFile();
+        }
 
 
         /// <summary>
         /// AfterLoad
         /// </summary>
 
-        protected void AfterLoad() { }
+        protected override void AfterLoad() { }
 
         /// <summary>
         /// Raised by the single-selection submenu. The selection decides which settings section
         /// fills ContentStackLayout.
         /// </summary>
-        private void Submenu_Changed(object sender, SelectionChangedEventArgs e) { }
-        private void ShowCSPConfig() { }
-        private void ButtonPinPad_Clicked(object sender, EventArgs e) { }
-        private void ButtonLogging_Clicked(object sender, EventArgs e) { }
+        private void Submenu_Changed(object sender, SelectionChangedEventArgs e)
+        {
+            Model.SelectedSubmenu = e.CurrentSelection.FirstOrDefault() as BaseCSPViewModel.SubmenuItem;
+            if (Model.SelectedSubmenu?.Id == "1") ShowCSPConfig();
+            else if (Model.SelectedSubmenu?.Id == "2") ShowMapFile();
+        }
+        private void ShowCSPConfig()
+        {
+            (ConfigStackLayout.IsVisible, MapStackLayout.IsVisible) = (true, false);
+            ShowSettings();
+        }
+        private void ButtonPinPad_Clicked(object sender, EventArgs e) => ChangeSetting(c => c.SetPinPad(!c.RegPinPad));
+        private void ButtonLogging_Clicked(object sender, EventArgs e) => ChangeSetting(c => c.SetLogLevel(!c.RegLogLevel));
 
         /// <summary>
         /// Cache mode and PIN cache type each have their own handler, so changing one picker leaves
         /// the other setting untouched.
         /// </summary>
-        private void PickerCacheMode_Changed(object sender, EventArgs e) { }
-        private void PickerPinCacheType_Changed(object sender, EventArgs e) { }
-        private void ButtonReset_Clicked(object sender, EventArgs e) { }
+        private void PickerCacheMode_Changed(object sender, EventArgs e)
+        {
+            if (!bIsLoading) ChangeSetting(c => c.SetCacheMode(PickerCacheMode.SelectedIndex));
+        }
+        private void PickerPinCacheType_Changed(object sender, EventArgs e)
+        {
+            if (!bIsLoading) ChangeSetting(c => c.SetPinCacheMode(PickerPinCacheType.SelectedIndex));
+        }
+
+        /// <summary>Resets the chosen areas of the card's CSP application (ResetMscpPopup), then reads the map file again.</summary>
+        private async void ButtonReset_Clicked(object sender, EventArgs e)
+        {
+            if (Card == null) return;
+            await this.ShowPopupAsync(new ResetMscpPopup(Card) { DeleteableCSPFiles = Model.MyContainer.Where(c => c.Guid != "").Select(c => c.Guid).ToArray() });
+            LoadMapFile();
+        }
         private void ButtonProtocol_Clicked(object sender, EventArgs e) { }
 
-        private void ShowMapFile() { }
+        /// <summary>Writes a driver setting, then shows the settings read again.</summary>
+        private void ChangeSetting(Action<BaseCSPConfig> set)
+        {
+            BaseCSPConfig config = Model.CSPConfig;
+            if (config == null) return;
+            set(config);
+            config.Refresh();
+            Model.CSPConfig = null; // the list of values is the same object: rebinding shows its new rows
+            Model.CSPConfig = config;
+            ShowSettings();
+        }
+
+        private void ShowSettings()
+        {
+            bIsLoading = true;
+            // TCOS 3.0 and masked cards have no PIN pad setting (BaseCSPConfig shows no row for it)
+            ButtonPinPad.IsVisible = Card != null && Card.TCOSVersionNumber != TCOSVersionNumber.TCOS_3_0 && Card.TCOSVersionNumber != TCOSVersionNumber.Masked;
+            // the TCOS 3 names of the cache modes add 120 or 128 to the mode (TCosCacheMode)
+            PickerCacheMode.SelectedIndex = Model.CSPConfig == null ? -1 : Model.CSPConfig.RegCacheMode & 0x07;
+            PickerPinCacheType.SelectedIndex = Model.CSPConfig == null ? -1 : Model.CSPConfig.RegPinCacheMode;
+            bIsLoading = false;
+        }
+
+        private void ShowMapFile()
+        {
+            (ConfigStackLayout.IsVisible, MapStackLayout.IsVisible) = (false, true);
+            LoadMapFile();
+        }
+
+        /// <summary>Reads the containers of the card's map file into the list.</summary>
+        private void LoadMapFile()
+        {
+            Model.MyContainer = Card?.GetContainerInfo() ?? Array.Empty<ContainerInfo>();
+            var mapFile = new BaseCSPMapFile(Card, _global?.MyVersion, Model.MyContainer);
+            mapFile.LoadData();
+            Model.MapFile = mapFile;
+        }
         /// <summary>
         /// Attaches the map file actions to the given button. Container create, default and delete
         /// are handled by their own click handlers.
         /// </summary>
         private void AddContextMenuMapFile(Button button) { }
-        private void MenuButtonMapFile_Clicked(object sender, EventArgs e) { }
-        private void MapFileExtendedView_Toggled(object sender, ToggledEventArgs e) { }
+        private void MenuButtonMapFile_Clicked(object sender, EventArgs e) => LoadMapFile();
+        private void MapFileExtendedView_Toggled(object sender, ToggledEventArgs e) => Model.MapFileExtendedView = e.Value;
 
-        private void CreateContainer_Clicked(object sender, EventArgs e) { }
-        private void MarkDefault_Clicked(object sender, EventArgs e) { }
-        private void DeleteContainer_Clicked(object sender, EventArgs e) { }
+        private static ContainerInfo Row(object sender) => ((BaseCSPViewModel.ContainerData)((BindableObject)sender).BindingContext).ContainerInfo;
 
-        private void ShowCert_Clicked(object sender, EventArgs e) { }
+        /// <summary>Generates the key pair of a free slot and enters it in the map file with a new GUID.</summary>
+        private void CreateContainer_Clicked(object sender, EventArgs e) =>
+            CardAction(Card.CreateContainer(Row(sender), "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}"));
+        private void MarkDefault_Clicked(object sender, EventArgs e) => CardAction(Card.SetDefaultContainer(Row(sender)));
+        private void DeleteContainer_Clicked(object sender, EventArgs e)
+        {
+            ContainerInfo info = Row(sender);
+            if (HelperClass.CheckAssociatedKeyReferenceRemoved(Model.MyContainer, info.Index))
+                CardAction(HelperClass.DeleteContainer(Card, info));
+            else
+                NotificationView.DisplayNotification(Properties.Strings.str_CannotDeleteContainer + ": " + Properties.Strings.str_TheSpecifiedKeyReferenced, NotificationType.Fail);
+        }
+
+        /// <summary>Reads the map file again after a change on the card; a failed change is shown in the notification.</summary>
+        private void CardAction(CardResponse r)
+        {
+            if (!r.Success) NotificationView.DisplayNotification("The card answered " + r.ResponseHexString + " (" + r.Info + ")", NotificationType.Fail);
+            LoadMapFile();
+        }
+
+        private X509Certificate2 Certificate(object sender) => X509CertificateLoader.LoadCertificate(Card.ReadContainerCertificate(Row(sender)));
+
+        /// <summary>Shows the container's certificate: in the extended view with its check state (CertCheckPopup), else in CertPopup.</summary>
+        private async void ShowCert_Clicked(object sender, EventArgs e)
+        {
+            X509Certificate2 cert = Certificate(sender);
+            await this.ShowPopupAsync(Model.MapFileExtendedView ? new CertCheckPopup(cert, false) : new CertPopup(new CertInfo(cert)));
+        }
         /// <summary>
         /// Personal and machine store actions are kept separate, so a certificate goes only to the
         /// store whose button was clicked.
         /// </summary>
-        private void PrivateStore_Clicked(object sender, EventArgs e) { }
-        private void MachineStore_Clicked(object sender, EventArgs e) { }
+        private void PrivateStore_Clicked(object sender, EventArgs e) => AddToStore(Certificate(sender), StoreLocation.CurrentUser);
+        private void MachineStore_Clicked(object sender, EventArgs e) => AddToStore(Certificate(sender), StoreLocation.LocalMachine);
+
+        private void AddToStore(X509Certificate2 cert, StoreLocation location)
+        {
+            try
+            {
+                using var store = new X509Store(StoreName.My, location);
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(cert);
+                NotificationView.DisplayNotification(cert.Subject + " is in the store " + location + @"\My.", NotificationType.Success);
+            }
+            catch (Exception ex) // e.g. the machine store is read-only for this user or on this system
+            {
+                NotificationView.DisplayNotification(ex.Message, NotificationType.Fail);
+            }
+        }
         private void RenewCert_Clicked(object sender, EventArgs e) { }
 
 
@@ -107,6 +218,7 @@ namespace CardManager.Views
 
         protected override async void OnAppearing()
         {
+            base.OnAppearing();
 
         }
 #pragma warning restore 1998
@@ -118,6 +230,7 @@ namespace CardManager.Views
 #pragma warning disable 1998
         protected override async void OnDisappearing()
         {
+            base.OnDisappearing();
 
         }
 #pragma warning restore 1998
