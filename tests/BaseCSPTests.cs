@@ -50,8 +50,11 @@ namespace Security.Tests
 
         internal static void Run(Action a) => HostDispatcher.Instance.Dispatch(a);
 
+        /// <summary>The visible button (it and its parents) with this text, the index-th of them.</summary>
         internal static Button ButtonOf(Element root, string text, int index = 0) =>
-            root.GetVisualTreeDescendants().OfType<Button>().Where(b => b.Text == text && b.IsVisible).ElementAt(index);
+            root.GetVisualTreeDescendants().OfType<Button>().Where(b => b.Text == text && Shown(b)).ElementAt(index);
+
+        internal static bool Shown(Element e) => e == null || (e is not VisualElement { IsVisible: false } && Shown(e.Parent));
 
         static BaseCSP Show(int section, out BaseCSPViewModel model)
         {

@@ -51,6 +51,7 @@ public static class MauiProgram
 		builder.Services.AddSingleton<IFileSaver>(FileSaver.Default);
 		builder.Services.AddTransient<MainPage>();
 		builder.Services.AddTransient<BaseCSP>();
+		builder.Services.AddTransient<BaseCSP4>();
 
 #if DEBUG
     		builder.Logging.AddDebug();

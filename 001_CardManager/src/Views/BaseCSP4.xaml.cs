@@ -1,70 +1,33 @@
 using CardManager.Classes;
-using CardManager.Communication;
-using CardManager.Constants;
-using CardManager.Controls;
-using CardManager.Resources;
-using CardManager.Structures.GP211;
-using CardManager.Structures.TLV;
 using CardManager.ViewModels;
+using CardManager.Views.Popups;
 using CommunityToolkit.Maui.Storage;
+using CommunityToolkit.Maui.Views;
+using libSmartCard;
+using libSmartCard.Utility;
 
 namespace CardManager.Views;
 
 public partial class BaseCSP4 : BasePage
 {
-    /// <summary>
-    /// Submenu_Changed loops while this flag is true, so each Show* method it reaches must clear it
-    /// or the loop never ends. It starts true so the first visit to a submenu picks that view's
-    /// first option.
-    /// </summary>
-    bool bAutoSelectFirst = true;
+    private BaseCSP4ViewModel _model;
 
     /// <summary>
-    /// Restores saved settings into the new view model. Properties in the exclude list are never
-    /// restored because they describe the current selection or a PIN, not a preference.
+    /// Raised while the pickers are filled from the settings, so their change handlers return early
+    /// instead of acting on restored values.
     /// </summary>
+    bool bIsLoading;
+
+    // the page's busy bar whose popups this page answers (their tags come to OnPopupTag)
+    private PageActivityIndicator popupHost;
+
     public BaseCSP4ViewModel Model
     {
-        set
-        {
-            this.BindingContext = _model = value;
-
-            // Raised while settings are written back, so picker change handlers that check it
-            // return early instead of acting on restored values.
-            bIsLoading = true;
-
-            var excludeList = new List<string>()
-            {
-                "SelectedSubmenuIndex",
-                "SelectedPinKeyIndex",
-                "SelectedPinIndex",
-                "PinValue",
-                "LastMappingMode",
-            };
-
-            string? setting;
-
-            try
-            {
-                // The setting is stored as a string and converted to the property's type. One
-                // value that cannot be converted ends the whole loop in the catch, so any
-                // properties after it keep their defaults.
-                foreach (var p in typeof(BaseCSP4ViewModel).GetProperties())
-                {
-                    if (excludeList.Contains(p.Name))
-                        continue;
-
-                    setting = Global.AppGlobalSettings.ReadValue(p.Name);
-
-                    if (setting != null)
-                        p.SetValue(_model, Convert.ChangeType(setting, p.PropertyType));
-                }
-            }
-            catch (Exception) { }
-
-            bIsLoading = false;
-        }
+        get => _model;
+        set => this.BindingContext = _model = value;
     }
+
+    private SmartCard Card => _global?.MyCard;
 
     public BaseCSP4(IFileSaver fileSaver)
     {
@@ -73,593 +36,262 @@ public partial class BaseCSP4 : BasePage
         Init();
     }
 
-    protected void Init()
+    protected override void Init()
     {
         InitializeComponent();
-        // The handler is removed when the collection view unloads, so the page is not kept alive
-        // by its own subscription.
+        // The page's own view: the subscription ends with the page (BasePage moves the content into its layout,
+        // which unloads and loads it again, so it is not removed on Unloaded).
         SubmenuCollectionView.SelectionChanged += Submenu_Changed;
-        SubmenuCollectionView.Unloaded += (s, e) =>
+
+        PickerCacheMode.ItemsSource = Enum.GetNames<CacheMode>();
+        PickerPinCacheType.ItemsSource = Enum.GetNames<PinCacheMode>();
+
+        Model = new BaseCSP4ViewModel
         {
-            SubmenuCollectionView.SelectionChanged -= Submenu_Changed;
+            Submenu = new() { new() { Id = "1", Name = "CSP config" }, new() { Id = "2", Name = "TSEC file" }, new() { Id = "3", Name = "Map file" }, new() { Id = "4", Name = "File system" } }
         };
-
-        if (Device.Idiom == TargetIdiom.Desktop)
-        {
-            NavigationPage.SetHasNavigationBar(this, false);
-
-            (this.ContentStackLayout.Spacing, this.Padding) =
-                (ContentStackLayoutSpacingWeb, PaddingWeb);
-
-            (SubmenuCollectionView.Background) =
-                Colors.DodgerBlue;
-
-            (DetailMapName.Scale) =
-                (SharedDetailMapNameScale);
-            (DetailTsecName.Scale) =
-                (SharedDetailMapNameScale);
-
-            (FiletsecFrame.BackgroundColor, SecureChannelFrame.BackgroundColor, LoggingFrame.BackgroundColor, TcosCacheFrame.BackgroundColor, KeyGenFrame.BackgroundColor, ResetFrame.BackgroundColor, ProtocolFrame.BackgroundColor, MscpFrame.BackgroundColor, EuiccFrame.BackgroundColor) =
-                (Colors.LightGray, Colors.LightGray, Colors.LightGray, Colors.LightGreen, Colors.LightBlue, Colors.LightSalmon, Colors.LightSalmon, Colors.LightSkyBlue, Colors.LightYellow);
-        }
-        else
-            SubmenuCollectionView.BackgroundColor =
-                Colors.LightBlue;
-
-        var resourceIcons = new CardManagerResourceIcons() { Width = 128, Height = 128 };
-
-
-        ShowFile.Source =
-            resourceIcons.GetResourceIcon("explorer.svg") ??
-            default!;
-
-        MenuButtonMapFile.Source =
-            resourceIcons.GetResourceIcon("earth.svg") ??
-            default!;
-
-        // These delegates are assigned before the view model is created, so handlers that run
-        // during binding can already call them.
-        _getCsp = GetCspDataAsync;
-        _showResult = ShowResultAsync; 
-        _fileDelete = Delete;
-
-        // Going through the Model setter also restores the saved settings and sets BindingContext.
-        BindingContext = Model = new BaseCSP4ViewModel();
     }
 
-    protected void Load()
+    /// <summary>
+    /// Reads the driver settings (with no driver installed the config says so in the notification), the card's
+    /// containers and its CSP file system.
+    /// </summary>
+    protected override void Load()
     {
-        PcscReaders.Load();
-    }
-
-    protected void AfterLoad()
-    {
-        // The named-pipe reader only follows PC/SC status changes on Windows. It is referenced
-        // only by the event subscription.
-        if (OperatingSystem.IsWindows())
+        _model.GlobalIni = _global;
+        if (_global?.CurrentPageActivityIndicator != null && popupHost != _global.CurrentPageActivityIndicator)
         {
-            var PipeReaders = new NamedPipeReaders();
-
-            PcscReaders.PcscStatusChanged += PipeReaders.PcscStatusChangedEventHandler;
+            popupHost = _global.CurrentPageActivityIndicator;
+            popupHost.TagSelected += OnPopupTag;
         }
+        _model.CSPConfig = Card == null ? null : new BaseCSP4Config(NotificationView, Card, _global.MyVersion);
+        ShowSettings();
+        LoadContainers();
+        LoadFileSystem();
     }
 
     private void Submenu_Changed(object? sender, SelectionChangedEventArgs e)
     {
-        // Nothing can be shown without a card, so an error result is reported and the view is left
+        _model.SelectedSubmenu = e.CurrentSelection.FirstOrDefault() as BaseCSP4ViewModel.SubmenuItem;
+        _model.SelectedSubmenuIndex = int.TryParse(_model.SelectedSubmenu?.Id, out int i) ? i : 0;
+
+        // Nothing can be shown without a card, so the notification says so and the view is left
         // as it is.
         if (_model.CardConnected == false)
         {
-            _showResult(0x6, null, null);
-            _showResult(0x9, Texts.CSP_NoCard);
+            NotificationView.DisplayNotification("No card", NotificationType.Warning);
             return;
         }
 
         // An index of zero or below means no submenu is chosen, so the content area is hidden.
-        if (_model.SelectedSubmenuIndex <= 0)
+        ContentScrollView.IsVisible = _model.SelectedSubmenuIndex > 0;
+
+        // Index 1 is the config, 2 the TSEC file, 3 the map file, 4 the file system.
+        FrameLayoutGrid.IsVisible = _model.SelectedSubmenuIndex == 1;
+        TsecStackLayout.IsVisible = _model.SelectedSubmenuIndex == 2;
+        MapStackLayout.IsVisible = _model.SelectedSubmenuIndex == 3;
+        FileSystemStackLayout.IsVisible = _model.SelectedSubmenuIndex == 4;
+        switch (_model.SelectedSubmenuIndex)
         {
-            ContentScrollView.IsVisible = false;
-            return;
+            case 1:
+                ShowCSPConfig();
+                break;
+            case 2:
+                ShowTSECFile();
+                break;
+            case 3:
+                ShowMapFile();
+                break;
+            case 4:
+                ShowFileSystem();
+                break;
         }
-
-        // In script-launcher mode only the configuration submenu (index 1) can be opened.
-        if ((_model.ScriptLauncher == true) && (_model.SelectedSubmenuIndex > 1))
-        {
-            return;
-        }
-
-        ContentScrollView.IsVisible = true;
-
-        // On a PC/SC reader, opening any submenu other than 6 and below 8 re-arms auto-select, so
-        // its first option is chosen again.
-        if (_model.IsPcscReader && (_model.SelectedSubmenuIndex != 6) && (_model.SelectedSubmenuIndex < 8))
-            bAutoSelectFirst = true;
-
-        // Each Show* method clears bAutoSelectFirst on its first pass. ShowCSPConfig returns right
-        // after that, so the loop runs it a second time to build the layout. Indexes outside 1 to
-        // 4 clear the flag to end the loop.
-        do
-        {
-            switch (_model.SelectedSubmenuIndex)
-            {
-                case 0:
-                    break;
-                case 1:
-                    ShowCSPConfig();
-                    break;
-                case 2:
-                    ShowTSECFile();
-                    break;
-                case 3:
-                    ShowMapFile();
-                    break;
-                case 4:
-                    ShowFileSystem();
-                    break;
-                default:
-                    bAutoSelectFirst = false;
-                    break;
-            }
-        }
-        while (bAutoSelectFirst);
     }
 
-    private void ShowCSPConfig()
+    private void ShowCSPConfig() => ShowSettings();
+
+    private void ShowSettings()
     {
-        if (bAutoSelectFirst)
-        {
-            _model.SelectedPinKeyIndex = 0;
-            // On the auto-select pass this only moves the PIN index forward. The layout is rebuilt
-            // on the next pass of the loop in Submenu_Changed.
-            _model.SelectedPinIndex++;
-
-            bAutoSelectFirst = false;
-            return;
-        }
-        else if (_model.SelectedPinIndex == 0)
-            _model.SelectedPinIndex++;
-
-        // Every optional section is removed first, so adding them again never makes duplicates.
-        ContentStackLayout.Remove(PinStackLayout);
-
-        // The TSEC section's position is read before it is removed, so it can be put back in the
-        // same place. If it was not in the layout, IndexOf returns -1 and the Insert below will
-        // throw.
-        int index = ContentStackLayout.IndexOf(TsecStackLayout);
-
-        ContentStackLayout.Remove(TsecStackLayout);
-
-        ContentStackLayout.Remove(MapStackLayout);
-
-        ContentStackLayout.Remove(FileSystemStackLayout);
-
-        bool isAllSitting, isSitting;
-
-        // isAllSitting is true when either flag is off, and isSitting only when both are off. Each
-        // frame below is shown for one combination of CachePIN and IsSecureMessaging.
-        isAllSitting =
-            (_model.CachePIN == false) ||
-            (_model.IsSecureMessaging == false);
-
-        isSitting =
-            (_model.CachePIN == false) &&
-            (_model.IsSecureMessaging == false);
-
-        // PIN index 1 shows the PIN section, 2 shows TSEC, and 3 shows both.
-        if ((_model.SelectedPinIndex == 1) | (_model.SelectedPinIndex == 3))
-        ContentStackLayout.Add(PinStackLayout);
-
-        if ((_model.SelectedPinIndex == 2) | (_model.SelectedPinIndex == 3))
-        {
-            ContentStackLayout.Insert(index, TsecStackLayout);
-
-            TrySelectEcceProtocolSCP11(_model.IsMultiSCPInterface, _model.SelectedInterfaceIndex);
-        }
-
-        SetAuthentificationHandlerInterface();
-
-        FiletsecFrame.IsVisible =
-            (_model.CachePIN == true) &&
-            (_model.IsSecureMessaging == true);
-
-        SecureChannelFrame.IsVisible = !isAllSitting;
-
-        if (!_model.IsCommandLine)
-        {
-            LoggingFrame.IsVisible =
-                (_model.CachePIN == false) &&
-                (_model.IsSecureMessaging == false);
-        }
-
-        // In command-line mode, or whenever either flag is off, these frames are hidden. This
-        // overrides the logging visibility set just above.
-        if ((_model.IsCommandLine) || (isAllSitting))
-        {
-            LoggingFrame.IsVisible = false;
-            TcosCacheFrame.IsVisible = false;
-            KeyGenFrame.IsVisible = false;
-            ResetFrame.IsVisible = false;
-        }
-        else
-        {
-            TcosCacheFrame.IsVisible = isSitting;
-            KeyGenFrame.IsVisible = isSitting;
-            ResetFrame.IsVisible = _model.IffyCards;
-        }
-
-        ProtocolFrame.IsVisible =
-            (_model.CachePIN == true) &&
-            (_model.IsSecureMessaging == false);
-
-        MscpFrame.IsVisible =
-            (_model.CachePIN == true) &&
-            (_model.IsSecureMessaging == true) &&
-            (_model.PreferMSE) &&
-            (_model.PreferSCP03);
-
-        // The eUICC frame follows the MSCP frame's visibility exactly.
-        EuiccFrame.IsVisible = MscpFrame.IsVisible;
+        bIsLoading = true;
+        PickerCacheMode.IsVisible = _model.CSPConfig?.RegTCOSCacheMode == true;
+        PickerCacheMode.SelectedIndex = _model.CSPConfig == null ? -1 : _model.CSPConfig.RegCacheMode & 0x07;
+        PickerPinCacheType.SelectedIndex = _model.CSPConfig == null ? -1 : _model.CSPConfig.RegPinCacheMode;
+        bIsLoading = false;
     }
 
-    private void ButtonPinPad_Clicked(object? sender, EventArgs e)
+    /// <summary>Writes a driver setting, then shows the settings read again.</summary>
+    private void ChangeSetting(Action<BaseCSP4Config> set)
     {
-        _ = PinHandling(_showResult, true, false);
+        BaseCSP4Config config = _model.CSPConfig;
+        if (config == null) return;
+        set(config);
+        config.Refresh();
+        _model.CSPConfig = null; // the same object: set again, so the bindings read its new values
+        _model.CSPConfig = config;
+        ShowSettings();
     }
 
-    private void ButtonLogging_Clicked(object? sender, EventArgs e)
-    {
-        // While single commands are disabled, logging cannot be toggled.
-        if (_global.DisableSingleCommands)
-            return;
+    private void ButtonPinPad_Clicked(object? sender, EventArgs e) => ChangeSetting(c => c.SetPinPad(!c.RegPinPad));
 
-        _model.Logging = !_model.Logging;
+    private void ButtonLogging_Clicked(object? sender, EventArgs e) => ChangeSetting(c => c.SetLogLevel(!c.RegLogLevel));
 
-        ButtonLogging.Text = _model.Logging ? Texts.CSP_Logging : Texts.CSP_LogData;
-    }
-
-    private void ButtonTcosCache_Clicked(object? sender, EventArgs e)
-    {
-        PickerCacheMode.IsVisible =
-            !PickerCacheMode.IsVisible;
-
-        if (!PickerCacheMode.IsVisible)
-            return;
-
-        PickerCacheMode.Focus();
-    }
+    /// <summary>Switches the TCOS cache; while it is on, the cache mode picker shows.</summary>
+    private void ButtonTcosCache_Clicked(object? sender, EventArgs e) => ChangeSetting(c => c.SetTCOSCacheMode(!c.RegTCOSCacheMode));
 
     private void PickerCacheMode_Changed(object? sender, EventArgs e)
     {
-        // Restoring settings sets the picker, and that must not clear the cache.
+        // Restoring settings sets the picker, and that must not write the setting.
         if (bIsLoading)
             return;
 
-        PickerCacheMode.IsVisible = false;
-
-        _ = ClearTcosCache();
+        ChangeSetting(c => c.SetCacheMode(PickerCacheMode.SelectedIndex));
     }
 
-    private void ButtonKeyGen_Clicked(object? sender, EventArgs e)
-    {
-        _model.KeyGenExecute = !_model.KeyGenExecute;
-
-        ButtonKeyGen.Text = _model.KeyGenExecute ? Texts.CSP_KeyGen4 : Texts.CSP_KeyGen3;
-    }
+    private void ButtonKeyGen_Clicked(object? sender, EventArgs e) => ChangeSetting(c => c.SetGAKP(!c.KeyGen));
 
     private void PickerPinCacheType_Changed(object? sender, EventArgs e)
     {
-        PinHandling(_showResult, false, false);
+        if (!bIsLoading)
+            ChangeSetting(c => c.SetPinCacheMode(PickerPinCacheType.SelectedIndex));
     }
 
+    /// <summary>Shows the settings of the card's configuration file E003.</summary>
+    private void ButtonCardConfig_Clicked(object? sender, EventArgs e)
+    {
+        BaseCSP4Config config = _model.CSPConfig;
+        if (config == null) return;
+        config.CheckCardCF();
+        _model.CSPConfig = null;
+        _model.CSPConfig = config;
+        ShowSettings();
+    }
+
+    /// <summary>Resets the chosen areas of the card's CSP application (ResetMscpPopup), then reads the containers again.</summary>
     private async void ButtonReset_Clicked(object? sender, EventArgs e)
     {
-        // Reset only runs for CSP 4. The proxy is assumed to be set in that case.
-        if (_model.CardCsp == 0x4)
-            await _csp4Proxy!.Reset();
+        if (Card == null) return;
+        await this.ShowPopupAsync(new ResetMscpPopup(Card) { DeleteableCSPFiles = _model.MyContainer.Where(c => c.Guid != "").Select(c => c.Guid).ToArray() });
+        LoadContainers();
     }
 
-    private void ButtonInitMSCP_Clicked(object? sender, EventArgs e)
+    /// <summary>Reads the containers (map and TSEC file) from the card into both lists.</summary>
+    private void LoadContainers()
     {
-        InitializeMSmartCardProfile();
-    }
-
-    private void ButtonProtocol_Clicked(object? sender, EventArgs e)
-    {
-        // Leaving SCP11bs turns FCP responses on, unless the card's response has tag 11 set to
-        // true.
-        if (_model.ProtocolSCP11bs)
-        {
-            _model.IsFcpResponse = true;
-
-            if (Convert.ToBoolean(TLV.GetTLVForTag(CardResponse, ISO7816.TAG_11)?.ValueBool ?? false))
-                _model.IsFcpResponse = false;
-
-            _model.ProtocolSCP11bs = false;
-        }
-
-        ButtonProtocol.Text = _model.ProtocolSCP11bs ? Texts.CSP_ProtocolSCP11bs : Texts.CSP_ProtocolSCP11a;
+        _model.MyContainer = Card?.GetMiniDriverContainers() ?? Array.Empty<MiniDriverContainerInfo>();
+        var tsec = new BaseCSP4TSECFileView(Card, _global?.MyVersion, _model.MyContainer);
+        tsec.LoadData();
+        // the keys a container can be associated with: none, or the key of another container
+        foreach (var row in tsec.ContainerData)
+            row.AssociatedKeyList = _model.MyContainer.Where(c => c.Guid != "" && c.Index != row.Index)
+                .Select(c => new KeyValuePair<string, byte>(c.SecretId.ToString("X2") + " " + c.Guid, c.SecretId))
+                .Prepend(new KeyValuePair<string, byte>("none", 0)).ToList();
+        _model.TSECFile = tsec;
+        var map = new BaseCSP4MapFile(Card, _global?.MyVersion, _model.MyContainer);
+        map.LoadData();
+        _model.MapFile = map;
     }
 
     // User File Commands
-    private void ShowTSECFile()
-    {
-        int TsecFile;
+    private void ShowTSECFile() => LoadContainers();
 
-        if (bAutoSelectFirst)
-        {
-            (TsecFile, bAutoSelectFirst) = (0x1, false);
+    private void ButtonReadBinaryTSEC_Clicked(object? sender, EventArgs e) => LoadContainers();
 
-            SetAuthentificationHandlerInterface();
-        }
-        else
-            TsecFile = _model.SelectedPinIndex < 2 ? 0x1 : _model.MapModeStatus == MapMode.FUSION ? 0x11 : 0x10;
+    private static BaseCSP4ViewModel.ContainerData Row(object? sender) => (BaseCSP4ViewModel.ContainerData)((BindableObject)sender!).BindingContext;
 
-        ContentStackLayout.Remove(TsecStackLayout);
-
-        ContentStackLayout.Remove(MapStackLayout);
-
-        // Both sections are put in just before the file-system section, which keeps the order
-        // fixed.
-        int index = ContentStackLayout.IndexOf(FileSystemStackLayout);
-
-        if (TsecFile == 0x1)
-            ContentStackLayout.Insert(index, TsecStackLayout);
-        else
-            ContentStackLayout.Insert(index, MapStackLayout);
-
-        DetailTsecName.Focus();
-    }
-
-    private void ButtonReadBinaryTSEC_Clicked(object? sender, EventArgs e)
-    {
-        if (_model.SelectedPinIndex < 2)
-            _ = ReadBinaryFile(1, 0, 0, 0, ReadFile.TSEC) ;
-        else
-            _ = ReadBinaryMap(_model.MapModeStatus, true) ;
-    }
-
+    /// <summary>Deletes the container (not when another container is associated with its key); a popup tells the result.</summary>
     private void ButtonDeleteTSECFile_Clicked(object? sender, EventArgs e)
     {
-        if (_model.SelectedPinIndex < 2)
-        {
-            FileData = Array.Empty<byte>();
-            ShowFileData(FileData);
-        }
-        else
-        {
-            this.TsecData = Array.Empty<byte>();
-
-            // Only FUSION and PERSO4 have map data to clear. In UNKNOWN mode only the shown bytes
-            // are emptied.
-            if (_model.MapModeStatus == MapMode.FUSION)
-                this.MapDataFusion = null;
-            else
-
-            if (_model.MapModeStatus == MapMode.PERSO4)
-                this.MapDataPerso4 = null;
-
-            ShowFileData(this.TsecData);
-        }
+        _model.TSECFile.Delete(Row(sender).Index);
+        LoadContainers();
     }
 
+    /// <summary>Asks whether to associate the container with the chosen key (the answer comes to OnPopupTag).</summary>
     private void PickerAssociatedKey_Changed(object? sender, EventArgs e)
     {
-        if (bIsLoading)
+        if (bIsLoading || sender is not Picker { SelectedItem: KeyValuePair<string, byte> key })
             return;
 
-        // Re-inserting the TSEC section refreshes it. SelectedCaCertificatesIndex must be a valid
-        // index into CaCertificatesList.
-        if ((_model.SelectedPinIndex < 2) && (_model.CardCsp == 0x4))
-        {
-            ContentStackLayout.Remove(TsecStackLayout);
-
-            int index = ContentStackLayout.IndexOf(FileSystemStackLayout);
-
-            ContentStackLayout.Insert(index, TsecStackLayout);
-
-            DetailTsecName.Text =
-                _model.CaCertificatesList[_model.SelectedCaCertificatesIndex].Title;
-        }
-        else if (_model.SelectedPinIndex == 2)
-        {
-            // ShowsNewMapIndex 2 means only the single FUSION map is being shown, so only that one
-            // is cleared. Otherwise the whole FUSION set is cleared.
-            if (_model.MapModeStatus == MapMode.FUSION)
-            {
-                if (_model.ShowsNewMapIndex == 2)
-                    MapDataFusion = null;
-                else
-                    MapDataFusionAll = null;
-            }
-            else
-                MapDataPerso4 = null;
-
-            _model.ShowsNewMapIndex = 0;
-
-            TsecData = Array.Empty<byte>();
-
-            ShowFileData(TsecData);
-        }
+        _model.TSECFile.ChangeAssociatedKey(Row(sender).SecretId, key.Value);
     }
 
     // Map File Commands
-    private void ShowMapFile()
-    {
-        // Each pass moves the mode one step in the cycle FUSION, PERSO4, UNKNOWN, then back to
-        // FUSION. The first pass always starts at FUSION.
-        if (bAutoSelectFirst)
-        {
-            (_model.MapModeStatus, bAutoSelectFirst) = (MapMode.FUSION, false);
-        }
-        else
+    private void ShowMapFile() => LoadContainers();
 
-        if (_model.MapModeStatus == MapMode.FUSION)
-        {
-            _model.MapModeStatus = MapMode.PERSO4;
-        }
-        else
+    private void ButtonReadBinary_Clicked(object? sender, EventArgs e) => LoadContainers();
 
-        if (_model.MapModeStatus == MapMode.PERSO4)
-        {
-            _model.MapModeStatus = MapMode.UNKNOWN;
-        }
-        else
-
-        if (_model.MapModeStatus == MapMode.UNKNOWN)
-        {
-            _model.MapModeStatus = MapMode.FUSION;
-        }
-    }
-
-    private void MenuButtonMapFile_Clicked(object? sender, EventArgs e)
-    {
-        // Moves to the next MapMode value and wraps past the highest one. For example, with values
-        // 0 to 2, going from 2 gives (2+1)%3 = 0. This assumes the values run from zero without
-        // gaps, because the result is used directly as the picker index.
-        PickerMapModeStatus.SelectedIndex =
-            (int)(_model.MapModeStatus = (MapMode)(((int)_model.MapModeStatus + 1) % ((int)Enum.GetValues(typeof(MapMode)).Cast<MapMode>().Max() + 1)));
-    }
-
-    private void ButtonReadBinary_Clicked(object? sender, EventArgs e)
-    {
-        _ = ReadBinaryMap(_model.MapModeStatus, true);
-    }
-
+    /// <summary>Clears the list shown (the card keeps its map file; Read shows it again).</summary>
     private void DeleteMapFile_Clicked(object? sender, EventArgs e)
     {
-        _model.ShowsNewMapIndex = 0;
-
-        if (_model.MapModeStatus == MapMode.FUSION)
-        {
-            MapDataFusionAll = null;
-            MapDataFusion = null;
-        }
-
-        if (_model.MapModeStatus == MapMode.PERSO4)
-        {
-            MapDataPerso4 = null;
-            MapDataPerso4V2 = null;
-        }
-
-        if (_model.MapModeStatus != MapMode.UNKNOWN)
-            ShowFileData(TsecData = Array.Empty<byte>());
+        var map = new BaseCSP4MapFile(Card, _global?.MyVersion, Array.Empty<MiniDriverContainerInfo>());
+        map.LoadData();
+        _model.MapFile = map;
     }
 
     private void MarkDefault_Clicked(object? sender, EventArgs e)
     {
-        SetSelectedInterfaceIndexByName(_model.StandardInterface);
-
-        // Restoring the default interface always happens. The data is only reloaded when a submenu
-        // and a PIN index are both selected.
-        if (_model.SelectedSubmenuIndex < 1)
-            return;
-
-        if (_model.SelectedPinIndex < 1)
-            return;
-
-        if (_model.SelectedSubmenuIndex > 0)
-            SubmenuCollectionView.SelectedItem =
-                _model.CspMenu[1];
-        else
-            return;
-
-        // For CSP 4 the OpenPGP data is read instead of CSP data.
-        if (_model.CardCsp == 0x4)
-            GetOpenPgpDataAsync();
-        else
-            _ = GetCspDataAsync();
+        CardResponse r = Card.SetDefaultContainer(_model.MyContainer[Row(sender).Index]);
+        if (!r.Success)
+            NotificationView.DisplayNotification("The card answered " + r.ResponseHexString, NotificationType.Fail);
+        LoadContainers();
     }
 
     // File System Commands
-    private void ShowFileSystem()
+    private void ShowFileSystem() => LoadFileSystem();
+
+    /// <summary>Lists the files of the card's CSP application.</summary>
+    private void LoadFileSystem()
     {
-        // In command-line mode the state moves one step without the auto-select reset, and
-        // FINALIZE stays where it is.
-        if (_model.IsCommandLine)
-        {
-            if (_model.FileSystemStatus == CspFileSystem.INITIALIZE)
-                _model.FileSystemStatus = CspFileSystem.APPLICATION;
-            else
-
-            if (_model.FileSystemStatus == CspFileSystem.APPLICATION)
-                _model.FileSystemStatus = CspFileSystem.MASTER;
-            else
-
-            if (_model.FileSystemStatus == CspFileSystem.MASTER)
-                _model.FileSystemStatus = CspFileSystem.USER;
-            else
-
-            if (_model.FileSystemStatus == CspFileSystem.USER)
-                _model.FileSystemStatus = CspFileSystem.FINALIZE;
-
-            bAutoSelectFirst = false;
-            return;
-        }
-
-        if (bAutoSelectFirst)
-        {
-            _model.FileSystemStatus = CspFileSystem.INITIALIZE;
-            bAutoSelectFirst = false;
-        }
-        else
-
-        if (_model.FileSystemStatus == CspFileSystem.INITIALIZE)
-        {
-            _model.FileSystemStatus = CspFileSystem.APPLICATION;
-        }
-        else
-
-        if (_model.FileSystemStatus == CspFileSystem.APPLICATION)
-        {
-            _model.FileSystemStatus = CspFileSystem.MASTER;
-        }
-        else
-
-        if (_model.FileSystemStatus == CspFileSystem.MASTER)
-        {
-            _model.FileSystemStatus = CspFileSystem.USER;
-        }
-        else
-
-        if (_model.FileSystemStatus == CspFileSystem.USER)
-        {
-            _model.FileSystemStatus = CspFileSystem.FINALIZE;
-        }
+        var fileSystem = new BaseCSP4FileSystem(Card, _global?.MyVersion);
+        fileSystem.Refresh();
+        _model.FileSystem = fileSystem;
+        FileDataLabel.Text = "";
     }
 
+    /// <summary>Shows the content of the file (hex).</summary>
     private void ShowFile_Clicked(object? sender, EventArgs e)
     {
-        if (_model.FileSystemStatus == CspFileSystem.INITIALIZE)
-        {
-            _model.FileSystemStatus = CspFileSystem.APPLICATION;
-            // Only the step from INITIALIZE to APPLICATION runs the browser asynchronously. From
-            // MASTER onward it runs synchronously.
-            FileBrowserProxy!.AsyncMode = true;
-        }
-        else if (_model.FileSystemStatus == CspFileSystem.APPLICATION)
-        {
-            _model.FileSystemStatus = CspFileSystem.MASTER;
-            FileBrowserProxy!.AsyncMode = false;
-        }
-        else if (_model.FileSystemStatus == CspFileSystem.MASTER)
-        {
-            _model.FileSystemStatus = CspFileSystem.USER;
-        }
-        else if (_model.FileSystemStatus == CspFileSystem.USER)
-        {
-            _model.FileSystemStatus = CspFileSystem.FINALIZE;
-        }
-        else if (_model.FileSystemStatus == CspFileSystem.FINALIZE)
-        {
-            // FINALIZE wraps back to INITIALIZE, so the button cycles through every state.
-            _model.FileSystemStatus = CspFileSystem.INITIALIZE;
-        }
+        var entry = (FileEntry)((BindableObject)sender!).BindingContext;
+        Card.SelectFileByID(new byte[] { 0x3F, 0x00 });
+        Card.SelectFileByID(Client.DefaultPinHelper.AdfByteArray);
+        CardResponse r = Card.SelectFilebyID(entry.MyID);
+        if (r.Success && entry.MyTag == "EF") r = Card.readBinaryFile();
+        FileData = r.Success ? r.Response : Array.Empty<byte>();
+        ShowFileData(FileData);
     }
 
+    private byte[] FileData = Array.Empty<byte>();
+
+    private void ShowFileData(byte[] data) => FileDataLabel.Text = libPCSC.HelperClass.HexValuesToHexString(data);
+
+    /// <summary>Asks whether to delete the file (the answer comes to OnPopupTag).</summary>
     private void ButtonDeleteFile_Clicked(object? sender, EventArgs e)
     {
-        FileData = Array.Empty<byte>();
-        ShowFileData(FileData);
+        _model.FileSystem.Delete((FileEntry)((BindableObject)sender!).BindingContext);
+    }
+
+    /// <summary>
+    /// The answers of the confirmation popups: "CSP4FileSystem_Back:&lt;ID&gt;::&lt;Tag&gt;" deletes the file of the CSP
+    /// application, "CSP4TSECFileView_Back:&lt;secret id&gt;::&lt;key&gt;" associates the container with the key.
+    /// </summary>
+    private void OnPopupTag(string tag)
+    {
+        string[] parts = tag.Split(':');
+        if (Card == null || parts.Length != 4)
+            return;
+        if (parts[0] == "CSP4FileSystem_Back")
+        {
+            Card.SelectFileByID(new byte[] { 0x3F, 0x00 });
+            Card.SelectFileByID(Client.DefaultPinHelper.AdfByteArray);
+            CardResponse r = Card.deleteFile(parts[1]);
+            if (!r.Success)
+                NotificationView.DisplayNotification("The card answered " + r.ResponseHexString, NotificationType.Fail);
+            LoadFileSystem();
+        }
+        else if (parts[0] == "CSP4TSECFileView_Back")
+        {
+            Card.SetAssociatedKey(_model.MyContainer.First(c => c.SecretId.ToString("X2") == parts[1]), byte.Parse(parts[3]));
+            LoadContainers();
+        }
     }
 
     protected override void OnAppearing()
@@ -672,33 +304,10 @@ public partial class BaseCSP4 : BasePage
     }
     private void OnPageSizeChanged(object? sender, EventArgs e)
     {
-        if (Device.Idiom != TargetIdiom.Desktop)
+        if (DeviceInfo.Idiom != DeviceIdiom.Desktop)
             return;
 
         ContentStackLayout.Spacing = (Scaled(ContentStackLayoutSpacing));
-
-        if (FrameLayoutGrid is not null)
-            (FrameLayoutGrid.ColumnSpacing, FrameLayoutGrid.RowSpacing) = (Scaled(FrameLayoutGridSpacing), Scaled(FrameLayoutGridSpacing));
-
-        // Sections that are not currently in the layout are not rescaled.
-        if (ContentStackLayout is not null &&
-            ContentStackLayout.IndexOf(PinStackLayout) > -1)
-        {
-            if (PinInfoStackLayout is not null)
-                (PinInfoStackLayout.Spacing) = (Scaled(PinInfoStackLayoutSpacing));
-        }
-
-        if (ContentStackLayout is not null &&
-            ContentStackLayout.IndexOf(MapStackLayout) > -1)
-        {
-            if (MapStackLayout is not null)
-                (MapStackLayout.Spacing) = (Scaled(MapStackLayoutSpacing));
-
-            if (MapInfoStackLayout is not null)
-                (MapInfoStackLayout.Spacing) = (Scaled(MapInfoStackLayoutSpacing));
-
-            if (FullscreenFrameLayoutGrid is not null)
-                (FullscreenFrameLayoutGrid.ColumnSpacing, FullscreenFrameLayoutGrid.RowSpacing) = (Scaled(FrameLayoutGridSpacing), Scaled(FullscreenFrameLayoutGridSpacing));
-        }
+        MapStackLayout.Spacing = Scaled(MapStackLayoutSpacing);
     }
 }
