@@ -156,6 +156,33 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void MapFile_RenewSavesARequestSignedOnTheCardAfterThePin()
+        {
+            try
+            {
+                var page = Show(1, out var model);
+                var notification = page.FindByName<NotificationView>("NotificationView");
+                foreach (var pin in new[] { "111111", "654321" }) // a wrong PIN first: the card refuses it
+                {
+                    Run(() => ButtonOf(page, "Renew").SendClicked());
+                    var popup = page.GetVisualTreeDescendants().OfType<PasswordEnterPopup>().Single();
+                    Run(() => popup.FindByName<Entry>("PasswordEntry").Text = pin);
+                    Run(() => ButtonOf(popup, "OK").SendClicked());
+                    Assert.True(WaitFor(() => notification.Text?.StartsWith(pin == "111111" ? "PIN: the card answered 63C" : "Renewal request saved: ") == true), notification.Text);
+                }
+                string path = notification.Text.Substring("Renewal request saved: ".Length);
+                Assert.EndsWith("6B3F1A20-5D2E-4C71-9A0B-3E5F7C1D2A40.csr", path);
+                // the request's signature is checked as it is loaded: made with the container's key
+                var request = System.Security.Cryptography.X509Certificates.CertificateRequest.LoadSigningRequestPem(File.ReadAllText(path), System.Security.Cryptography.HashAlgorithmName.SHA256);
+                var cert = System.Security.Cryptography.X509Certificates.X509CertificateLoader.LoadCertificate(Global.Instance.MyCard.ReadContainerCertificate(Global.Instance.MyCard.GetContainerInfo()[0]));
+                Assert.Equal(cert.Subject, request.SubjectName.Name);
+                Assert.Equal(cert.PublicKey.EncodedKeyValue.RawData, request.PublicKey.EncodedKeyValue.RawData);
+                File.Delete(path);
+            }
+            finally { FreshCard(); }
+        }
+
+        [Fact]
         public void Reset_ResetsTheChosenAreas()
         {
             FreshCard();

@@ -147,6 +147,20 @@ namespace libSmartCard
             return UpdateCspFile(TsecFileFID, t => { t[c.Index * TsecEntrySize + 4] = tag; return t; });
         }
 
+        /// <summary>VERIFY of the container's PIN with this value (ASCII).</summary>
+        public CardResponse VerifyContainerPin(MiniDriverContainerInfo c, string pin)
+        {
+            return Send(0x00, 0x20, 0x00, c.PinId, Encoding.ASCII.GetBytes(pin));
+        }
+
+        /// <summary>Signs with the container's key (MSE SET for signing, PSO COMPUTE DIGITAL SIGNATURE); null on an error.</summary>
+        public byte[] SignWithContainerKey(MiniDriverContainerInfo c, byte[] data)
+        {
+            CardResponse r = MSESet(0, c.SecretId, 0x84, 0x41, 0xB6, false);
+            if (r.Success) r = SignData(data, false);
+            return r.Success ? r.Response : null;
+        }
+
         /// <summary>Empties the chosen areas of the CSP application: map file, TSEC file, cache file, card applications.</summary>
         public CardResponse ResetCardOS(bool cmap, bool tsec, bool cache, bool cardApps)
         {

@@ -170,7 +170,7 @@ namespace CardManager.Views
         /// <summary>Reads the map file again after a change on the card; a failed change is shown in the notification.</summary>
         private void CardAction(CardResponse r)
         {
-            if (!r.Success) NotificationView.DisplayNotification("The card answered " + r.ResponseHexString + " (" + r.Info + ")", NotificationType.Fail);
+            if (!r.Success) NotificationView.DisplayNotification("The card answered " + r.SW.ToString("X4"), NotificationType.Fail);
             LoadMapFile();
         }
 
@@ -203,7 +203,42 @@ namespace CardManager.Views
                 NotificationView.DisplayNotification(ex.Message, NotificationType.Fail);
             }
         }
-        private void RenewCert_Clicked(object sender, EventArgs e) { }
+
+        /// <summary>
+        /// The renewal request of the container's certificate: a certificate request (PKCS#10, PEM) for the container's
+        /// key with the certificate's subject, signed on the card after its PIN (PasswordEnterPopup), saved as
+        /// &lt;GUID&gt;.csr through the file saver.
+        /// </summary>
+        private async void RenewCert_Clicked(object sender, EventArgs e)
+        {
+            ContainerInfo info = Row(sender);
+            X509Certificate2 cert = Certificate(sender);
+            if (await this.ShowPopupAsync(new PasswordEnterPopup("")) is not string pin) return;
+            CardResponse r = Card.VerifyContainerPin(info, pin);
+            if (!r.Success)
+            {
+                NotificationView.DisplayNotification("PIN: the card answered " + r.SW.ToString("X4"), NotificationType.Fail);
+                return;
+            }
+            var request = new System.Security.Cryptography.X509Certificates.CertificateRequest(cert.SubjectName, cert.PublicKey, System.Security.Cryptography.HashAlgorithmName.SHA256);
+            string pem = request.CreateSigningRequestPem(new CardSignatureGenerator(Card, info, cert.PublicKey));
+            var saved = await _fileSaver.SaveAsync(info.Guid.Trim('{', '}') + ".csr", new MemoryStream(System.Text.Encoding.ASCII.GetBytes(pem)), CancellationToken.None);
+            NotificationView.DisplayNotification(saved.IsSuccessful ? "Renewal request saved: " + saved.FilePath : saved.Exception.Message,
+                saved.IsSuccessful ? NotificationType.Success : NotificationType.Fail);
+        }
+
+        /// <summary>Signs with the container's RSA key on the card (SHA-256, PKCS#1 v1.5: the card pads the DigestInfo).</summary>
+        private class CardSignatureGenerator(SmartCard card, ContainerInfo info, PublicKey key) : X509SignatureGenerator
+        {
+            protected override PublicKey BuildPublicKey() => key;
+
+            public override byte[] GetSignatureAlgorithmIdentifier(System.Security.Cryptography.HashAlgorithmName hashAlgorithm) =>
+                libPCSC.HelperClass.HexStringToByte("300D06092A864886F70D01010B0500"); // sha256WithRSAEncryption
+
+            public override byte[] SignData(byte[] data, System.Security.Cryptography.HashAlgorithmName hashAlgorithm) =>
+                card.SignWithContainerKey(info, libPCSC.HelperClass.HexStringToByte("3031300D060960864801650304020105000420")
+                    .Concat(System.Security.Cryptography.SHA256.HashData(data)).ToArray());
+        }
 
 
         /// <summary>

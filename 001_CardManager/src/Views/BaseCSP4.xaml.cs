@@ -231,7 +231,7 @@ public partial class BaseCSP4 : BasePage
     {
         CardResponse r = Card.SetDefaultContainer(_model.MyContainer[Row(sender).Index]);
         if (!r.Success)
-            NotificationView.DisplayNotification("The card answered " + r.ResponseHexString, NotificationType.Fail);
+            NotificationView.DisplayNotification("The card answered " + r.SW.ToString("X4"), NotificationType.Fail);
         LoadContainers();
     }
 
@@ -284,7 +284,7 @@ public partial class BaseCSP4 : BasePage
             Card.SelectFileByID(Client.DefaultPinHelper.AdfByteArray);
             CardResponse r = Card.deleteFile(parts[1]);
             if (!r.Success)
-                NotificationView.DisplayNotification("The card answered " + r.ResponseHexString, NotificationType.Fail);
+                NotificationView.DisplayNotification("The card answered " + r.SW.ToString("X4"), NotificationType.Fail);
             LoadFileSystem();
         }
         else if (parts[0] == "CSP4TSECFileView_Back")

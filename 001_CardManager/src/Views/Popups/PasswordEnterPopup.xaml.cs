@@ -1,18 +1,5 @@
 using System;
-using System.Runtime.Intrinsics.X86;
-using CardManager.Classes;
-using CommunityToolkit.Maui.Extensions;
-using CommunityToolkit.Maui.Views;
-using libASN1;
-using libASN1AlgorithmIdentifier;
-using libASN1GenericNames;
-using libASN1Request;
-using libASN1X509;
-using libPCSC;
-using libSmartCard.Utility;
 using Microsoft.Maui.Controls;
-using static CardManager.Classes.ConstPool;
-using libSmartCard.PKCS11;
 
 namespace CardManager.Views.Popups
 {
@@ -37,7 +24,6 @@ namespace CardManager.Views.Popups
             // The popup is its own binding context.
             BindingContext = this;
 
-            Instance = this;
             Text = t;
             PasswordEntry.Focus();
         }
@@ -66,18 +52,13 @@ namespace CardManager.Views.Popups
                 PasswordEntry.Focus();
                 return;
             }
-            // Success dismisses with the password string, while cancel dismisses with an
-            // ExceptionProperty, so callers must test the result type.
-            BOkClicked = true;
-            AutoResetEvent.Set();
-            Dismiss(PasswordEntry.Text);
+            // Success closes with the password string, cancel with null.
+            Close(PasswordEntry.Text);
         }
 
         private void ButtonCancel_Clicked(object sender, EventArgs e)
         {
-            BOkClicked = false;
-            AutoResetEvent.Set();
-            Dismiss(new ExceptionProperty(0,"User canceled", true));
+            Close(null);
         }
 
         private void Entry_Focused(object sender, FocusEventArgs e)
