@@ -1,15 +1,12 @@
-using System.Resources;
 using System.Runtime.CompilerServices;
 using CardManager.Resources.Localization;
 
 namespace CardManager.Properties;
 
-/// <summary>The strings of the CSP pages, from the app's resources (Properties/Strings.resx) in the UI culture.</summary>
+/// <summary>The strings of the CSP pages, from the app's resources (LocalizedResources) in the UI culture.</summary>
 public static class Strings
 {
-    private static readonly ResourceManager resources = new("CardManager.Properties.Strings", typeof(Strings).Assembly);
-
-    private static string Get([CallerMemberName] string key = null) => resources.GetString(key, LocalizedResources.Culture) ?? key;
+    private static string Get([CallerMemberName] string key = null) => LocalizedResources.ResourceManager.GetString(key, LocalizedResources.Culture) ?? key;
 
     public static string str_CardCFSectionPinPad => Get();
     public static string str_CardCFSectionKeyGen => Get();
