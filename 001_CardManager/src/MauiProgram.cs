@@ -54,6 +54,8 @@ public static class MauiProgram
 		builder.Services.AddTransient<Settings>();
 		builder.Services.AddTransient<FileBrowser>();
 		builder.Services.AddTransient<PinHandling>();
+		builder.Services.AddTransient<BaseCSP>();
+		builder.Services.AddTransient<BaseCSP4>();
 
 #if DEBUG
     		builder.Logging.AddDebug();

@@ -96,6 +96,7 @@ public class Notification
     }
     public FormattedString AdditionalText
     {
+        get { return this._AdditionalText; }
         set { this._AdditionalText = value; }
     }
 
@@ -107,6 +108,7 @@ public class Notification
 
     public NotificationType Type
     {
+        get { return this._Type; }
         set { this._Type = value; }
     }
     /// <summary>
@@ -114,14 +116,29 @@ public class Notification
     /// </summary>
     public Color Color
     {
-        private get;
+        get;
         set;
     }
     public Color BackgroundColor
     {
-        private get;
+        get;
         set;
     }
+
+    /// <summary>An empty, hidden notification.</summary>
+    public Notification() : this("", true, NotificationType.Info) { IsHidden = true; }
+
+    public bool IsHidden { get; set; }
+
+    /// <summary>The UI elements the notification is shown in (NotificationView).</summary>
+    public Border Border { get; private set; }
+    public Button ButtonElement { get; private set; }
+    public Label Notification1Label { get; private set; }
+    public Label Notification2Label { get; private set; }
+    public Notification SetBorder(Border b) { Border = b; return this; }
+    public Notification SetButtonElement(Button b) { ButtonElement = b; return this; }
+    public Notification SetNotification1Label(Label l) { Notification1Label = l; return this; }
+    public Notification SetNotification2Label(Label l) { Notification2Label = l; return this; }
 
 
     #endregion
