@@ -5,6 +5,7 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 
 using CardManager.Classes;
+using CardManager.Constants;
 namespace CardManager.ViewModels;
 
 /// <summary>
@@ -22,7 +23,7 @@ public class BaseCSP4ViewModel : INotifyPropertyChanged
         private string _name;
         public string Name { get => _name; set => _name = value; }
     }
-    private List<SubmenuItem> submenu;
+    private List<SubmenuItem> submenu = new() { new() { Id = "1", Name = "CSP config" }, new() { Id = "2", Name = "TSEC file" }, new() { Id = "3", Name = "Map file" }, new() { Id = "4", Name = "File system" } };
     public List<SubmenuItem> Submenu { get => submenu; set { if (submenu != value) { submenu = value; OnPropertyChanged("Submenu"); } } }
     private SubmenuItem selectedSubmenu;
     public SubmenuItem SelectedSubmenu { get => selectedSubmenu; set { if (selectedSubmenu != value) { selectedSubmenu = value; OnPropertyChanged(nameof(SelectedSubmenu)); } } }
@@ -94,6 +95,26 @@ public class BaseCSP4ViewModel : INotifyPropertyChanged
     /// <summary>The section chosen in the submenu: 1 config, 2 TSEC file, 3 map file, 4 file system (0: none).</summary>
     public int SelectedSubmenuIndex { get; set; }
     public bool CardConnected => GlobalIni?.MyCard != null;
+    /// <summary>The other version's launcher mode (only the config section opens); this version has none.</summary>
+    public bool ScriptLauncher => false;
+    /// <summary>Every reader of this version is a PC/SC reader (libPCSC), so each section picks its first option again.</summary>
+    public bool IsPcscReader => true;
+    /// <summary>Which of the config's PIN and TSEC parts ShowCSPConfig puts in the layout (1 PIN, 2 TSEC, 3 both).</summary>
+    public int SelectedPinIndex { get; set; }
+    public int SelectedPinKeyIndex { get; set; }
+    /// <summary>The other version's flags that choose the config frames (ShowCSPConfig); nothing sets them in this version.</summary>
+    public bool CachePIN { get; set; }
+    public bool IsSecureMessaging { get; set; }
+    public bool IsCommandLine { get; set; }
+    public bool IffyCards { get; set; }
+    public bool PreferMSE { get; set; }
+    public bool PreferSCP03 { get; set; }
+    public bool IsMultiSCPInterface { get; set; }
+    public int SelectedInterfaceIndex { get; set; }
+    /// <summary>The map mode the map section cycles through (ShowMapFile, MenuButtonMapFile_Clicked).</summary>
+    public MapMode MapModeStatus { get; set; }
+    /// <summary>The file-system step the file-system section cycles through (ShowFileSystem, ShowFile_Clicked).</summary>
+    public CspFileSystem FileSystemStatus { get; set; }
     #region CSP Configuration
     private BaseCSP4Config cSPConfig;
     /// <summary>

@@ -1,4 +1,7 @@
 using CardManager.Classes;
+using CardManager.Constants;
+using CardManager.Controls;
+using CardManager.Resources;
 using CardManager.ViewModels;
 using CardManager.Views.Popups;
 using CommunityToolkit.Maui.Storage;
@@ -13,6 +16,13 @@ public partial class BaseCSP4 : BasePage
     private BaseCSP4ViewModel _model;
 
     /// <summary>
+    /// Submenu_Changed loops while this flag is true, so each Show* method it reaches must clear it
+    /// or the loop never ends. It starts true so the first visit to a submenu picks that view's
+    /// first option.
+    /// </summary>
+    bool bAutoSelectFirst = true;
+
+    /// <summary>
     /// Raised while the pickers are filled from the settings, so their change handlers return early
     /// instead of acting on restored values.
     /// </summary>
@@ -21,10 +31,58 @@ public partial class BaseCSP4 : BasePage
     // the page's busy bar whose popups this page answers (their tags come to OnPopupTag)
     private PageActivityIndicator popupHost;
 
+    // what the page's handlers call: read the card's containers, report a result, delete a file
+    private delegate Task ShowResult(int result, string text = null, object data = null);
+    private Func<Task> _getCsp;
+    private ShowResult _showResult;
+    private Action<FileEntry> _fileDelete;
+
+    /// <summary>
+    /// Restores saved settings into the new view model. Properties in the exclude list are never
+    /// restored because they describe the current selection or a PIN, not a preference.
+    /// </summary>
     public BaseCSP4ViewModel Model
     {
         get => _model;
-        set => this.BindingContext = _model = value;
+        set
+        {
+            this.BindingContext = _model = value;
+
+            // Raised while settings are written back, so picker change handlers that check it
+            // return early instead of acting on restored values.
+            bIsLoading = true;
+
+            var excludeList = new List<string>()
+            {
+                "SelectedSubmenuIndex",
+                "SelectedPinKeyIndex",
+                "SelectedPinIndex",
+                "PinValue",
+                "LastMappingMode",
+            };
+
+            string? setting;
+
+            try
+            {
+                // The setting is stored as a string and converted to the property's type. One
+                // value that cannot be converted ends the whole loop in the catch, so any
+                // properties after it keep their defaults.
+                foreach (var p in typeof(BaseCSP4ViewModel).GetProperties())
+                {
+                    if (excludeList.Contains(p.Name))
+                        continue;
+
+                    setting = Global.AppGlobalSettings.ReadValue(p.Name);
+
+                    if (setting != null)
+                        p.SetValue(_model, Convert.ChangeType(setting, p.PropertyType));
+                }
+            }
+            catch (Exception) { }
+
+            bIsLoading = false;
+        }
     }
 
     private SmartCard Card => _global?.MyCard;
@@ -43,13 +101,51 @@ public partial class BaseCSP4 : BasePage
         // which unloads and loads it again, so it is not removed on Unloaded).
         SubmenuCollectionView.SelectionChanged += Submenu_Changed;
 
+        if (Device.Idiom == TargetIdiom.Desktop)
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+
+            (this.ContentStackLayout.Spacing, this.Padding) =
+                (ContentStackLayoutSpacingWeb, PaddingWeb);
+
+            (SubmenuCollectionView.Background) =
+                Colors.DodgerBlue;
+
+            (DetailMapName.Scale) =
+                (SharedDetailMapNameScale);
+            (DetailTsecName.Scale) =
+                (SharedDetailMapNameScale);
+
+            (FiletsecFrame.BackgroundColor, SecureChannelFrame.BackgroundColor, LoggingFrame.BackgroundColor, TcosCacheFrame.BackgroundColor, KeyGenFrame.BackgroundColor, ResetFrame.BackgroundColor, ProtocolFrame.BackgroundColor, MscpFrame.BackgroundColor, EuiccFrame.BackgroundColor) =
+                (Colors.LightGray, Colors.LightGray, Colors.LightGray, Colors.LightGreen, Colors.LightBlue, Colors.LightSalmon, Colors.LightSalmon, Colors.LightSkyBlue, Colors.LightYellow);
+        }
+        else
+            SubmenuCollectionView.BackgroundColor =
+                Colors.LightBlue;
+
+        var resourceIcons = new CardManagerResourceIcons() { Width = 128, Height = 128 };
+
+
+        ShowFile.Source =
+            resourceIcons.GetResourceIcon("explorer.svg") ??
+            default!;
+
+        MenuButtonMapFile.Source =
+            resourceIcons.GetResourceIcon("earth.svg") ??
+            default!;
+
         PickerCacheMode.ItemsSource = Enum.GetNames<CacheMode>();
         PickerPinCacheType.ItemsSource = Enum.GetNames<PinCacheMode>();
+        PickerMapModeStatus.ItemsSource = Enum.GetNames<MapMode>();
 
-        Model = new BaseCSP4ViewModel
-        {
-            Submenu = new() { new() { Id = "1", Name = "CSP config" }, new() { Id = "2", Name = "TSEC file" }, new() { Id = "3", Name = "Map file" }, new() { Id = "4", Name = "File system" } }
-        };
+        // These delegates are assigned before the view model is created, so handlers that run
+        // during binding can already call them.
+        _getCsp = GetCspDataAsync;
+        _showResult = ShowResultAsync; 
+        _fileDelete = Delete;
+
+        // Going through the Model setter also restores the saved settings and sets BindingContext.
+        BindingContext = Model = new BaseCSP4ViewModel();
     }
 
     /// <summary>
@@ -70,45 +166,200 @@ public partial class BaseCSP4 : BasePage
         LoadFileSystem();
     }
 
+    /// <summary>Reads the card's containers (map and TSEC file) again.</summary>
+    private Task GetCspDataAsync()
+    {
+        LoadContainers();
+        return Task.CompletedTask;
+    }
+
+    /// <summary>Shows the text of a result in the page's notification (a result without text shows nothing).</summary>
+    private Task ShowResultAsync(int result, string text = null, object data = null)
+    {
+        if (text != null)
+            NotificationView.DisplayNotification(text, NotificationType.Warning);
+        return Task.CompletedTask;
+    }
+
     private void Submenu_Changed(object? sender, SelectionChangedEventArgs e)
     {
         _model.SelectedSubmenu = e.CurrentSelection.FirstOrDefault() as BaseCSP4ViewModel.SubmenuItem;
         _model.SelectedSubmenuIndex = int.TryParse(_model.SelectedSubmenu?.Id, out int i) ? i : 0;
 
-        // Nothing can be shown without a card, so the notification says so and the view is left
+        // Nothing can be shown without a card, so an error result is reported and the view is left
         // as it is.
         if (_model.CardConnected == false)
         {
-            NotificationView.DisplayNotification("No card", NotificationType.Warning);
+            _showResult(0x6, null, null);
+            _showResult(0x9, Texts.CSP_NoCard);
             return;
         }
 
         // An index of zero or below means no submenu is chosen, so the content area is hidden.
-        ContentScrollView.IsVisible = _model.SelectedSubmenuIndex > 0;
+        if (_model.SelectedSubmenuIndex <= 0)
+        {
+            ContentScrollView.IsVisible = false;
+            return;
+        }
 
-        // Index 1 is the config, 2 the TSEC file, 3 the map file, 4 the file system.
+        // In script-launcher mode only the configuration submenu (index 1) can be opened.
+        if ((_model.ScriptLauncher == true) && (_model.SelectedSubmenuIndex > 1))
+        {
+            return;
+        }
+
+        ContentScrollView.IsVisible = true;
+
+        // Index 1 is the config, 2 the TSEC file, 3 the map file, 4 the file system. The sections the Show*
+        // methods take out of the layout are put back first, in their order.
         FrameLayoutGrid.IsVisible = _model.SelectedSubmenuIndex == 1;
         TsecStackLayout.IsVisible = _model.SelectedSubmenuIndex == 2;
         MapStackLayout.IsVisible = _model.SelectedSubmenuIndex == 3;
         FileSystemStackLayout.IsVisible = _model.SelectedSubmenuIndex == 4;
-        switch (_model.SelectedSubmenuIndex)
+        foreach (View section in new View[] { TsecStackLayout, MapStackLayout, FileSystemStackLayout, PinStackLayout })
         {
-            case 1:
-                ShowCSPConfig();
-                break;
-            case 2:
-                ShowTSECFile();
-                break;
-            case 3:
-                ShowMapFile();
-                break;
-            case 4:
-                ShowFileSystem();
-                break;
+            ContentStackLayout.Remove(section);
+            ContentStackLayout.Add(section);
         }
+
+        // On a PC/SC reader, opening any submenu other than 6 and below 8 re-arms auto-select, so
+        // its first option is chosen again.
+        if (_model.IsPcscReader && (_model.SelectedSubmenuIndex != 6) && (_model.SelectedSubmenuIndex < 8))
+            bAutoSelectFirst = true;
+
+        // Each Show* method clears bAutoSelectFirst on its first pass. ShowCSPConfig returns right
+        // after that, so the loop runs it a second time to build the layout. Indexes outside 1 to
+        // 4 clear the flag to end the loop.
+        do
+        {
+            switch (_model.SelectedSubmenuIndex)
+            {
+                case 0:
+                    break;
+                case 1:
+                    ShowCSPConfig();
+                    break;
+                case 2:
+                    ShowTSECFile();
+                    break;
+                case 3:
+                    ShowMapFile();
+                    break;
+                case 4:
+                    ShowFileSystem();
+                    break;
+                default:
+                    bAutoSelectFirst = false;
+                    break;
+            }
+        }
+        while (bAutoSelectFirst);
     }
 
-    private void ShowCSPConfig() => ShowSettings();
+    private void ShowCSPConfig()
+    {
+        if (bAutoSelectFirst)
+        {
+            _model.SelectedPinKeyIndex = 0;
+            // On the auto-select pass this only moves the PIN index forward. The layout is rebuilt
+            // on the next pass of the loop in Submenu_Changed.
+            _model.SelectedPinIndex++;
+
+            bAutoSelectFirst = false;
+            return;
+        }
+        else if (_model.SelectedPinIndex == 0)
+            _model.SelectedPinIndex++;
+
+        // Every optional section is removed first, so adding them again never makes duplicates.
+        ContentStackLayout.Remove(PinStackLayout);
+
+        // The TSEC section's position is read before it is removed, so it can be put back in the
+        // same place. If it was not in the layout, IndexOf returns -1 and the Insert below will
+        // throw.
+        int index = ContentStackLayout.IndexOf(TsecStackLayout);
+
+        ContentStackLayout.Remove(TsecStackLayout);
+
+        ContentStackLayout.Remove(MapStackLayout);
+
+        ContentStackLayout.Remove(FileSystemStackLayout);
+
+        bool isAllSitting, isSitting;
+
+        // isAllSitting is true when either flag is off, and isSitting only when both are off. Each
+        // frame below is shown for one combination of CachePIN and IsSecureMessaging.
+        isAllSitting =
+            (_model.CachePIN == false) ||
+            (_model.IsSecureMessaging == false);
+
+        isSitting =
+            (_model.CachePIN == false) &&
+            (_model.IsSecureMessaging == false);
+
+        // PIN index 1 shows the PIN section, 2 shows TSEC, and 3 shows both.
+        if ((_model.SelectedPinIndex == 1) | (_model.SelectedPinIndex == 3))
+        ContentStackLayout.Add(PinStackLayout);
+
+        if ((_model.SelectedPinIndex == 2) | (_model.SelectedPinIndex == 3))
+        {
+            ContentStackLayout.Insert(index, TsecStackLayout);
+
+            TrySelectEcceProtocolSCP11(_model.IsMultiSCPInterface, _model.SelectedInterfaceIndex);
+        }
+
+        SetAuthentificationHandlerInterface();
+
+        FiletsecFrame.IsVisible =
+            (_model.CachePIN == true) &&
+            (_model.IsSecureMessaging == true);
+
+        SecureChannelFrame.IsVisible = !isAllSitting;
+
+        if (!_model.IsCommandLine)
+        {
+            LoggingFrame.IsVisible =
+                (_model.CachePIN == false) &&
+                (_model.IsSecureMessaging == false);
+        }
+
+        // In command-line mode, or whenever either flag is off, these frames are hidden. This
+        // overrides the logging visibility set just above.
+        if ((_model.IsCommandLine) || (isAllSitting))
+        {
+            LoggingFrame.IsVisible = false;
+            TcosCacheFrame.IsVisible = false;
+            KeyGenFrame.IsVisible = false;
+            ResetFrame.IsVisible = false;
+        }
+        else
+        {
+            TcosCacheFrame.IsVisible = isSitting;
+            KeyGenFrame.IsVisible = isSitting;
+            ResetFrame.IsVisible = _model.IffyCards;
+        }
+
+        ProtocolFrame.IsVisible =
+            (_model.CachePIN == true) &&
+            (_model.IsSecureMessaging == false);
+
+        MscpFrame.IsVisible =
+            (_model.CachePIN == true) &&
+            (_model.IsSecureMessaging == true) &&
+            (_model.PreferMSE) &&
+            (_model.PreferSCP03);
+
+        // The eUICC frame follows the MSCP frame's visibility exactly.
+        EuiccFrame.IsVisible = MscpFrame.IsVisible;
+
+        ShowSettings();
+    }
+
+    /// <summary>The other version chose the card interface's SCP11 protocol here; this version has no secure channel.</summary>
+    private void TrySelectEcceProtocolSCP11(bool isMultiSCPInterface, int interfaceIndex) { }
+
+    /// <summary>The other version set the interface's authentication handler here; this version has none.</summary>
+    private void SetAuthentificationHandlerInterface() { }
 
     private void ShowSettings()
     {
@@ -131,12 +382,33 @@ public partial class BaseCSP4 : BasePage
         ShowSettings();
     }
 
-    private void ButtonPinPad_Clicked(object? sender, EventArgs e) => ChangeSetting(c => c.SetPinPad(!c.RegPinPad));
+    private void ButtonPinPad_Clicked(object? sender, EventArgs e)
+    {
+        _ = PinHandling(_showResult, true, false);
+    }
+
+    /// <summary>Switches the PIN pad setting (pinPad), or writes the PIN cache mode the picker shows.</summary>
+    private Task PinHandling(ShowResult showResult, bool pinPad, bool unused)
+    {
+        if (pinPad)
+            ChangeSetting(c => c.SetPinPad(!c.RegPinPad));
+        else if (!bIsLoading)
+            ChangeSetting(c => c.SetPinCacheMode(PickerPinCacheType.SelectedIndex));
+        return Task.CompletedTask;
+    }
 
     private void ButtonLogging_Clicked(object? sender, EventArgs e) => ChangeSetting(c => c.SetLogLevel(!c.RegLogLevel));
 
     /// <summary>Switches the TCOS cache; while it is on, the cache mode picker shows.</summary>
-    private void ButtonTcosCache_Clicked(object? sender, EventArgs e) => ChangeSetting(c => c.SetTCOSCacheMode(!c.RegTCOSCacheMode));
+    private void ButtonTcosCache_Clicked(object? sender, EventArgs e)
+    {
+        ChangeSetting(c => c.SetTCOSCacheMode(!c.RegTCOSCacheMode));
+
+        if (!PickerCacheMode.IsVisible)
+            return;
+
+        PickerCacheMode.Focus();
+    }
 
     private void PickerCacheMode_Changed(object? sender, EventArgs e)
     {
@@ -151,8 +423,7 @@ public partial class BaseCSP4 : BasePage
 
     private void PickerPinCacheType_Changed(object? sender, EventArgs e)
     {
-        if (!bIsLoading)
-            ChangeSetting(c => c.SetPinCacheMode(PickerPinCacheType.SelectedIndex));
+        PinHandling(_showResult, false, false);
     }
 
     /// <summary>Shows the settings of the card's configuration file E003.</summary>
@@ -192,9 +463,38 @@ public partial class BaseCSP4 : BasePage
     }
 
     // User File Commands
-    private void ShowTSECFile() => LoadContainers();
+    private void ShowTSECFile()
+    {
+        int TsecFile;
 
-    private void ButtonReadBinaryTSEC_Clicked(object? sender, EventArgs e) => LoadContainers();
+        if (bAutoSelectFirst)
+        {
+            (TsecFile, bAutoSelectFirst) = (0x1, false);
+
+            SetAuthentificationHandlerInterface();
+        }
+        else
+            TsecFile = _model.SelectedPinIndex < 2 ? 0x1 : _model.MapModeStatus == MapMode.FUSION ? 0x11 : 0x10;
+
+        ContentStackLayout.Remove(TsecStackLayout);
+
+        ContentStackLayout.Remove(MapStackLayout);
+
+        // Both sections are put in just before the file-system section, which keeps the order
+        // fixed.
+        int index = ContentStackLayout.IndexOf(FileSystemStackLayout);
+
+        if (TsecFile == 0x1)
+            ContentStackLayout.Insert(index, TsecStackLayout);
+        else
+            ContentStackLayout.Insert(index, MapStackLayout);
+
+        DetailTsecName.Focus();
+
+        LoadContainers();
+    }
+
+    private void ButtonReadBinaryTSEC_Clicked(object? sender, EventArgs e) => _ = _getCsp();
 
     private static BaseCSP4ViewModel.ContainerData Row(object? sender) => (BaseCSP4ViewModel.ContainerData)((BindableObject)sender!).BindingContext;
 
@@ -215,9 +515,48 @@ public partial class BaseCSP4 : BasePage
     }
 
     // Map File Commands
-    private void ShowMapFile() => LoadContainers();
+    private void ShowMapFile()
+    {
+        LoadContainers();
 
-    private void ButtonReadBinary_Clicked(object? sender, EventArgs e) => LoadContainers();
+        // Each pass moves the mode one step in the cycle FUSION, PERSO4, UNKNOWN, then back to
+        // FUSION. The first pass always starts at FUSION.
+        if (bAutoSelectFirst)
+        {
+            (_model.MapModeStatus, bAutoSelectFirst) = (MapMode.FUSION, false);
+        }
+        else
+
+        if (_model.MapModeStatus == MapMode.FUSION)
+        {
+            _model.MapModeStatus = MapMode.PERSO4;
+        }
+        else
+
+        if (_model.MapModeStatus == MapMode.PERSO4)
+        {
+            _model.MapModeStatus = MapMode.UNKNOWN;
+        }
+        else
+
+        if (_model.MapModeStatus == MapMode.UNKNOWN)
+        {
+            _model.MapModeStatus = MapMode.FUSION;
+        }
+
+        PickerMapModeStatus.SelectedIndex = (int)_model.MapModeStatus;
+    }
+
+    private void MenuButtonMapFile_Clicked(object? sender, EventArgs e)
+    {
+        // Moves to the next MapMode value and wraps past the highest one. For example, with values
+        // 0 to 2, going from 2 gives (2+1)%3 = 0. This assumes the values run from zero without
+        // gaps, because the result is used directly as the picker index.
+        PickerMapModeStatus.SelectedIndex =
+            (int)(_model.MapModeStatus = (MapMode)(((int)_model.MapModeStatus + 1) % ((int)Enum.GetValues(typeof(MapMode)).Cast<MapMode>().Max() + 1)));
+    }
+
+    private void ButtonReadBinary_Clicked(object? sender, EventArgs e) => _ = _getCsp();
 
     /// <summary>Clears the list shown (the card keeps its map file; Read shows it again).</summary>
     private void DeleteMapFile_Clicked(object? sender, EventArgs e)
@@ -236,7 +575,63 @@ public partial class BaseCSP4 : BasePage
     }
 
     // File System Commands
-    private void ShowFileSystem() => LoadFileSystem();
+    private void ShowFileSystem()
+    {
+        LoadFileSystem();
+
+        // In command-line mode the state moves one step without the auto-select reset, and
+        // FINALIZE stays where it is.
+        if (_model.IsCommandLine)
+        {
+            if (_model.FileSystemStatus == CspFileSystem.INITIALIZE)
+                _model.FileSystemStatus = CspFileSystem.APPLICATION;
+            else
+
+            if (_model.FileSystemStatus == CspFileSystem.APPLICATION)
+                _model.FileSystemStatus = CspFileSystem.MASTER;
+            else
+
+            if (_model.FileSystemStatus == CspFileSystem.MASTER)
+                _model.FileSystemStatus = CspFileSystem.USER;
+            else
+
+            if (_model.FileSystemStatus == CspFileSystem.USER)
+                _model.FileSystemStatus = CspFileSystem.FINALIZE;
+
+            bAutoSelectFirst = false;
+            return;
+        }
+
+        if (bAutoSelectFirst)
+        {
+            _model.FileSystemStatus = CspFileSystem.INITIALIZE;
+            bAutoSelectFirst = false;
+        }
+        else
+
+        if (_model.FileSystemStatus == CspFileSystem.INITIALIZE)
+        {
+            _model.FileSystemStatus = CspFileSystem.APPLICATION;
+        }
+        else
+
+        if (_model.FileSystemStatus == CspFileSystem.APPLICATION)
+        {
+            _model.FileSystemStatus = CspFileSystem.MASTER;
+        }
+        else
+
+        if (_model.FileSystemStatus == CspFileSystem.MASTER)
+        {
+            _model.FileSystemStatus = CspFileSystem.USER;
+        }
+        else
+
+        if (_model.FileSystemStatus == CspFileSystem.USER)
+        {
+            _model.FileSystemStatus = CspFileSystem.FINALIZE;
+        }
+    }
 
     /// <summary>Lists the files of the card's CSP application.</summary>
     private void LoadFileSystem()
@@ -247,27 +642,56 @@ public partial class BaseCSP4 : BasePage
         FileDataLabel.Text = "";
     }
 
-    /// <summary>Shows the content of the file (hex).</summary>
+    /// <summary>The ShowFile button steps the file-system state; a file's Show button shows its content (hex).</summary>
     private void ShowFile_Clicked(object? sender, EventArgs e)
     {
-        var entry = (FileEntry)((BindableObject)sender!).BindingContext;
-        Card.SelectFileByID(new byte[] { 0x3F, 0x00 });
-        Card.SelectFileByID(Client.DefaultPinHelper.AdfByteArray);
-        CardResponse r = Card.SelectFilebyID(entry.MyID);
-        if (r.Success && entry.MyTag == "EF") r = Card.readBinaryFile();
-        FileData = r.Success ? r.Response : Array.Empty<byte>();
-        ShowFileData(FileData);
+        if (((BindableObject)sender!).BindingContext is FileEntry entry)
+        {
+            Card.SelectFileByID(new byte[] { 0x3F, 0x00 });
+            Card.SelectFileByID(Client.DefaultPinHelper.AdfByteArray);
+            CardResponse r = Card.SelectFilebyID(entry.MyID);
+            if (r.Success && entry.MyTag == "EF") r = Card.readBinaryFile();
+            FileData = r.Success ? r.Response : Array.Empty<byte>();
+            ShowFileData(FileData);
+            return;
+        }
+
+        if (_model.FileSystemStatus == CspFileSystem.INITIALIZE)
+        {
+            _model.FileSystemStatus = CspFileSystem.APPLICATION;
+        }
+        else if (_model.FileSystemStatus == CspFileSystem.APPLICATION)
+        {
+            _model.FileSystemStatus = CspFileSystem.MASTER;
+        }
+        else if (_model.FileSystemStatus == CspFileSystem.MASTER)
+        {
+            _model.FileSystemStatus = CspFileSystem.USER;
+        }
+        else if (_model.FileSystemStatus == CspFileSystem.USER)
+        {
+            _model.FileSystemStatus = CspFileSystem.FINALIZE;
+        }
+        else if (_model.FileSystemStatus == CspFileSystem.FINALIZE)
+        {
+            // FINALIZE wraps back to INITIALIZE, so the button cycles through every state.
+            _model.FileSystemStatus = CspFileSystem.INITIALIZE;
+        }
     }
 
     private byte[] FileData = Array.Empty<byte>();
 
     private void ShowFileData(byte[] data) => FileDataLabel.Text = libPCSC.HelperClass.HexValuesToHexString(data);
 
-    /// <summary>Asks whether to delete the file (the answer comes to OnPopupTag).</summary>
+    /// <summary>Clears the file data shown and asks whether to delete the file (the answer comes to OnPopupTag).</summary>
     private void ButtonDeleteFile_Clicked(object? sender, EventArgs e)
     {
-        _model.FileSystem.Delete((FileEntry)((BindableObject)sender!).BindingContext);
+        FileData = Array.Empty<byte>();
+        ShowFileData(FileData);
+        _fileDelete((FileEntry)((BindableObject)sender!).BindingContext);
     }
+
+    private void Delete(FileEntry entry) => _model.FileSystem.Delete(entry);
 
     /// <summary>
     /// The answers of the confirmation popups: "CSP4FileSystem_Back:&lt;ID&gt;::&lt;Tag&gt;" deletes the file of the CSP
@@ -304,10 +728,33 @@ public partial class BaseCSP4 : BasePage
     }
     private void OnPageSizeChanged(object? sender, EventArgs e)
     {
-        if (DeviceInfo.Idiom != DeviceIdiom.Desktop)
+        if (Device.Idiom != TargetIdiom.Desktop)
             return;
 
         ContentStackLayout.Spacing = (Scaled(ContentStackLayoutSpacing));
-        MapStackLayout.Spacing = Scaled(MapStackLayoutSpacing);
+
+        if (FrameLayoutGrid is not null)
+            (FrameLayoutGrid.ColumnSpacing, FrameLayoutGrid.RowSpacing) = (Scaled(FrameLayoutGridSpacing), Scaled(FrameLayoutGridSpacing));
+
+        // Sections that are not currently in the layout are not rescaled.
+        if (ContentStackLayout is not null &&
+            ContentStackLayout.IndexOf(PinStackLayout) > -1)
+        {
+            if (PinInfoStackLayout is not null)
+                (PinInfoStackLayout.Spacing) = (Scaled(PinInfoStackLayoutSpacing));
+        }
+
+        if (ContentStackLayout is not null &&
+            ContentStackLayout.IndexOf(MapStackLayout) > -1)
+        {
+            if (MapStackLayout is not null)
+                (MapStackLayout.Spacing) = (Scaled(MapStackLayoutSpacing));
+
+            if (MapInfoStackLayout is not null)
+                (MapInfoStackLayout.Spacing) = (Scaled(MapInfoStackLayoutSpacing));
+
+            if (FullscreenFrameLayoutGrid is not null)
+                (FullscreenFrameLayoutGrid.ColumnSpacing, FullscreenFrameLayoutGrid.RowSpacing) = (Scaled(FrameLayoutGridSpacing), Scaled(FullscreenFrameLayoutGridSpacing));
+        }
     }
 }
