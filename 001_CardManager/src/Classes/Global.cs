@@ -78,6 +78,9 @@ namespace CardManager.Classes
             }
         }
 
+        /// <summary>The other version's lock on single card commands (the Base CSP 4 logging switch asks it); this version has none.</summary>
+        public bool DisableSingleCommands => false;
+
         public byte? LoggedInPinID
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

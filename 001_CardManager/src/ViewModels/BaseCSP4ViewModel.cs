@@ -122,6 +122,9 @@ public class BaseCSP4ViewModel : INotifyPropertyChanged
     /// object again raises nothing.
     /// </summary>
     public BaseCSP4Config CSPConfig { get => cSPConfig; set { if (cSPConfig != value) { cSPConfig = value; OnPropertyChanged(nameof(CSPConfig)); } } }
+    /// <summary>The driver's logging and key generation settings (CSPConfig; written at once, read again by CSPConfig.Refresh).</summary>
+    public bool Logging { get => CSPConfig?.RegLogLevel == true; set => CSPConfig?.SetLogLevel(value); }
+    public bool KeyGenExecute { get => CSPConfig?.KeyGen == true; set => CSPConfig?.SetGAKP(value); }
     #endregion
     #region View TSEC-FILE
     private BaseCSP4TSECFileView tSECFile;

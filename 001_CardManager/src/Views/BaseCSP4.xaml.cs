@@ -376,6 +376,14 @@ public partial class BaseCSP4 : BasePage
         BaseCSP4Config config = _model.CSPConfig;
         if (config == null) return;
         set(config);
+        RefreshSettings();
+    }
+
+    /// <summary>Reads the driver settings again and shows them.</summary>
+    private void RefreshSettings()
+    {
+        BaseCSP4Config config = _model.CSPConfig;
+        if (config == null) return;
         config.Refresh();
         _model.CSPConfig = null; // the same object: set again, so the bindings read its new values
         _model.CSPConfig = config;
@@ -397,7 +405,16 @@ public partial class BaseCSP4 : BasePage
         return Task.CompletedTask;
     }
 
-    private void ButtonLogging_Clicked(object? sender, EventArgs e) => ChangeSetting(c => c.SetLogLevel(!c.RegLogLevel));
+    private void ButtonLogging_Clicked(object? sender, EventArgs e)
+    {
+        // While single commands are disabled, logging cannot be toggled.
+        if (_global.DisableSingleCommands)
+            return;
+
+        _model.Logging = !_model.Logging;
+
+        RefreshSettings();
+    }
 
     /// <summary>Switches the TCOS cache; while it is on, the cache mode picker shows.</summary>
     private void ButtonTcosCache_Clicked(object? sender, EventArgs e)
@@ -419,7 +436,12 @@ public partial class BaseCSP4 : BasePage
         ChangeSetting(c => c.SetCacheMode(PickerCacheMode.SelectedIndex));
     }
 
-    private void ButtonKeyGen_Clicked(object? sender, EventArgs e) => ChangeSetting(c => c.SetGAKP(!c.KeyGen));
+    private void ButtonKeyGen_Clicked(object? sender, EventArgs e)
+    {
+        _model.KeyGenExecute = !_model.KeyGenExecute;
+
+        RefreshSettings();
+    }
 
     private void PickerPinCacheType_Changed(object? sender, EventArgs e)
     {
