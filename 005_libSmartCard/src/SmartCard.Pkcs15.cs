@@ -178,7 +178,7 @@ namespace libSmartCard
 
         /// <summary>
         /// Creates a PKCS#15 application: DF 5015 in the MF with this AID, its EF.ODF, EF.TokenInfo (serial number from
-        /// EF.GDO, the label given) and empty AODF 4401, PrKDF 4402, CDF 4403, and an entry in EF.DIR (made if missing).
+        /// EF.GDO, the label given) and empty AODF 4F01, PrKDF 4F02, CDF 4F03, and an entry in EF.DIR (made if missing).
         /// </summary>
         public CardResponse CreatePkcs15Application(string aidHex, string label)
         {
@@ -191,7 +191,7 @@ namespace libSmartCard
             df.InsertRange(0, new byte[] { 0x62, (byte)df.Count });
             if (!(r = Send(0x00, 0xE0, 0x00, 0x00, df.ToArray())).Success) return r;
             AsnWriter odf = new AsnWriter(AsnEncodingRules.DER);
-            foreach (int[] e in new[] { new[] { 0, 0x4402 }, new[] { 4, 0x4403 }, new[] { 8, 0x4401 } })
+            foreach (int[] e in new[] { new[] { 0, 0x4F02 }, new[] { 4, 0x4F03 }, new[] { 8, 0x4F01 } })
                 using (odf.PushSequence(Ctx(e[0])))
                 using (odf.PushSequence())
                     odf.WriteOctetString(new byte[] { (byte)(e[1] >> 8), (byte)e[1] });
@@ -205,7 +205,7 @@ namespace libSmartCard
                 info.WriteBitString(new byte[] { 0x40 }, 6);
             }
             foreach (var f in new[] { Tuple.Create((ushort)0x5031, odf.Encode(), 64), Tuple.Create((ushort)0x5032, info.Encode(), 128),
-                Tuple.Create((ushort)0x4401, new byte[0], 512), Tuple.Create((ushort)0x4402, new byte[0], 512), Tuple.Create((ushort)0x4403, new byte[0], 512) })
+                Tuple.Create((ushort)0x4F01, new byte[0], 512), Tuple.Create((ushort)0x4F02, new byte[0], 512), Tuple.Create((ushort)0x4F03, new byte[0], 512) })
             {
                 if (!(r = createFile(new FCP { FileSize = f.Item3, FID = f.Item1, FileDescriptor = 0x01, SecurityAttributes = new byte[] { 0x86, 0x02, 0x00, 0x00 } })).Success) return r;
                 if (f.Item2.Length > 0 && !(r = writeBinaryFile(f.Item2)).Success) return r;
