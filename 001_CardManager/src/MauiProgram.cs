@@ -50,6 +50,7 @@ public static class MauiProgram
 		// The pages of the other flyout items are registered when they join the build.
 		builder.Services.AddSingleton<IFileSaver>(FileSaver.Default);
 		builder.Services.AddTransient<MainPage>();
+		builder.Services.AddTransient<PKCS15>();
 
 #if DEBUG
     		builder.Logging.AddDebug();

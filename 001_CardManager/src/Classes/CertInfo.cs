@@ -12,6 +12,7 @@ namespace CardManager.Classes
         private string _Subject;
         public string Subject        
         {
+            get => _Subject;
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -24,6 +25,7 @@ namespace CardManager.Classes
         private string _IssuedBy; 
         public string IssuedBy
         {
+            get => _IssuedBy;
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -34,6 +36,7 @@ namespace CardManager.Classes
         private string _ValidFrom; 
         public string ValidFrom
         {
+            get => _ValidFrom;
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -44,6 +47,7 @@ namespace CardManager.Classes
         private string _ValidTo;
         public string ValidTo
         {
+            get => _ValidTo;
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {

@@ -1,11 +1,9 @@
 using CardManager.Classes;
 using CardManager.ViewModels;
-using PCSC.Iso7816;
-using SmartCard.EventHandling;
-using SmartCard.Reader;
-using SmartCard.Util;
+using CardManager.Views.Popups;
+using CommunityToolkit.Maui.Views;
+using libSmartCard;
 using System.Collections.ObjectModel;
-using System.Globalization;
 
 namespace CardManager.Views;
 
@@ -22,61 +20,79 @@ public partial class PKCS15 : BasePage
 	public PKCS15()
 	{
 		InitializeComponent();
-        BindText();
-        DetailTitle = LanguageResource.PKCS15Page_Title;
+        // No BindText(): this version has no text resources; the page's texts are in its XAML and code.
+        DetailTitle = "PKCS#15";
         SizeChanged += OnPageSizeChanged;
         Model = new PKCS15ViewModel();
     }
 
-    protected void Init()
+    protected override void Init()
     {
+    }
+
+    /// <summary>The card in the chosen reader (null without one).</summary>
+    private libSmartCard.SmartCard Card => _global?.MyCard;
+
+    /// <summary>Index of the selected submenu item (CollectionView has no SelectedIndex); -1 for none.</summary>
+    private int SelectedIndex => SubmenuCollectionView.ItemsSource.Cast<object>().ToList().IndexOf(SubmenuCollectionView.SelectedItem);
+
+    private Size itemSize;
+    /// <summary>Size of one result tile (CollectionView has no ItemSize): the results' ItemTemplate binds it.</summary>
+    public Size ItemSize { get => itemSize; set { itemSize = value; OnPropertyChanged(); } }
+
+    private const string HelpUninitialized = "The card has no PKCS#15 application. The install section creates it: EF.DIR lists it, "
+        + "and its DF gets EF.ODF, EF.TokenInfo and empty directories for keys, certificates and PINs.";
+
+    /// <summary>The other version's PopupHandling.ShowMessage: the text in a TextPopup.</summary>
+    private void ShowMessage(string title, string text) => this.ShowPopupAsync(new TextPopup(title, text));
+
+    /// <summary>The other version's PopupHandling.ShowYesNoCancel: the question with Yes, No and Cancel (Cancel gives null).</summary>
+    private async void ShowYesNoCancel(string title, string label, Action<bool?, EventArgs> callback)
+    {
+        var popup = new Popup();
+        var buttons = new HorizontalStackLayout();
+        foreach (var (text, value) in new[] { ("Yes", (bool?)true), ("No", false), ("Cancel", null) })
+        {
+            var button = new Button { Text = text };
+            button.Clicked += (s, e) => popup.Close(value);
+            buttons.Add(button);
+        }
+        popup.Content = new VerticalStackLayout { new Label { Text = title }, new Label { Text = label }, buttons };
+        callback(await this.ShowPopupAsync(popup) as bool?, null);
     }
 
     /// <summary>
     /// Selects the first PKCS15 application on the card, if there is one, and resets every field
     /// shown so that no data from an earlier card remains.
     /// </summary>
-    protected void Load()
+    protected override void Load()
     {
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        // Calls the static helper that shares this page's class name, inside the page class.
-        model.App = PKCS15.getPKCS15AppInCardApps(CardInterface.SelectedApplications).FirstOrDefault();
+        model.App = Card?.getPKCS15AppInCardApps().FirstOrDefault();
         if (model.App != null)
         {
-            CardInterface.SelectIASECCApplet(model.App.AID);
+            Card.SelectApplicationbyAppID(model.App.AID);
         }
         model.Label = "";
-        model.Id = null;
+        model.Id = model.App?.AID;
         model.Keys = null;
         model.Certs = null;
         model.Pins = null;
         model.TokenId = null;
         model.Label = "";
         model.Manufacturer = "";
-        model.IdentityURI = "";
-        model.HolderName = "";
-        model.HolderDoB = "";
+        model.Flags = "";
         model.SerialNumber = "";
         ContentScrollView.ScrollToAsync(0, 0, false);
-        // The help popup is shown only when the intro resource for the current UI culture is empty
-        // or missing.
-        if (string.IsNullOrEmpty(LanguageResource.ResourceManager.GetString("PKCS15Page_Help_IntroSubmenu00", CultureInfo.CurrentUICulture)))
-        {
-            PopupHandling.ShowMessage(new()
-            {
-                IsCancelable = true,
-                Title = LanguageResource.PKCS15Page_Help_Title,
-                Label = "",
-                ResourceExtension = ".md",
-            });
-        }
     }
 
-    protected void AfterLoad()
+    protected override void AfterLoad()
     {
-        // An empty string means no real submenu is selected; Submenu_Changed treats a model Id of
-        // "" as "do nothing".
-        SubmenuCollectionView.SelectedItem = "";
+        // No submenu item selected: Submenu_Changed reads every section of the new card (or shows the install section).
+        SubmenuCollectionView.SelectionChanged -= Submenu_Changed;
+        SubmenuCollectionView.SelectedItem = null;
+        SubmenuCollectionView.SelectionChanged += Submenu_Changed;
+        Submenu_Changed(null, null);
     }
 
     private void Submenu_Changed(object sender, SelectionChangedEventArgs e)
@@ -86,42 +102,10 @@ public partial class PKCS15 : BasePage
         if (model.Id == null)
         {
             ShowPKCS15Install();
-            if (model.App == null)
+            if (model.App == null && Card != null)
             {
-                // No CaptureWallet, Enum2Go or other PKCS15 application exists
-                PopupHandling.ShowMessage(new()
-                {
-                    IsCancelable = true,
-                    Title = LanguageResource.PKCS15Page_Help_Title,
-                    Label = "",
-                    ResourceExtension = ("Help_Uninitialized_" + CardInterface.CurrentCardType ?? ""),
-                });
-            }
-            if (model.Id == null)
-            {
-                switch (CardInterface.CurrentCardType)
-                {
-                    // spark and eHBA cards each have only one target, so the Id is set on a later
-                    // dispatch and the install view is drawn again with that Id.
-                    case CardType.spark:
-                        // Only one possibility left, so just jump straight there
-                        Dispatcher.Dispatch(() =>
-                        {
-                            PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-                            model.Id = "CaptureWallet";
-                            ShowPKCS15Install();
-                        });
-                        return;
-                    case CardType.eHBA:
-                        // Only one possibility left, so just jump straight there
-                        Dispatcher.Dispatch(() =>
-                        {
-                            PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-                            model.Id = "EmpowermentKey";
-                            ShowPKCS15Install();
-                        });
-                        return;
-                }
+                // No PKCS15 application exists
+                ShowMessage("PKCS#15 help", HelpUninitialized);
             }
         }
         else if (model.Id == "")
@@ -149,23 +133,23 @@ public partial class PKCS15 : BasePage
                 ShowPKCS15TokenInfo();
             }
         }
-        else if (SubmenuCollectionView.SelectedIndex == 0)
+        else if (SelectedIndex == 0)
         {
             ShowPKCS15Install();
         }
-        else if (SubmenuCollectionView.SelectedIndex == 1)
+        else if (SelectedIndex == 1)
         {
             ShowPKCS15Keys();
         }
-        else if (SubmenuCollectionView.SelectedIndex == 2)
+        else if (SelectedIndex == 2)
         {
             ShowPKCS15Certificates();
         }
-        else if (SubmenuCollectionView.SelectedIndex == 3)
+        else if (SelectedIndex == 3)
         {
             ShowPKCS15Pins();
         }
-        else if (SubmenuCollectionView.SelectedIndex == 4)
+        else if (SelectedIndex == 4)
         {
             ShowPKCS15TokenInfo();
         }
@@ -174,84 +158,44 @@ public partial class PKCS15 : BasePage
     private void ShowPKCS15Install()
     {
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        LabelHeading.Text = LanguageResource.PKCS15Page_Menu_Install;
+        LabelHeading.Text = "Install";
         LabelHeading.IsVisible = true;
-        ButtonCreate.Text = LanguageResource.PKCS15Page_Install_Button;
+        ButtonCreate.Text = "Create the PKCS#15 application";
         ButtonRefresh.IsVisible = false;
         ButtonDelete.IsVisible = false;
-        LabelKeyDescription.Text = LanguageResource.PKCS15Page_Install_Label;
-        if (model.Id == null)
-        {
-            if (CardInterface.CurrentCardType == CardType.spark)
-            {
-                LabelKeyDescription.Text = LanguageResource.DeskTopWallet_PrepareBrowserTransfer;
-                ButtonCreate.Text = LanguageResource.DeskTopWallet_PrepareBrowserTransfer;
-            }
-            else if (CardInterface.CurrentCardType == CardType.eHBA)
-            {
-                LabelKeyDescription.Text = LanguageResource.eHBAPage_ImportEmpowermentKey;
-                ButtonCreate.Text = LanguageResource.eHBAPage_ImportEmpowermentKeyButton;
-            }
-        }
+        LabelKeyDescription.Text = model.App == null ? "The card has no PKCS#15 application." : "The card has a PKCS#15 application.";
         LabelKeyDescription.IsVisible = true;
-        ButtonCreate.IsVisible = true;
+        LabelResults.IsVisible = false;
+        CollectionViewResults.IsVisible = false;
+        ButtonCreate.IsVisible = model.App == null && Card != null;
     }
 
     private void ButtonCreate_Clicked(object sender, EventArgs e)
     {
-        PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        if (CardInterface.CurrentCardType == CardType.spark)
-        {
-            if (model.Id == null)
-            {
-                PopupHandling.ShowMessage(new()
-                {
-                    IsCancelable = true,
-                    Title = LanguageResource.PKCS15Page_Help_Title,
-                    Label = LanguageResource.DeskTopWallet_DesktopWalletTransfer,
-                });
-            }
-        }
-        else if (CardInterface.CurrentCardType == CardType.eHBA)
-        {
-            // This screen is only shown to explain what to do.
-        }
-        else
-        {
-            CardInterface.GetCardResponse(new CreateEnrollApplicationRequest { AID = PKCS15.SPARKAID }, delegate (byte[] success)
-            {
-                PopupHandling.ShowYesNoCancel(new()
-                {
-                    IsCancelable = true,
-                    Title = LanguageResource.PKCS15Page_Confirmation_Title,
-                    Label = LanguageResource.PKCS15Page_Install_ConfirmDelete,
-                }, CallCapturePkcsInitialize);
-            }, delegate (byte[] failure)
-            {
-                CallCapturePkcsInitialize(false, null);
-            }, new GenerateInputRequest[] { new() {
-                            InputRequest = 0x10,
-                            Description = "Type AID. The presence of a SPARC AID determines if the wallet can be created.",
-                            Label = "SPARC AID",
-                            Placeholder = "D27600006601",
-                            MinLength = 1,
-                            MaxLength = 16
-                        } });
-        }
+        ShowYesNoCancel("Confirmation", "Create the PKCS#15 application " + libSmartCard.SmartCard.SPARKAID + " on the card?", CallCapturePkcsInitialize);
+    }
+
+    /// <summary>After the confirmation: creates the application and shows its sections, or the card's error.</summary>
+    private void CallCapturePkcsInitialize(bool? confirmed, EventArgs e)
+    {
+        if (confirmed != true || Card == null) return;
+        CardResponse response = Card.CreatePkcs15Application(libSmartCard.SmartCard.SPARKAID, "PKCS#15");
+        if (response.Success) GlobalIni = _global;
+        else ShowMessage("PKCS#15", "The application could not be created (SW " + response.SW.ToString("X4") + ").");
     }
 
     private void ShowPKCS15Keys()
     {
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        LabelHeading.Text = LanguageResource.PKCS15Page_Menu_Key;
+        LabelHeading.Text = "Keys";
         LabelHeading.IsVisible = true;
-        ButtonCreate.Text = LanguageResource.PKCS15Page_CreateCsr_Button;
+        ButtonCreate.Text = "Create CSR";
         ButtonRefresh.IsVisible = true;
         ButtonDelete.IsVisible = false;
         LabelKeyDescription.IsVisible = true;
         LabelResults.IsVisible = true;
         CollectionViewResults.IsVisible = true;
-        model.Keys = PKCS15.GetPkcs15Keys(model.App);
+        model.Keys = Card?.GetPkcs15Keys(model.App) ?? new();
         Dispatcher.Dispatch(delegate {
             PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
             ObservableCollection<KeyTile> keyTiles = new();
@@ -265,7 +209,7 @@ public partial class PKCS15 : BasePage
             }
             // Four columns fit the width: for 1000 wide, (1000 - 80 - 20) / 4 = 225, and 225 /
             // 18.75 = 12, so the 40 minimum height applies.
-            double itemWidth = ActualWidth;
+            double itemWidth = Width;
             // 80 is left and right padding of page.
             itemWidth -= 80;
             // 20 is separation between entries
@@ -275,10 +219,10 @@ public partial class PKCS15 : BasePage
             // 18.75 is the smallest factor encountered
             // 40 is minimum height
             double itemHeight = Math.Max(itemWidth / 18.75, 40);
-            if (ActualWidth > ActualHeight)
+            if (Width > Height)
             {
                 // Landscape views
-                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
+                ItemSize = new Size(itemWidth, itemHeight);
                 // Landscape uses 4 columns and portrait 2, but the item width is always computed
                 // for 4.
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(4, ItemsLayoutOrientation.Vertical);
@@ -288,7 +232,7 @@ public partial class PKCS15 : BasePage
             else
             {
                 // Portrait
-                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
+                ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(2, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
@@ -299,14 +243,14 @@ public partial class PKCS15 : BasePage
                 ButtonTileModel buttonTileModel = new()
                 {
                     Buttons = 0,
-                    Description = LanguageResource.PKCS15Page_KeyTile_KeyDescription + " ",
+                    Description = "Key ",
                     TargetType = typeof(ButtonPageCertificateModel),
                     Values = new(),
                 };
                 ButtonPageCertificateModel buttonModel = new()
                 {
                     CertName = "EE KEY",
-                    CertSubject = LanguageResource.PKCS15Page_KeyTile_CertSubject + " " + key.SubjectDN,
+                    CertSubject = "Subject: " + key.SubjectDN,
                     KeyType = key.KeyType,
                     TokenKey = key
                 };
@@ -315,12 +259,14 @@ public partial class PKCS15 : BasePage
                 KeyTile keyTile = new(ref buttonTileModel, key.Label ?? "", null, 15, delegate (ref ButtonTileModel model)
                 {
                 });
+                keyTile.ButtonPageModel = buttonModel;
                 keyTile.TileValue = key.SubjectDN as string;
+                keyTile.TileDescription = "ID " + libPCSC.HelperClass.HexValuesToHexString(key.ID) + ", " + (key.KeyType == 0 ? "RSA" : "EC") + " " + key.Size + " bits, usage: " + key.Usage;
                 keyTiles.Add(keyTile);
             }
             if (model.Keys.Count == 0 && model.Id != null)
             {
-                LabelKeyDescription.Text = LanguageResource.PKCS15Page_Info_KeyCreate;
+                LabelKeyDescription.Text = "The application holds no key.";
             }
 
             CollectionViewResults.ItemsSource = keyTiles;
@@ -330,16 +276,16 @@ public partial class PKCS15 : BasePage
     private void ShowPKCS15Certificates()
     {
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        LabelHeading.Text = LanguageResource.PKCS15Page_Menu_Cert;
+        LabelHeading.Text = "Certificates";
         LabelHeading.IsVisible = true;
-        ButtonCreate.Text = LanguageResource.PKCS15Page_ReenrollCertificate_Button;
+        ButtonCreate.Text = "Re-enroll certificate";
         ButtonRefresh.IsVisible = true;
-        ButtonDelete.IsVisible = false;
-        LabelKeyDescription.Text = LanguageResource.PKCS15Page_Information_ConnectedCard;
+        ButtonDelete.IsVisible = true;
+        LabelKeyDescription.Text = "Certificates on the connected card";
         LabelKeyDescription.IsVisible = true;
         LabelResults.IsVisible = true;
         CollectionViewResults.IsVisible = true;
-        model.Certs = PKCS15.GetPkcs15Certificates(model.App);
+        model.Certs = Card?.GetPkcs15Certificates(model.App) ?? new();
         Dispatcher.Dispatch(delegate {
             PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
             ObservableCollection<KeyTile> keyTiles = new();
@@ -364,19 +310,21 @@ public partial class PKCS15 : BasePage
                         PKCS15Certificate certificate = model.Certs.ToList().Find((cert) => cert.Label == key.Label) as PKCS15Certificate;
                         if (certificate != null)
                         {
-                            keyTiles.ToList().ForEach(delegate (KeyTile tile)
+                            // The tile of the key's certificate (this view starts with no key tiles to update).
+                            ButtonTileModel buttonTileModel = new() { Buttons = 0, Description = "Certificate ", TargetType = typeof(ButtonPageCertificateModel), Values = new() };
+                            KeyTile tile = new(ref buttonTileModel, certificate.Label ?? "", null, 15, delegate (ref ButtonTileModel model) { });
+                            tile.ButtonPageModel = new ButtonPageCertificateModel
                             {
-                                PKCS15Key element = (tile.ButtonPageModel as ButtonPageCertificateModel).TokenKey as PKCS15Key;
-                                if (element.Label == key.Label)
-                                {
-                                    (tile.ButtonPageModel as ButtonPageCertificateModel).CertName = "EE CERT";
-                                    (tile.ButtonPageModel as ButtonPageCertificateModel).CertIssuer = LanguageResource.PKCS15Page_CertTile_CertIssuer + " " + certificate.IssuerDN;
-                                    (tile.ButtonPageModel as ButtonPageCertificateModel).CertSubject = LanguageResource.PKCS15Page_CertTile_CertSubject + " " + certificate.SubjectDN;
-                                    (tile.ButtonPageModel as ButtonPageCertificateModel).KeyType = key.KeyType;
-                                    (tile.ButtonPageModel as ButtonPageCertificateModel).TokenCertificate = certificate;
-                                    tile.TileDescription = (certificate.SubjectDN as string);
-                                }
-                            });
+                                CertName = "EE CERT",
+                                CertIssuer = "Issuer: " + certificate.IssuerDN,
+                                CertSubject = "Subject: " + certificate.SubjectDN,
+                                Validity = "Valid from " + certificate.NotBefore.ToString("d") + " to " + certificate.NotAfter.ToString("d"),
+                                KeyType = key.KeyType,
+                                TokenKey = key,
+                                TokenCertificate = certificate
+                            };
+                            tile.TileDescription = (certificate.SubjectDN as string);
+                            keyTiles.Add(tile);
                         }
                     });
                 });
@@ -391,27 +339,29 @@ public partial class PKCS15 : BasePage
                 {
                     Dispatcher.Dispatch(delegate {
                         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-                        KeyTile element = keyTiles.ToList().Find((tile) => tile.ButtonPageModel != null && (tile.ButtonPageModel as ButtonPageCertificateModel).TokenKey.Label == certificate.Label);
+                        KeyTile element = keyTiles.ToList().Find((tile) => tile.ButtonPageModel != null && (tile.ButtonPageModel as ButtonPageCertificateModel).TokenCertificate == certificate);
                         if (element == null)
                         {
                             ButtonTileModel buttonTileModel = new()
                             {
                                 Buttons = 0,
-                                Description = LanguageResource.PKCS15Page_CertTile_CertDescription + " ",
+                                Description = "Certificate ",
                                 TargetType = typeof(ButtonPageCertificateModel),
                                 Values = new(),
                             };
                             ButtonPageCertificateModel buttonModel = new()
                             {
                                 CertName = "OTHER",
-                                CertIssuer = LanguageResource.PKCS15Page_CertTile_CertIssuer + " " + certificate.IssuerDN,
-                                CertSubject = LanguageResource.PKCS15Page_CertTile_CertSubject + " " + certificate.SubjectDN,
+                                CertIssuer = "Issuer: " + certificate.IssuerDN,
+                                CertSubject = "Subject: " + certificate.SubjectDN,
+                                Validity = "Valid from " + certificate.NotBefore.ToString("d") + " to " + certificate.NotAfter.ToString("d"),
                                 KeyType = -1,
                                 TokenCertificate = certificate
                             };
                             KeyTile keyTile = new(ref buttonTileModel, certificate.Label ?? "", null, 15, delegate (ref ButtonTileModel model)
                             {
                             });
+                            keyTile.ButtonPageModel = buttonModel;
                             keyTile.TileValue = certificate.SubjectDN as string;
                             keyTiles.Add(keyTile);
                         }
@@ -419,7 +369,7 @@ public partial class PKCS15 : BasePage
                 }
             });
 
-            double itemWidth = ActualWidth;
+            double itemWidth = Width;
             // 80 is left and right padding of page.
             itemWidth -= 80;
             // 20 is separation between entries
@@ -429,10 +379,10 @@ public partial class PKCS15 : BasePage
             // 18.75 is the smallest factor encountered
             // 40 is minimum height
             double itemHeight = Math.Max(itemWidth / 18.75, 40);
-            if (ActualWidth > ActualHeight)
+            if (Width > Height)
             {
                 // Landscape views
-                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
+                ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(4, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
@@ -440,48 +390,50 @@ public partial class PKCS15 : BasePage
             else
             {
                 // Portrait
-                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
+                ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(2, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
             }
             if (model.Certs.Count == 0)
             {
-                LabelKeyDescription.Text = LanguageResource.PKCS15Page_Info_CertCreate;
+                LabelKeyDescription.Text = "The application holds no certificate.";
             }
 
+            CollectionViewResults.SelectedItem = null;
             CollectionViewResults.ItemsSource = keyTiles;
         });
     }
 
     private void ShowCert_Clicked(object sender, EventArgs e)
     {
-        PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        CardInterface.SelectIASECCApplet(model.App.AID);
+        // The button sits in a certificate tile.
+        if (((sender as BindableObject)?.BindingContext as KeyTile)?.ButtonPageModel is ButtonPageCertificateModel { TokenCertificate: not null } m)
+            this.ShowPopupAsync(new CertPopup(new CertInfo(m.TokenCertificate.Certificate)));
     }
 
     private void ShowPKCS15Pins()
     {
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        LabelHeading.Text = LanguageResource.PKCS15Page_Menu_Pin;
+        LabelHeading.Text = "PINs";
         LabelHeading.IsVisible = true;
-        ButtonCreate.Text = LanguageResource.PKCS15Page_CreatePin_Button;
+        ButtonCreate.Text = "Create PIN";
         ButtonRefresh.IsVisible = true;
         ButtonDelete.IsVisible = false;
         LabelKeyDescription.IsVisible = true;
         LabelResults.IsVisible = true;
         CollectionViewResults.IsVisible = true;
-        model.Pins = PKCS15.GetPkcs15Pins(model.App);
+        model.Pins = Card?.GetPkcs15Pins(model.App) ?? new();
         Dispatcher.Dispatch(delegate {
             PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
             ObservableCollection<KeyTile> keyTiles = new();
             model.Pins.ForEach(delegate (PKCS15Object element)
             {
                 PKCS15Pin pin = element as PKCS15Pin;
-                ButtonTileModel btm = new() { Description = LanguageResource.PKCS15Page_PinTile_Description + " ", TargetType = typeof(ButtonPagePinModel), Buttons = 0, Values = new List<ButtonModel>() };
+                ButtonTileModel btm = new() { Description = "PIN ", TargetType = typeof(ButtonPagePinModel), Buttons = 0, Values = new List<ButtonModel>() };
                 // Unblock is offered for every PIN except reference 9.
                 ButtonPagePinModel bpm = new() { PinFlags = "", PinLength = pin.StoredLength, PinMaxLength = pin.MaxLength, PinMinLength = pin.MinLength, SoPin = false, PukId = pin.PukAuthId, TokenPin = pin, Unblock = pin.PinReference != 9 };
-                KeyTile kt = new(ref btm, "", null, 7, delegate (ref ButtonTileModel model)
+                KeyTile kt = new(ref btm, pin.Label ?? "", null, 7, delegate (ref ButtonTileModel model)
                 {
                     model = null;
                 });
@@ -495,13 +447,14 @@ public partial class PKCS15 : BasePage
                         kt.TileValue = authenticator.Label;
                     }
                 });
-                kt.TileDescription = string.Format(LanguageResource.PKCS15Page_PinTile_Information, pin.StoredLength, pin.MaxLength == pin.MinLength ? pin.MinLength.ToString() : pin.MinLength.ToString() + ".." + pin.MaxLength);
+                kt.ButtonPageModel = bpm;
+                kt.TileDescription = string.Format("Stored length {0}, length {1}", pin.StoredLength, pin.MaxLength == pin.MinLength ? pin.MinLength.ToString() : pin.MinLength.ToString() + ".." + pin.MaxLength);
                 keyTiles.Add(kt);
             });
 
             // Unlike the keys and certificates views, the 80 padding is not subtracted here, so
             // pin tiles come out wider.
-            double itemWidth = ActualWidth;
+            double itemWidth = Width;
             // 20 is separation between entries
             itemWidth -= 20;
             // 4 is number of elements fully displayed without clipping
@@ -509,10 +462,10 @@ public partial class PKCS15 : BasePage
             // 18.75 is the smallest factor encountered
             // 40 is minimum height
             double itemHeight = Math.Max(itemWidth / 18.75, 40);
-            if (ActualWidth > ActualHeight)
+            if (Width > Height)
             {
                 // Landscape views
-                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
+                ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(4, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
@@ -520,7 +473,7 @@ public partial class PKCS15 : BasePage
             else
             {
                 // Portrait
-                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
+                ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(2, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
@@ -532,21 +485,20 @@ public partial class PKCS15 : BasePage
 
     private void ShowPKCS15TokenInfo()
     {
-        LabelHeading.Text = LanguageResource.PKCS15Page_Menu_TokenInfo;
+        LabelHeading.Text = "Token info";
         LabelHeading.IsVisible = true;
-        ButtonCreate.Text = LanguageResource.PKCS15Page_Install_Button;
+        ButtonCreate.Text = "Create the PKCS#15 application";
         ButtonRefresh.IsVisible = true;
         ButtonDelete.IsVisible = false;
-        LabelKeyDescription.IsVisible = true;
-        LabelResults.IsVisible = true;
-        CollectionViewResults.IsVisible = true;
+        LabelKeyDescription.IsVisible = false;
+        LabelResults.IsVisible = false;
+        CollectionViewResults.IsVisible = false;
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        PKCS15.GetPkcs15TokenInfo(model.App, out string label, out string manufacturer, out string identityURI, out string holderName, out string holderDoB, out string serialNumber);
+        string label = null, manufacturer = null, flags = null, serialNumber = null;
+        Card?.GetPkcs15TokenInfo(model.App, out label, out manufacturer, out flags, out serialNumber);
         model.Label = label;
         model.Manufacturer = manufacturer;
-        model.IdentityURI = identityURI;
-        model.HolderName = holderName;
-        model.HolderDoB = holderDoB;
+        model.Flags = flags;
         model.SerialNumber = serialNumber;
         // The token id is "Manufacturer Label"; once set, it stops the combined reload in
         // Submenu_Changed from reading the token info again.
@@ -559,56 +511,24 @@ public partial class PKCS15 : BasePage
         OnAppearing();
     }
 
+    /// <summary>Deletes the selected certificate from the card (its CDF entry and its file) and lists the rest.</summary>
     private void ButtonDelete_Clicked(object sender, EventArgs e)
     {
+        PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
+        if ((CollectionViewResults.SelectedItem as KeyTile)?.ButtonPageModel is not ButtonPageCertificateModel { TokenCertificate: not null } m || Card == null) return;
+        CardResponse response = Card.DeletePkcs15Certificate(model.App, m.TokenCertificate);
+        if (!response.Success) ShowMessage("PKCS#15", "The certificate could not be deleted (SW " + response.SW.ToString("X4") + ").");
+        ShowPKCS15Certificates();
     }
 
     /// <summary>
-    /// async void: exceptions thrown in Task.Run reach the synchronization context and are not
-    /// returned to any caller.
+    /// The submenu is the page's own SubmenuCollectionView (no flyout to open): the selected section is shown again,
+    /// read from the card.
     /// </summary>
-    protected async override void OnAppearing()
+    protected override void OnAppearing()
     {
-        // Call in background to avoid blocking the main thread. This also yields the main thread in case that no control is accessed always.
-        await Task.Run(delegate {
-            if (Submenu == null)
-            {
-                // Open the submenu
-                Dispatcher.Dispatch(delegate {
-                    var menu = MenuButton as IFlyoutView;
-
-                    if (menu != null)
-                        menu.IsPresented = true;
-                });
-                // Polls every 10 ms on a worker thread until the flyout has created Submenu; if it
-                // never does, this loop never ends.
-                do
-                {
-                    // Wait until it has been opened before setting SelectedSubmenu
-                    Task.Delay(10).Wait();
-                } while (Submenu == null);
-                Dispatcher.Dispatch(() =>
-                {
-                    // Resetting the selection to "" before closing the menu and calling
-                    // Submenu_Changed makes the update start from the model Id, not from a submenu
-                    // index.
-                    SubmenuCollectionView.SelectedItem = "";
-                    // Close the submenu
-                    Dispatcher.Dispatch(delegate {
-                        var menu = MenuButton as IFlyoutView;
-
-                        if (menu != null)
-                            menu.IsPresented = false;
-                    });
-                    Submenu_Changed(null, null);
-                });
-            }
-        });
-    }
-
-    protected override void OnDisappearing()
-    {
-        // Do nothing
+        base.OnAppearing();
+        Submenu_Changed(null, null);
     }
 
     /// <summary>
@@ -625,7 +545,7 @@ public partial class PKCS15 : BasePage
             LabelKeyDescription.WidthRequest = Width - 2 * Layout.Padding.Left;
             LabelResults.WidthRequest = Width - 2 * Layout.Padding.Left;
 
-            double itemWidth = ActualWidth;
+            double itemWidth = Width;
             // 80 is left and right padding of page.
             itemWidth -= 80;
             // 20 is separation between entries
@@ -635,10 +555,10 @@ public partial class PKCS15 : BasePage
             // 18.75 is the smallest factor encountered
             // 40 is minimum height
             double itemHeight = Math.Max(itemWidth / 18.75, 40);
-            if (ActualWidth > ActualHeight)
+            if (Width > Height)
             {
                 // Landscape views
-                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
+                ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(4, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
@@ -646,7 +566,7 @@ public partial class PKCS15 : BasePage
             else
             {
                 // Portrait
-                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
+                ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(2, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;

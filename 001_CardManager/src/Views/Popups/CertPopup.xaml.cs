@@ -24,3 +24,9 @@ public partial class CertPopup : BasePopup
 
     private void ButtonOk_Clicked(object? sender, EventArgs e) => Close();
 }
+
+/// <summary>Shows a certificate: its content binds to the CertInfo's Subject, IssuedBy, ValidFrom and ValidTo.</summary>
+public class CertPanel : ContentView
+{
+    public CertInfo Cert { set => BindingContext = value; }
+}

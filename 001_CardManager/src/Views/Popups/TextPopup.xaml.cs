@@ -36,9 +36,7 @@ namespace CardManager.Views.Popups
 
         private void ButtonOk_Clicked(object sender, EventArgs e)
         {
-            // The caller waiting on AutoResetEvent is released, then the popup closes.
-            AutoResetEvent.Set();
-            Dismiss();
+            Close();
         }
     }
 }
