@@ -104,8 +104,8 @@ namespace Security.Tests
 
             Assert.Same(CardManagerHost.App, Application.Current);
             Assert.Same(shell, CardManagerHost.App.Windows[0].Page);
-            Assert.Equal(new[] { "Home", "Settings", "Personal", "PIN handling", "Smart APDU", "File browser", "PKCS#15", "Base CSP", "Base CSP 4", "Support" },
-                shell.Items.Select(i => i.Title));
+            Assert.Equal(new[] { "Home", "Settings", "Personal", "PIN handling", "Smart APDU", "File browser", "PKCS#15", "Base CSP", "Base CSP 4", "Support" }.OrderBy(t => t),
+                shell.Items.Select(i => i.Title).OrderBy(t => t)); // in any order: UpdateMenu puts the visible items first
             // visible are the items whose page is in the build (Home at least); Personal and Support have no page
             var visible = shell.Items.Where(i => i.FlyoutItemIsVisible).Select(i => i.Route).ToList();
             Assert.Equal(shell.Items.Where(i => i.Items.Count > 0).Select(i => i.Route), visible);
