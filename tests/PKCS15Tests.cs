@@ -21,8 +21,11 @@ namespace Security.Tests
     /// The CardManager PKCS#15 page as the shell shows it (stubs/MauiHost), on the card stand-in: card.profile holds a
     /// PKCS#15 application (key 84, its certificate, PINs 01 and 81 with PUK 02), nopkcs15.profile a card without one.
     /// </summary>
-    public class PKCS15Tests
+    public class PKCS15Tests : IDisposable
     {
+        /// <summary>Back to Home, so that card events in other tests do not make this page read the card.</summary>
+        public void Dispose() => CardManagerHost.Show("HomeItem");
+
         const string Subject = "C=DE, O=VCARD, CN=VCARD Test User";
 
         /// <summary>Shows the page and inserts a fresh card (the profile's state); returns once the shell has reloaded the page.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Formats.Asn1;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using libPCSC;
@@ -76,7 +77,9 @@ namespace libSmartCard
         static Asn1Tag Ctx(int n) { return new Asn1Tag(TagClass.ContextSpecific, n, true); }
 
         /// <summary>The applications of EF.DIR that have an EF.ODF (AID as hex, Name = label); empty without EF.DIR.</summary>
-        public List<Applications> getPKCS15AppInCardApps()
+        public List<Applications> getPKCS15AppInCardApps() { return Pkcs15Transaction(AppsInEfDir, e => new List<Applications>()); }
+
+        List<Applications> AppsInEfDir()
         {
             List<Applications> apps = new List<Applications>();
             if (!Send(0x00, 0xA4, 0x00, 0x0C, new byte[] { 0x3F, 0x00 }).Success || !SelectFilebyID(new byte[] { 0x2F, 0x00 }).Success) return apps;
@@ -92,7 +95,7 @@ namespace libSmartCard
 
         public List<PKCS15Object> GetPkcs15Keys(Applications app)
         {
-            return ReadDirectory(app, 0, (o, tag) =>
+            return Pkcs15Transaction(() => ReadDirectory(app, 0, (o, tag) =>
             {
                 PKCS15Key k = new PKCS15Key { KeyType = tag == Asn1Tag.Sequence ? 0 : 1 };
                 AsnReader cls = Common(o, k, out byte[] authId);
@@ -108,10 +111,12 @@ namespace libSmartCard
                 type.ReadEncodedValue();
                 if (type.HasData && type.PeekTag() == Asn1Tag.Integer && type.TryReadInt32(out int size)) k.Size = size;
                 return k;
-            });
+            }), e => new List<PKCS15Object>());
         }
 
-        public List<PKCS15Object> GetPkcs15Certificates(Applications app)
+        public List<PKCS15Object> GetPkcs15Certificates(Applications app) { return Pkcs15Transaction(() => Certificates(app), e => new List<PKCS15Object>()); }
+
+        List<PKCS15Object> Certificates(Applications app)
         {
             List<PKCS15Object> certs = ReadDirectory(app, 4, (o, tag) =>
             {
@@ -127,7 +132,8 @@ namespace libSmartCard
                 CardResponse r = SelectPkcs15Path(c.Path);
                 if (r.Success) r = readBinaryFile();
                 if (!r.Success || r.Response.Length == 0 || r.Response[0] != 0x30) { certs.Remove(c); continue; }
-                c.Certificate = new X509Certificate2(new AsnReader(r.Response, AsnEncodingRules.BER).ReadEncodedValue().ToArray());
+                try { c.Certificate = new X509Certificate2(new AsnReader(r.Response, AsnEncodingRules.BER).ReadEncodedValue().ToArray()); }
+                catch (Exception e) when (e is CryptographicException || e is AsnContentException) { certs.Remove(c); continue; }
                 c.SubjectDN = c.Certificate.Subject;
                 c.IssuerDN = c.Certificate.Issuer;
                 c.NotBefore = c.Certificate.NotBefore;
@@ -138,7 +144,7 @@ namespace libSmartCard
 
         public List<PKCS15Object> GetPkcs15Pins(Applications app)
         {
-            return ReadDirectory(app, 8, (o, tag) =>
+            return Pkcs15Transaction(() => ReadDirectory(app, 8, (o, tag) =>
             {
                 if (tag != Asn1Tag.Sequence) return null;
                 PKCS15Pin p = new PKCS15Pin();
@@ -157,23 +163,28 @@ namespace libSmartCard
                 if (a.HasData && a.PeekTag().HasSameClassAndValue(new Asn1Tag(TagClass.ContextSpecific, 0)) && a.TryReadInt32(out n, new Asn1Tag(TagClass.ContextSpecific, 0)))
                     p.PinReference = n & 0xFF;
                 return p;
-            });
+            }), e => new List<PKCS15Object>());
         }
 
         /// <summary>EF.TokenInfo: label, manufacturer, token flags (names) and serial number (hex); null when unreadable.</summary>
         public void GetPkcs15TokenInfo(Applications app, out string label, out string manufacturer, out string flags, out string serialNumber)
         {
-            label = manufacturer = flags = serialNumber = null;
-            if (app == null || !SelectApplicationbyAppID(app.AID).Success || !SelectFilebyID(new byte[] { 0x50, 0x32 }).Success) return;
-            CardResponse r = readBinaryFile();
-            if (!r.Success) return;
-            AsnReader t = new AsnReader(r.Response, AsnEncodingRules.BER).ReadSequence();
-            t.ReadEncodedValue();
-            serialNumber = HelperClass.HexValuesToHexString(t.ReadOctetString());
-            if (t.PeekTag() == new Asn1Tag(UniversalTagNumber.UTF8String)) manufacturer = t.ReadCharacterString(UniversalTagNumber.UTF8String);
-            if (t.PeekTag().HasSameClassAndValue(new Asn1Tag(TagClass.ContextSpecific, 0)))
-                label = t.ReadCharacterString(UniversalTagNumber.UTF8String, new Asn1Tag(TagClass.ContextSpecific, 0));
-            flags = Flags(t.ReadBitString(out _), TokenFlagNames);
+            string[] v = Pkcs15Transaction(() =>
+            {
+                string[] f = new string[4];
+                if (app == null || !SelectApplicationbyAppID(app.AID).Success || !SelectFilebyID(new byte[] { 0x50, 0x32 }).Success) return f;
+                CardResponse r = readBinaryFile();
+                if (!r.Success) return f;
+                AsnReader t = new AsnReader(r.Response, AsnEncodingRules.BER).ReadSequence();
+                t.ReadEncodedValue();
+                f[3] = HelperClass.HexValuesToHexString(t.ReadOctetString());
+                if (t.PeekTag() == new Asn1Tag(UniversalTagNumber.UTF8String)) f[1] = t.ReadCharacterString(UniversalTagNumber.UTF8String);
+                if (t.PeekTag().HasSameClassAndValue(new Asn1Tag(TagClass.ContextSpecific, 0)))
+                    f[0] = t.ReadCharacterString(UniversalTagNumber.UTF8String, new Asn1Tag(TagClass.ContextSpecific, 0));
+                f[2] = Flags(t.ReadBitString(out _), TokenFlagNames);
+                return f;
+            }, e => new string[4]);
+            label = v[0]; manufacturer = v[1]; flags = v[2]; serialNumber = v[3];
         }
 
         /// <summary>
@@ -181,6 +192,11 @@ namespace libSmartCard
         /// EF.GDO, the label given) and empty AODF 4F01, PrKDF 4F02, CDF 4F03, and an entry in EF.DIR (made if missing).
         /// </summary>
         public CardResponse CreatePkcs15Application(string aidHex, string label)
+        {
+            return Pkcs15Transaction(() => CreateApplication(aidHex, label), e => new CardResponse(0x6F, 0x00, null, e.Message, "CreatePkcs15Application"));
+        }
+
+        CardResponse CreateApplication(string aidHex, string label)
         {
             byte[] aid = HelperClass.HexStringToByte(aidHex), serial;
             try { serial = HelperClass.HexStringToByte(getCardNumber()); } catch (InvalidOperationException) { serial = new byte[0]; }
@@ -229,6 +245,11 @@ namespace libSmartCard
         /// <summary>Removes the certificate's entry from its CDF (the rest moved up, zeros after) and deletes its file.</summary>
         public CardResponse DeletePkcs15Certificate(Applications app, PKCS15Certificate cert)
         {
+            return Pkcs15Transaction(() => DeleteCertificate(app, cert), e => new CardResponse(0x6F, 0x00, null, e.Message, "DeletePkcs15Certificate"));
+        }
+
+        CardResponse DeleteCertificate(Applications app, PKCS15Certificate cert)
+        {
             CardResponse r = new CardResponse(0x6A, 0x82, null, "No such certificate", "DeletePkcs15Certificate");
             foreach (byte[] cdf in OdfPaths(app, 4))
             {
@@ -243,6 +264,21 @@ namespace libSmartCard
                 return r;
             }
             return r;
+        }
+
+        /// <summary>
+        /// Runs a PKCS#15 operation in one PC/SC transaction; a PC/SC failure (e.g. the card was removed) or data that is
+        /// no valid DER or certificate gives failed's result.
+        /// </summary>
+        T Pkcs15Transaction<T>(Func<T> op, Func<Exception, T> failed)
+        {
+            try
+            {
+                BeginTransaction();
+                try { return op(); }
+                finally { EndTransaction(); }
+            }
+            catch (Exception e) when (e is InvalidOperationException || e is AsnContentException || e is CryptographicException) { return failed(e); }
         }
 
         /// <summary>Selects a PKCS#15 path: from the MF when it starts with 3F00, else from the application's DF.</summary>
@@ -263,16 +299,20 @@ namespace libSmartCard
             return all.ToArray();
         }
 
-        /// <summary>The encoded DER objects of a file, up to the first padding byte (00 or FF).</summary>
+        /// <summary>The encoded DER objects of a file, up to the first padding byte (00 or FF) or the first bytes that are no DER.</summary>
         static List<byte[]> Entries(byte[] data)
         {
             List<byte[]> l = new List<byte[]>();
-            for (int off = 0; off < data.Length && data[off] != 0x00 && data[off] != 0xFF;)
+            try
             {
-                byte[] e = new AsnReader(new ReadOnlyMemory<byte>(data, off, data.Length - off), AsnEncodingRules.BER).ReadEncodedValue().ToArray();
-                l.Add(e);
-                off += e.Length;
+                for (int off = 0; off < data.Length && data[off] != 0x00 && data[off] != 0xFF;)
+                {
+                    byte[] e = new AsnReader(new ReadOnlyMemory<byte>(data, off, data.Length - off), AsnEncodingRules.BER).ReadEncodedValue().ToArray();
+                    l.Add(e);
+                    off += e.Length;
+                }
             }
+            catch (AsnContentException) { } // no DER after this point: the objects before it
             return l;
         }
 
@@ -291,7 +331,7 @@ namespace libSmartCard
             return paths;
         }
 
-        /// <summary>Every object of the directory files of one kind, parsed by parse (null skips an object).</summary>
+        /// <summary>Every object of the directory files of one kind, parsed by parse (null or malformed skips an object).</summary>
         List<PKCS15Object> ReadDirectory(Applications app, int kind, Func<AsnReader, Asn1Tag, PKCS15Object> parse)
         {
             List<PKCS15Object> list = new List<PKCS15Object>();
@@ -302,7 +342,8 @@ namespace libSmartCard
                 {
                     AsnReader r = new AsnReader(e, AsnEncodingRules.BER);
                     Asn1Tag tag = r.PeekTag();
-                    PKCS15Object o = parse(r.ReadSequence(tag), tag);
+                    PKCS15Object o;
+                    try { o = parse(r.ReadSequence(tag), tag); } catch (AsnContentException) { continue; } // an object of another form
                     if (o == null) continue;
                     o.Encoded = e;
                     list.Add(o);
