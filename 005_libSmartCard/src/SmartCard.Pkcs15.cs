@@ -127,11 +127,12 @@ namespace libSmartCard
                 if (value.PeekTag() == Asn1Tag.Sequence) c.Path = value.ReadSequence().ReadOctetString();
                 return c;
             });
-            foreach (PKCS15Certificate c in certs.Cast<PKCS15Certificate>().Where(c => c.Path != null).ToList())
+            // only certificates in a file of their own (a Path) are read
+            foreach (PKCS15Certificate c in certs.Cast<PKCS15Certificate>().ToList())
             {
-                CardResponse r = SelectPkcs15Path(c.Path);
-                if (r.Success) r = readBinaryFile();
-                if (!r.Success || r.Response.Length == 0 || r.Response[0] != 0x30) { certs.Remove(c); continue; }
+                CardResponse r = c.Path == null ? null : SelectPkcs15Path(c.Path);
+                if (r != null && r.Success) r = readBinaryFile();
+                if (r == null || !r.Success || r.Response.Length == 0 || r.Response[0] != 0x30) { certs.Remove(c); continue; }
                 try { c.Certificate = new X509Certificate2(new AsnReader(r.Response, AsnEncodingRules.BER).ReadEncodedValue().ToArray()); }
                 catch (Exception e) when (e is CryptographicException || e is AsnContentException) { certs.Remove(c); continue; }
                 c.SubjectDN = c.Certificate.Subject;
