@@ -135,7 +135,7 @@ namespace Security.Tests
 
             var popup = Assert.IsType<CertPopup>(Assert.Single(Popups(page)));
             Assert.Contains("Subject: " + Subject, Texts(popup));
-            Assert.Contains(Texts(popup), t => t.StartsWith("Valid to: "));
+            Assert.Contains(Texts(popup), t => t.StartsWith("Valid from "));
             Answer(page, "OK");
             Assert.True(WaitFor(() => Popups(page).Count == 0));
         }

@@ -50,6 +50,12 @@ public static class MauiProgram
 		// The pages of the other flyout items are registered when they join the build.
 		builder.Services.AddSingleton<IFileSaver>(FileSaver.Default);
 		builder.Services.AddTransient<MainPage>();
+		builder.Services.AddTransient<SmartApdu>();
+		builder.Services.AddTransient<Settings>();
+		builder.Services.AddTransient<FileBrowser>();
+		builder.Services.AddTransient<PinHandling>();
+		builder.Services.AddTransient<BaseCSP>();
+		builder.Services.AddTransient<BaseCSP4>();
 		builder.Services.AddTransient<PKCS15>();
 
 #if DEBUG

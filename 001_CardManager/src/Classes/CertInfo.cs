@@ -12,7 +12,7 @@ namespace CardManager.Classes
         private string _Subject;
         public string Subject        
         {
-            get => _Subject;
+            get { return _Subject; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -25,7 +25,7 @@ namespace CardManager.Classes
         private string _IssuedBy; 
         public string IssuedBy
         {
-            get => _IssuedBy;
+            get { return _IssuedBy; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -36,7 +36,7 @@ namespace CardManager.Classes
         private string _ValidFrom; 
         public string ValidFrom
         {
-            get => _ValidFrom;
+            get { return _ValidFrom; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
@@ -47,7 +47,7 @@ namespace CardManager.Classes
         private string _ValidTo;
         public string ValidTo
         {
-            get => _ValidTo;
+            get { return _ValidTo; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {

@@ -72,21 +72,20 @@ namespace TCOS_CardManager
 
         static LoginReturn PinCommand(SmartCard card, byte ins, byte p1, byte pinRef, string pins, out short sw)
         {
-            byte[] r = Apdu.Send(card, ins, p1, pinRef, Encoding.ASCII.GetBytes(pins), false);
-            sw = Apdu.SW(r);
+            sw = card.PinCommand(ins, p1, pinRef, Encoding.ASCII.GetBytes(pins)).SW;
             if (sw == unchecked((short)0x9000)) return LoginReturn.LOGINSUCCESS;
             if ((sw & 0xFFF0) == 0x63C0) return LoginReturn.WRONGPIN;
             return sw == 0x6983 ? LoginReturn.LOCKED : LoginReturn.CARDERROR;
         }
     }
 
-    /// <summary>Builds a short APDU (CLA 00, or 80 for the proprietary INS AA) and sends it through SmartCard.Transmit.</summary>
+    /// <summary>Builds a short APDU (CLA 00) and sends it through SmartCard.Transmit.</summary>
     internal static class Apdu
     {
         public static byte[] Send(SmartCard card, byte ins, byte p1, byte p2, byte[] data, bool le)
         {
             data = data ?? new byte[0];
-            byte[] head = { (byte)(ins == 0xAA ? 0x80 : 0x00), ins, p1, p2 };
+            byte[] head = { 0x00, ins, p1, p2 };
             byte[] lc = data.Length > 0 ? new[] { (byte)data.Length } : new byte[0];
             return card.Transmit(head.Concat(lc).Concat(data).Concat(le ? new byte[] { 0 } : new byte[0]).ToArray());
         }

@@ -36,7 +36,9 @@ namespace CardManager.Views.Popups
 
         private void ButtonOk_Clicked(object sender, EventArgs e)
         {
-            Close();
+            // The caller waiting on AutoResetEvent is released, then the popup closes.
+            AutoResetEvent.Set();
+            Dismiss();
         }
     }
 }
