@@ -20,8 +20,8 @@ public partial class PKCS15 : BasePage
 	public PKCS15()
 	{
 		InitializeComponent();
-        // No BindText(): this version has no text resources; the page's texts are in its XAML and code.
-        DetailTitle = "PKCS#15";
+        BindText();
+        DetailTitle = LanguageResource.PKCS15Page_Title;
         SizeChanged += OnPageSizeChanged;
         Model = new PKCS15ViewModel();
     }
@@ -33,32 +33,33 @@ public partial class PKCS15 : BasePage
     /// <summary>The card in the chosen reader (null without one).</summary>
     private libSmartCard.SmartCard Card => _global?.MyCard;
 
-    /// <summary>Index of the selected submenu item (CollectionView has no SelectedIndex); -1 for none.</summary>
-    private int SelectedIndex => SubmenuCollectionView.ItemsSource.Cast<object>().ToList().IndexOf(SubmenuCollectionView.SelectedItem);
+    /// <summary>WPF names of the page's size.</summary>
+    private double ActualWidth => Width;
+    private double ActualHeight => Height;
 
-    private Size itemSize;
-    /// <summary>Size of one result tile (CollectionView has no ItemSize): the results' ItemTemplate binds it.</summary>
-    public Size ItemSize { get => itemSize; set { itemSize = value; OnPropertyChanged(); } }
-
-    private const string HelpUninitialized = "The card has no PKCS#15 application. The install section creates it: EF.DIR lists it, "
-        + "and its DF gets EF.ODF, EF.TokenInfo and empty directories for keys, certificates and PINs.";
-
-    /// <summary>The other version's PopupHandling.ShowMessage: the text in a TextPopup.</summary>
-    private void ShowMessage(string title, string text) => this.ShowPopupAsync(new TextPopup(title, text));
-
-    /// <summary>The other version's PopupHandling.ShowYesNoCancel: the question with Yes, No and Cancel (Cancel gives null).</summary>
-    private async void ShowYesNoCancel(string title, string label, Action<bool?, EventArgs> callback)
+    /// <summary>
+    /// The other version's popups, shown over the shell's current page: a message (title and text) in TextPopup, a question
+    /// with Yes, No and Cancel (Cancel gives null).
+    /// </summary>
+    private static class PopupHandling
     {
-        var popup = new Popup();
-        var buttons = new HorizontalStackLayout();
-        foreach (var (text, value) in new[] { ("Yes", (bool?)true), ("No", false), ("Cancel", null) })
+        public class Options { public bool IsCancelable; public string Title, Label; }
+
+        public static void ShowMessage(Options options) => Shell.Current.CurrentPage.ShowPopupAsync(new TextPopup(options.Title, options.Label));
+
+        public static async void ShowYesNoCancel(Options options, Action<bool?, EventArgs> callback)
         {
-            var button = new Button { Text = text };
-            button.Clicked += (s, e) => popup.Close(value);
-            buttons.Add(button);
+            var popup = new Popup();
+            var buttons = new HorizontalStackLayout();
+            foreach (var (text, value) in new[] { ("Yes", (bool?)true), ("No", false), ("Cancel", null) })
+            {
+                var button = new Button { Text = text };
+                button.Clicked += (s, e) => popup.Close(value);
+                buttons.Add(button);
+            }
+            popup.Content = new VerticalStackLayout { new Label { Text = options.Title }, new Label { Text = options.Label }, buttons };
+            callback(await Shell.Current.CurrentPage.ShowPopupAsync(popup) as bool?, null);
         }
-        popup.Content = new VerticalStackLayout { new Label { Text = title }, new Label { Text = label }, buttons };
-        callback(await this.ShowPopupAsync(popup) as bool?, null);
     }
 
     /// <summary>
@@ -74,7 +75,7 @@ public partial class PKCS15 : BasePage
             Card.SelectApplicationbyAppID(model.App.AID);
         }
         model.Label = "";
-        model.Id = model.App?.AID;
+        model.Id = null;
         model.Keys = null;
         model.Certs = null;
         model.Pins = null;
@@ -88,7 +89,10 @@ public partial class PKCS15 : BasePage
 
     protected override void AfterLoad()
     {
-        // No submenu item selected: Submenu_Changed reads every section of the new card (or shows the install section).
+        // The application's id, and no submenu item selected: Submenu_Changed reads every section of the new card (or
+        // shows the install section when the card has no application).
+        PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
+        model.Id = model.App?.AID;
         SubmenuCollectionView.SelectionChanged -= Submenu_Changed;
         SubmenuCollectionView.SelectedItem = null;
         SubmenuCollectionView.SelectionChanged += Submenu_Changed;
@@ -104,8 +108,13 @@ public partial class PKCS15 : BasePage
             ShowPKCS15Install();
             if (model.App == null && Card != null)
             {
-                // No PKCS15 application exists
-                ShowMessage("PKCS#15 help", HelpUninitialized);
+                // No CaptureWallet, Enum2Go or other PKCS15 application exists
+                PopupHandling.ShowMessage(new()
+                {
+                    IsCancelable = true,
+                    Title = LanguageResource.PKCS15Page_Help_Title,
+                    Label = LanguageResource.Help_Uninitialized,
+                });
             }
         }
         else if (model.Id == "")
@@ -133,23 +142,23 @@ public partial class PKCS15 : BasePage
                 ShowPKCS15TokenInfo();
             }
         }
-        else if (SelectedIndex == 0)
+        else if (SubmenuCollectionView.SelectedIndex == 0)
         {
             ShowPKCS15Install();
         }
-        else if (SelectedIndex == 1)
+        else if (SubmenuCollectionView.SelectedIndex == 1)
         {
             ShowPKCS15Keys();
         }
-        else if (SelectedIndex == 2)
+        else if (SubmenuCollectionView.SelectedIndex == 2)
         {
             ShowPKCS15Certificates();
         }
-        else if (SelectedIndex == 3)
+        else if (SubmenuCollectionView.SelectedIndex == 3)
         {
             ShowPKCS15Pins();
         }
-        else if (SelectedIndex == 4)
+        else if (SubmenuCollectionView.SelectedIndex == 4)
         {
             ShowPKCS15TokenInfo();
         }
@@ -158,12 +167,13 @@ public partial class PKCS15 : BasePage
     private void ShowPKCS15Install()
     {
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        LabelHeading.Text = "Install";
+        LabelHeading.Text = LanguageResource.PKCS15Page_Menu_Install;
         LabelHeading.IsVisible = true;
-        ButtonCreate.Text = "Create the PKCS#15 application";
+        ButtonCreate.Text = LanguageResource.PKCS15Page_Install_Button;
         ButtonRefresh.IsVisible = false;
         ButtonDelete.IsVisible = false;
-        LabelKeyDescription.Text = model.App == null ? "The card has no PKCS#15 application." : "The card has a PKCS#15 application.";
+        LabelKeyDescription.Text = LanguageResource.PKCS15Page_Install_Label;
+        if (model.App != null) LabelKeyDescription.Text = LanguageResource.PKCS15Page_Install_Present;
         LabelKeyDescription.IsVisible = true;
         LabelResults.IsVisible = false;
         CollectionViewResults.IsVisible = false;
@@ -172,7 +182,12 @@ public partial class PKCS15 : BasePage
 
     private void ButtonCreate_Clicked(object sender, EventArgs e)
     {
-        ShowYesNoCancel("Confirmation", "Create the PKCS#15 application " + libSmartCard.SmartCard.SPARKAID + " on the card?", CallCapturePkcsInitialize);
+        PopupHandling.ShowYesNoCancel(new()
+        {
+            IsCancelable = true,
+            Title = LanguageResource.PKCS15Page_Confirmation_Title,
+            Label = LanguageResource.PKCS15Page_Install_ConfirmDelete,
+        }, CallCapturePkcsInitialize);
     }
 
     /// <summary>After the confirmation: creates the application and shows its sections, or the card's error.</summary>
@@ -181,15 +196,20 @@ public partial class PKCS15 : BasePage
         if (confirmed != true || Card == null) return;
         CardResponse response = Card.CreatePkcs15Application(libSmartCard.SmartCard.SPARKAID, "PKCS#15");
         if (response.Success) GlobalIni = _global;
-        else ShowMessage("PKCS#15", "The application could not be created (SW " + response.SW.ToString("X4") + ").");
+        else PopupHandling.ShowMessage(new()
+        {
+            IsCancelable = true,
+            Title = LanguageResource.PKCS15Page_Help_Title,
+            Label = "The application could not be created (SW " + response.SW.ToString("X4") + ").",
+        });
     }
 
     private void ShowPKCS15Keys()
     {
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        LabelHeading.Text = "Keys";
+        LabelHeading.Text = LanguageResource.PKCS15Page_Menu_Key;
         LabelHeading.IsVisible = true;
-        ButtonCreate.Text = "Create CSR";
+        ButtonCreate.Text = LanguageResource.PKCS15Page_CreateCsr_Button;
         ButtonRefresh.IsVisible = true;
         ButtonDelete.IsVisible = false;
         LabelKeyDescription.IsVisible = true;
@@ -209,7 +229,7 @@ public partial class PKCS15 : BasePage
             }
             // Four columns fit the width: for 1000 wide, (1000 - 80 - 20) / 4 = 225, and 225 /
             // 18.75 = 12, so the 40 minimum height applies.
-            double itemWidth = Width;
+            double itemWidth = ActualWidth;
             // 80 is left and right padding of page.
             itemWidth -= 80;
             // 20 is separation between entries
@@ -219,10 +239,10 @@ public partial class PKCS15 : BasePage
             // 18.75 is the smallest factor encountered
             // 40 is minimum height
             double itemHeight = Math.Max(itemWidth / 18.75, 40);
-            if (Width > Height)
+            if (ActualWidth > ActualHeight)
             {
                 // Landscape views
-                ItemSize = new Size(itemWidth, itemHeight);
+                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
                 // Landscape uses 4 columns and portrait 2, but the item width is always computed
                 // for 4.
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(4, ItemsLayoutOrientation.Vertical);
@@ -232,7 +252,7 @@ public partial class PKCS15 : BasePage
             else
             {
                 // Portrait
-                ItemSize = new Size(itemWidth, itemHeight);
+                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(2, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
@@ -243,14 +263,14 @@ public partial class PKCS15 : BasePage
                 ButtonTileModel buttonTileModel = new()
                 {
                     Buttons = 0,
-                    Description = "Key ",
+                    Description = LanguageResource.PKCS15Page_KeyTile_KeyDescription + " ",
                     TargetType = typeof(ButtonPageCertificateModel),
                     Values = new(),
                 };
                 ButtonPageCertificateModel buttonModel = new()
                 {
                     CertName = "EE KEY",
-                    CertSubject = "Subject: " + key.SubjectDN,
+                    CertSubject = LanguageResource.PKCS15Page_KeyTile_CertSubject + " " + key.SubjectDN,
                     KeyType = key.KeyType,
                     TokenKey = key
                 };
@@ -266,7 +286,7 @@ public partial class PKCS15 : BasePage
             }
             if (model.Keys.Count == 0 && model.Id != null)
             {
-                LabelKeyDescription.Text = "The application holds no key.";
+                LabelKeyDescription.Text = LanguageResource.PKCS15Page_Info_KeyCreate;
             }
 
             CollectionViewResults.ItemsSource = keyTiles;
@@ -276,12 +296,12 @@ public partial class PKCS15 : BasePage
     private void ShowPKCS15Certificates()
     {
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        LabelHeading.Text = "Certificates";
+        LabelHeading.Text = LanguageResource.PKCS15Page_Menu_Cert;
         LabelHeading.IsVisible = true;
-        ButtonCreate.Text = "Re-enroll certificate";
+        ButtonCreate.Text = LanguageResource.PKCS15Page_ReenrollCertificate_Button;
         ButtonRefresh.IsVisible = true;
         ButtonDelete.IsVisible = true;
-        LabelKeyDescription.Text = "Certificates on the connected card";
+        LabelKeyDescription.Text = LanguageResource.PKCS15Page_Information_ConnectedCard;
         LabelKeyDescription.IsVisible = true;
         LabelResults.IsVisible = true;
         CollectionViewResults.IsVisible = true;
@@ -310,21 +330,23 @@ public partial class PKCS15 : BasePage
                         PKCS15Certificate certificate = model.Certs.ToList().Find((cert) => cert.Label == key.Label) as PKCS15Certificate;
                         if (certificate != null)
                         {
-                            // The tile of the key's certificate (this view starts with no key tiles to update).
-                            ButtonTileModel buttonTileModel = new() { Buttons = 0, Description = "Certificate ", TargetType = typeof(ButtonPageCertificateModel), Values = new() };
-                            KeyTile tile = new(ref buttonTileModel, certificate.Label ?? "", null, 15, delegate (ref ButtonTileModel model) { });
-                            tile.ButtonPageModel = new ButtonPageCertificateModel
+                            // This view starts with no tiles: the key's tile first, which the lines below make its certificate's.
+                            ButtonTileModel buttonTileModel = new() { Buttons = 0, Description = LanguageResource.PKCS15Page_CertTile_CertDescription + " ", TargetType = typeof(ButtonPageCertificateModel), Values = new() };
+                            keyTiles.Add(new(ref buttonTileModel, key.Label ?? "", null, 15, delegate (ref ButtonTileModel model) { }) { ButtonPageModel = new ButtonPageCertificateModel { TokenKey = key } });
+                            keyTiles.ToList().ForEach(delegate (KeyTile tile)
                             {
-                                CertName = "EE CERT",
-                                CertIssuer = "Issuer: " + certificate.IssuerDN,
-                                CertSubject = "Subject: " + certificate.SubjectDN,
-                                Validity = "Valid from " + certificate.NotBefore.ToString("d") + " to " + certificate.NotAfter.ToString("d"),
-                                KeyType = key.KeyType,
-                                TokenKey = key,
-                                TokenCertificate = certificate
-                            };
-                            tile.TileDescription = (certificate.SubjectDN as string);
-                            keyTiles.Add(tile);
+                                PKCS15Key element = (tile.ButtonPageModel as ButtonPageCertificateModel).TokenKey as PKCS15Key;
+                                if (element.Label == key.Label)
+                                {
+                                    (tile.ButtonPageModel as ButtonPageCertificateModel).CertName = "EE CERT";
+                                    (tile.ButtonPageModel as ButtonPageCertificateModel).CertIssuer = LanguageResource.PKCS15Page_CertTile_CertIssuer + " " + certificate.IssuerDN;
+                                    (tile.ButtonPageModel as ButtonPageCertificateModel).CertSubject = LanguageResource.PKCS15Page_CertTile_CertSubject + " " + certificate.SubjectDN;
+                                    (tile.ButtonPageModel as ButtonPageCertificateModel).Validity = "Valid from " + certificate.NotBefore.ToString("d") + " to " + certificate.NotAfter.ToString("d");
+                                    (tile.ButtonPageModel as ButtonPageCertificateModel).KeyType = key.KeyType;
+                                    (tile.ButtonPageModel as ButtonPageCertificateModel).TokenCertificate = certificate;
+                                    tile.TileDescription = (certificate.SubjectDN as string);
+                                }
+                            });
                         }
                     });
                 });
@@ -339,21 +361,21 @@ public partial class PKCS15 : BasePage
                 {
                     Dispatcher.Dispatch(delegate {
                         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-                        KeyTile element = keyTiles.ToList().Find((tile) => tile.ButtonPageModel != null && (tile.ButtonPageModel as ButtonPageCertificateModel).TokenCertificate == certificate);
+                        KeyTile element = keyTiles.ToList().Find((tile) => tile.ButtonPageModel != null && (tile.ButtonPageModel as ButtonPageCertificateModel).TokenKey?.Label == certificate.Label);
                         if (element == null)
                         {
                             ButtonTileModel buttonTileModel = new()
                             {
                                 Buttons = 0,
-                                Description = "Certificate ",
+                                Description = LanguageResource.PKCS15Page_CertTile_CertDescription + " ",
                                 TargetType = typeof(ButtonPageCertificateModel),
                                 Values = new(),
                             };
                             ButtonPageCertificateModel buttonModel = new()
                             {
                                 CertName = "OTHER",
-                                CertIssuer = "Issuer: " + certificate.IssuerDN,
-                                CertSubject = "Subject: " + certificate.SubjectDN,
+                                CertIssuer = LanguageResource.PKCS15Page_CertTile_CertIssuer + " " + certificate.IssuerDN,
+                                CertSubject = LanguageResource.PKCS15Page_CertTile_CertSubject + " " + certificate.SubjectDN,
                                 Validity = "Valid from " + certificate.NotBefore.ToString("d") + " to " + certificate.NotAfter.ToString("d"),
                                 KeyType = -1,
                                 TokenCertificate = certificate
@@ -369,7 +391,7 @@ public partial class PKCS15 : BasePage
                 }
             });
 
-            double itemWidth = Width;
+            double itemWidth = ActualWidth;
             // 80 is left and right padding of page.
             itemWidth -= 80;
             // 20 is separation between entries
@@ -379,10 +401,10 @@ public partial class PKCS15 : BasePage
             // 18.75 is the smallest factor encountered
             // 40 is minimum height
             double itemHeight = Math.Max(itemWidth / 18.75, 40);
-            if (Width > Height)
+            if (ActualWidth > ActualHeight)
             {
                 // Landscape views
-                ItemSize = new Size(itemWidth, itemHeight);
+                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(4, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
@@ -390,14 +412,14 @@ public partial class PKCS15 : BasePage
             else
             {
                 // Portrait
-                ItemSize = new Size(itemWidth, itemHeight);
+                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(2, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
             }
             if (model.Certs.Count == 0)
             {
-                LabelKeyDescription.Text = "The application holds no certificate.";
+                LabelKeyDescription.Text = LanguageResource.PKCS15Page_Info_CertCreate;
             }
 
             CollectionViewResults.SelectedItem = null;
@@ -415,9 +437,9 @@ public partial class PKCS15 : BasePage
     private void ShowPKCS15Pins()
     {
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        LabelHeading.Text = "PINs";
+        LabelHeading.Text = LanguageResource.PKCS15Page_Menu_Pin;
         LabelHeading.IsVisible = true;
-        ButtonCreate.Text = "Create PIN";
+        ButtonCreate.Text = LanguageResource.PKCS15Page_CreatePin_Button;
         ButtonRefresh.IsVisible = true;
         ButtonDelete.IsVisible = false;
         LabelKeyDescription.IsVisible = true;
@@ -430,7 +452,7 @@ public partial class PKCS15 : BasePage
             model.Pins.ForEach(delegate (PKCS15Object element)
             {
                 PKCS15Pin pin = element as PKCS15Pin;
-                ButtonTileModel btm = new() { Description = "PIN ", TargetType = typeof(ButtonPagePinModel), Buttons = 0, Values = new List<ButtonModel>() };
+                ButtonTileModel btm = new() { Description = LanguageResource.PKCS15Page_PinTile_Description + " ", TargetType = typeof(ButtonPagePinModel), Buttons = 0, Values = new List<ButtonModel>() };
                 // Unblock is offered for every PIN except reference 9.
                 ButtonPagePinModel bpm = new() { PinFlags = "", PinLength = pin.StoredLength, PinMaxLength = pin.MaxLength, PinMinLength = pin.MinLength, SoPin = false, PukId = pin.PukAuthId, TokenPin = pin, Unblock = pin.PinReference != 9 };
                 KeyTile kt = new(ref btm, pin.Label ?? "", null, 7, delegate (ref ButtonTileModel model)
@@ -448,13 +470,13 @@ public partial class PKCS15 : BasePage
                     }
                 });
                 kt.ButtonPageModel = bpm;
-                kt.TileDescription = string.Format("Stored length {0}, length {1}", pin.StoredLength, pin.MaxLength == pin.MinLength ? pin.MinLength.ToString() : pin.MinLength.ToString() + ".." + pin.MaxLength);
+                kt.TileDescription = string.Format(LanguageResource.PKCS15Page_PinTile_Information, pin.StoredLength, pin.MaxLength == pin.MinLength ? pin.MinLength.ToString() : pin.MinLength.ToString() + ".." + pin.MaxLength);
                 keyTiles.Add(kt);
             });
 
             // Unlike the keys and certificates views, the 80 padding is not subtracted here, so
             // pin tiles come out wider.
-            double itemWidth = Width;
+            double itemWidth = ActualWidth;
             // 20 is separation between entries
             itemWidth -= 20;
             // 4 is number of elements fully displayed without clipping
@@ -462,10 +484,10 @@ public partial class PKCS15 : BasePage
             // 18.75 is the smallest factor encountered
             // 40 is minimum height
             double itemHeight = Math.Max(itemWidth / 18.75, 40);
-            if (Width > Height)
+            if (ActualWidth > ActualHeight)
             {
                 // Landscape views
-                ItemSize = new Size(itemWidth, itemHeight);
+                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(4, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
@@ -473,7 +495,7 @@ public partial class PKCS15 : BasePage
             else
             {
                 // Portrait
-                ItemSize = new Size(itemWidth, itemHeight);
+                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(2, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
@@ -485,14 +507,17 @@ public partial class PKCS15 : BasePage
 
     private void ShowPKCS15TokenInfo()
     {
-        LabelHeading.Text = "Token info";
+        LabelHeading.Text = LanguageResource.PKCS15Page_Menu_TokenInfo;
         LabelHeading.IsVisible = true;
-        ButtonCreate.Text = "Create the PKCS#15 application";
+        ButtonCreate.Text = LanguageResource.PKCS15Page_Install_Button;
         ButtonRefresh.IsVisible = true;
         ButtonDelete.IsVisible = false;
-        LabelKeyDescription.IsVisible = false;
-        LabelResults.IsVisible = false;
-        CollectionViewResults.IsVisible = false;
+        LabelKeyDescription.IsVisible = true;
+        LabelResults.IsVisible = true;
+        CollectionViewResults.IsVisible = true;
+        // The token info shows in its own labels (bound to the model): no description and no tiles here.
+        LabelKeyDescription.Text = "";
+        CollectionViewResults.ItemsSource = null;
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
         string label = null, manufacturer = null, flags = null, serialNumber = null;
         Card?.GetPkcs15TokenInfo(model.App, out label, out manufacturer, out flags, out serialNumber);
@@ -517,7 +542,12 @@ public partial class PKCS15 : BasePage
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
         if ((CollectionViewResults.SelectedItem as KeyTile)?.ButtonPageModel is not ButtonPageCertificateModel { TokenCertificate: not null } m || Card == null) return;
         CardResponse response = Card.DeletePkcs15Certificate(model.App, m.TokenCertificate);
-        if (!response.Success) ShowMessage("PKCS#15", "The certificate could not be deleted (SW " + response.SW.ToString("X4") + ").");
+        if (!response.Success) PopupHandling.ShowMessage(new()
+        {
+            IsCancelable = true,
+            Title = LanguageResource.PKCS15Page_Help_Title,
+            Label = "The certificate could not be deleted (SW " + response.SW.ToString("X4") + ").",
+        });
         ShowPKCS15Certificates();
     }
 
@@ -529,6 +559,11 @@ public partial class PKCS15 : BasePage
     {
         base.OnAppearing();
         Submenu_Changed(null, null);
+    }
+
+    protected override void OnDisappearing()
+    {
+        // Do nothing
     }
 
     /// <summary>
@@ -545,7 +580,7 @@ public partial class PKCS15 : BasePage
             LabelKeyDescription.WidthRequest = Width - 2 * Layout.Padding.Left;
             LabelResults.WidthRequest = Width - 2 * Layout.Padding.Left;
 
-            double itemWidth = Width;
+            double itemWidth = ActualWidth;
             // 80 is left and right padding of page.
             itemWidth -= 80;
             // 20 is separation between entries
@@ -555,10 +590,10 @@ public partial class PKCS15 : BasePage
             // 18.75 is the smallest factor encountered
             // 40 is minimum height
             double itemHeight = Math.Max(itemWidth / 18.75, 40);
-            if (Width > Height)
+            if (ActualWidth > ActualHeight)
             {
                 // Landscape views
-                ItemSize = new Size(itemWidth, itemHeight);
+                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(4, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
@@ -566,11 +601,42 @@ public partial class PKCS15 : BasePage
             else
             {
                 // Portrait
-                ItemSize = new Size(itemWidth, itemHeight);
+                CollectionViewResults.ItemSize = new Size(itemWidth, itemHeight);
                 CollectionViewResults.ItemsLayout = new GridItemsLayout(2, ItemsLayoutOrientation.Vertical);
                 CollectionViewResults.WidthRequest = -2;
                 CollectionViewResults.HeightRequest = -2;
             }
         }
+    }
+
+    /// <summary>The page's texts (English; the app's resources have none of them).</summary>
+    private static class LanguageResource
+    {
+        public const string PKCS15Page_Title = "PKCS#15", PKCS15Page_Help_Title = "PKCS#15 help", PKCS15Page_Menu_Install = "Install",
+            PKCS15Page_Menu_Key = "Keys", PKCS15Page_Menu_Cert = "Certificates", PKCS15Page_Menu_Pin = "PINs", PKCS15Page_Menu_TokenInfo = "Token info",
+            PKCS15Page_Install_Button = "Create the PKCS#15 application", PKCS15Page_Install_Label = "The card has no PKCS#15 application.",
+            PKCS15Page_Install_Present = "The card has a PKCS#15 application.", PKCS15Page_Confirmation_Title = "Confirmation",
+            PKCS15Page_Install_ConfirmDelete = "Create the PKCS#15 application " + libSmartCard.SmartCard.SPARKAID + " on the card?",
+            Help_Uninitialized = "The card has no PKCS#15 application. The install section creates it: EF.DIR lists it, "
+                + "and its DF gets EF.ODF, EF.TokenInfo and empty directories for keys, certificates and PINs.",
+            PKCS15Page_CreateCsr_Button = "Create CSR", PKCS15Page_KeyTile_KeyDescription = "Key", PKCS15Page_KeyTile_CertSubject = "Subject:",
+            PKCS15Page_Info_KeyCreate = "The application holds no key.", PKCS15Page_ReenrollCertificate_Button = "Re-enroll certificate",
+            PKCS15Page_Information_ConnectedCard = "Certificates on the connected card", PKCS15Page_CertTile_CertDescription = "Certificate",
+            PKCS15Page_CertTile_CertIssuer = "Issuer:", PKCS15Page_CertTile_CertSubject = "Subject:",
+            PKCS15Page_Info_CertCreate = "The application holds no certificate.", PKCS15Page_CreatePin_Button = "Create PIN",
+            PKCS15Page_PinTile_Description = "PIN", PKCS15Page_PinTile_Information = "Stored length {0}, length {1}";
+    }
+}
+
+/// <summary>The other version's CollectionView members the page uses.</summary>
+internal static class CollectionViewExtensions
+{
+    extension(CollectionView view)
+    {
+        /// <summary>The index of the selected item among the items; -1 for none.</summary>
+        public int SelectedIndex => view.ItemsSource.Cast<object>().ToList().IndexOf(view.SelectedItem);
+
+        /// <summary>The size of one item: the ItemTemplate takes it as the view's resources ItemWidth and ItemHeight.</summary>
+        public Size ItemSize { set { view.Resources["ItemWidth"] = value.Width; view.Resources["ItemHeight"] = value.Height; } }
     }
 }
