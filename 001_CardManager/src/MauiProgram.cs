@@ -56,6 +56,7 @@ public static class MauiProgram
 		builder.Services.AddTransient<PinHandling>();
 		builder.Services.AddTransient<BaseCSP>();
 		builder.Services.AddTransient<BaseCSP4>();
+		builder.Services.AddTransient<PKCS15>();
 
 #if DEBUG
     		builder.Logging.AddDebug();

@@ -1,11 +1,9 @@
 using CardManager.Classes;
 using CardManager.ViewModels;
-using PCSC.Iso7816;
-using SmartCard.EventHandling;
-using SmartCard.Reader;
-using SmartCard.Util;
+using CardManager.Views.Popups;
+using CommunityToolkit.Maui.Views;
+using libSmartCard;
 using System.Collections.ObjectModel;
-using System.Globalization;
 
 namespace CardManager.Views;
 
@@ -28,22 +26,53 @@ public partial class PKCS15 : BasePage
         Model = new PKCS15ViewModel();
     }
 
-    protected void Init()
+    protected override void Init()
     {
+    }
+
+    /// <summary>The card in the chosen reader (null without one).</summary>
+    private libSmartCard.SmartCard Card => _global?.MyCard;
+
+    /// <summary>WPF names of the page's size.</summary>
+    private double ActualWidth => Width;
+    private double ActualHeight => Height;
+
+    /// <summary>
+    /// The other version's popups, shown over the shell's current page: a message (title and text) in TextPopup, a question
+    /// with Yes, No and Cancel (Cancel gives null).
+    /// </summary>
+    private static class PopupHandling
+    {
+        public class Options { public bool IsCancelable; public string Title, Label; }
+
+        public static void ShowMessage(Options options) => Shell.Current.CurrentPage.ShowPopupAsync(new TextPopup(options.Title, options.Label));
+
+        public static async void ShowYesNoCancel(Options options, Action<bool?, EventArgs> callback)
+        {
+            var popup = new Popup();
+            var buttons = new HorizontalStackLayout();
+            foreach (var (text, value) in new[] { ("Yes", (bool?)true), ("No", false), ("Cancel", null) })
+            {
+                var button = new Button { Text = text };
+                button.Clicked += (s, e) => popup.Close(value);
+                buttons.Add(button);
+            }
+            popup.Content = new VerticalStackLayout { new Label { Text = options.Title }, new Label { Text = options.Label }, buttons };
+            callback(await Shell.Current.CurrentPage.ShowPopupAsync(popup) as bool?, null);
+        }
     }
 
     /// <summary>
     /// Selects the first PKCS15 application on the card, if there is one, and resets every field
     /// shown so that no data from an earlier card remains.
     /// </summary>
-    protected void Load()
+    protected override void Load()
     {
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        // Calls the static helper that shares this page's class name, inside the page class.
-        model.App = PKCS15.getPKCS15AppInCardApps(CardInterface.SelectedApplications).FirstOrDefault();
+        model.App = Card?.getPKCS15AppInCardApps().FirstOrDefault();
         if (model.App != null)
         {
-            CardInterface.SelectIASECCApplet(model.App.AID);
+            Card.SelectApplicationbyAppID(model.App.AID);
         }
         model.Label = "";
         model.Id = null;
@@ -53,30 +82,21 @@ public partial class PKCS15 : BasePage
         model.TokenId = null;
         model.Label = "";
         model.Manufacturer = "";
-        model.IdentityURI = "";
-        model.HolderName = "";
-        model.HolderDoB = "";
+        model.Flags = "";
         model.SerialNumber = "";
         ContentScrollView.ScrollToAsync(0, 0, false);
-        // The help popup is shown only when the intro resource for the current UI culture is empty
-        // or missing.
-        if (string.IsNullOrEmpty(LanguageResource.ResourceManager.GetString("PKCS15Page_Help_IntroSubmenu00", CultureInfo.CurrentUICulture)))
-        {
-            PopupHandling.ShowMessage(new()
-            {
-                IsCancelable = true,
-                Title = LanguageResource.PKCS15Page_Help_Title,
-                Label = "",
-                ResourceExtension = ".md",
-            });
-        }
     }
 
-    protected void AfterLoad()
+    protected override void AfterLoad()
     {
-        // An empty string means no real submenu is selected; Submenu_Changed treats a model Id of
-        // "" as "do nothing".
-        SubmenuCollectionView.SelectedItem = "";
+        // The application's id, and no submenu item selected: Submenu_Changed reads every section of the new card (or
+        // shows the install section when the card has no application).
+        PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
+        model.Id = model.App?.AID;
+        SubmenuCollectionView.SelectionChanged -= Submenu_Changed;
+        SubmenuCollectionView.SelectedItem = null;
+        SubmenuCollectionView.SelectionChanged += Submenu_Changed;
+        Submenu_Changed(null, null);
     }
 
     private void Submenu_Changed(object sender, SelectionChangedEventArgs e)
@@ -86,42 +106,15 @@ public partial class PKCS15 : BasePage
         if (model.Id == null)
         {
             ShowPKCS15Install();
-            if (model.App == null)
+            if (model.App == null && Card != null)
             {
                 // No CaptureWallet, Enum2Go or other PKCS15 application exists
                 PopupHandling.ShowMessage(new()
                 {
                     IsCancelable = true,
                     Title = LanguageResource.PKCS15Page_Help_Title,
-                    Label = "",
-                    ResourceExtension = ("Help_Uninitialized_" + CardInterface.CurrentCardType ?? ""),
+                    Label = LanguageResource.Help_Uninitialized,
                 });
-            }
-            if (model.Id == null)
-            {
-                switch (CardInterface.CurrentCardType)
-                {
-                    // spark and eHBA cards each have only one target, so the Id is set on a later
-                    // dispatch and the install view is drawn again with that Id.
-                    case CardType.spark:
-                        // Only one possibility left, so just jump straight there
-                        Dispatcher.Dispatch(() =>
-                        {
-                            PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-                            model.Id = "CaptureWallet";
-                            ShowPKCS15Install();
-                        });
-                        return;
-                    case CardType.eHBA:
-                        // Only one possibility left, so just jump straight there
-                        Dispatcher.Dispatch(() =>
-                        {
-                            PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-                            model.Id = "EmpowermentKey";
-                            ShowPKCS15Install();
-                        });
-                        return;
-                }
             }
         }
         else if (model.Id == "")
@@ -180,64 +173,35 @@ public partial class PKCS15 : BasePage
         ButtonRefresh.IsVisible = false;
         ButtonDelete.IsVisible = false;
         LabelKeyDescription.Text = LanguageResource.PKCS15Page_Install_Label;
-        if (model.Id == null)
-        {
-            if (CardInterface.CurrentCardType == CardType.spark)
-            {
-                LabelKeyDescription.Text = LanguageResource.DeskTopWallet_PrepareBrowserTransfer;
-                ButtonCreate.Text = LanguageResource.DeskTopWallet_PrepareBrowserTransfer;
-            }
-            else if (CardInterface.CurrentCardType == CardType.eHBA)
-            {
-                LabelKeyDescription.Text = LanguageResource.eHBAPage_ImportEmpowermentKey;
-                ButtonCreate.Text = LanguageResource.eHBAPage_ImportEmpowermentKeyButton;
-            }
-        }
+        if (model.App != null) LabelKeyDescription.Text = LanguageResource.PKCS15Page_Install_Present;
         LabelKeyDescription.IsVisible = true;
-        ButtonCreate.IsVisible = true;
+        LabelResults.IsVisible = false;
+        CollectionViewResults.IsVisible = false;
+        ButtonCreate.IsVisible = model.App == null && Card != null;
     }
 
     private void ButtonCreate_Clicked(object sender, EventArgs e)
     {
-        PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        if (CardInterface.CurrentCardType == CardType.spark)
+        PopupHandling.ShowYesNoCancel(new()
         {
-            if (model.Id == null)
-            {
-                PopupHandling.ShowMessage(new()
-                {
-                    IsCancelable = true,
-                    Title = LanguageResource.PKCS15Page_Help_Title,
-                    Label = LanguageResource.DeskTopWallet_DesktopWalletTransfer,
-                });
-            }
-        }
-        else if (CardInterface.CurrentCardType == CardType.eHBA)
+            IsCancelable = true,
+            Title = LanguageResource.PKCS15Page_Confirmation_Title,
+            Label = LanguageResource.PKCS15Page_Install_ConfirmDelete,
+        }, CallCapturePkcsInitialize);
+    }
+
+    /// <summary>After the confirmation: creates the application and shows its sections, or the card's error.</summary>
+    private void CallCapturePkcsInitialize(bool? confirmed, EventArgs e)
+    {
+        if (confirmed != true || Card == null) return;
+        CardResponse response = Card.CreatePkcs15Application(libSmartCard.SmartCard.SPARKAID, "PKCS#15");
+        if (response.Success) GlobalIni = _global;
+        else PopupHandling.ShowMessage(new()
         {
-            // This screen is only shown to explain what to do.
-        }
-        else
-        {
-            CardInterface.GetCardResponse(new CreateEnrollApplicationRequest { AID = PKCS15.SPARKAID }, delegate (byte[] success)
-            {
-                PopupHandling.ShowYesNoCancel(new()
-                {
-                    IsCancelable = true,
-                    Title = LanguageResource.PKCS15Page_Confirmation_Title,
-                    Label = LanguageResource.PKCS15Page_Install_ConfirmDelete,
-                }, CallCapturePkcsInitialize);
-            }, delegate (byte[] failure)
-            {
-                CallCapturePkcsInitialize(false, null);
-            }, new GenerateInputRequest[] { new() {
-                            InputRequest = 0x10,
-                            Description = "Type AID. The presence of a SPARC AID determines if the wallet can be created.",
-                            Label = "SPARC AID",
-                            Placeholder = "D27600006601",
-                            MinLength = 1,
-                            MaxLength = 16
-                        } });
-        }
+            IsCancelable = true,
+            Title = LanguageResource.PKCS15Page_Help_Title,
+            Label = "The application could not be created (SW " + response.SW.ToString("X4") + ").",
+        });
     }
 
     private void ShowPKCS15Keys()
@@ -251,7 +215,7 @@ public partial class PKCS15 : BasePage
         LabelKeyDescription.IsVisible = true;
         LabelResults.IsVisible = true;
         CollectionViewResults.IsVisible = true;
-        model.Keys = PKCS15.GetPkcs15Keys(model.App);
+        model.Keys = Card?.GetPkcs15Keys(model.App) ?? new();
         Dispatcher.Dispatch(delegate {
             PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
             ObservableCollection<KeyTile> keyTiles = new();
@@ -315,7 +279,9 @@ public partial class PKCS15 : BasePage
                 KeyTile keyTile = new(ref buttonTileModel, key.Label ?? "", null, 15, delegate (ref ButtonTileModel model)
                 {
                 });
+                keyTile.ButtonPageModel = buttonModel;
                 keyTile.TileValue = key.SubjectDN as string;
+                keyTile.TileDescription = "ID " + libPCSC.HelperClass.HexValuesToHexString(key.ID) + ", " + (key.KeyType == 0 ? "RSA" : "EC") + " " + key.Size + " bits, usage: " + key.Usage;
                 keyTiles.Add(keyTile);
             }
             if (model.Keys.Count == 0 && model.Id != null)
@@ -334,12 +300,12 @@ public partial class PKCS15 : BasePage
         LabelHeading.IsVisible = true;
         ButtonCreate.Text = LanguageResource.PKCS15Page_ReenrollCertificate_Button;
         ButtonRefresh.IsVisible = true;
-        ButtonDelete.IsVisible = false;
+        ButtonDelete.IsVisible = true;
         LabelKeyDescription.Text = LanguageResource.PKCS15Page_Information_ConnectedCard;
         LabelKeyDescription.IsVisible = true;
         LabelResults.IsVisible = true;
         CollectionViewResults.IsVisible = true;
-        model.Certs = PKCS15.GetPkcs15Certificates(model.App);
+        model.Certs = Card?.GetPkcs15Certificates(model.App) ?? new();
         Dispatcher.Dispatch(delegate {
             PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
             ObservableCollection<KeyTile> keyTiles = new();
@@ -364,6 +330,9 @@ public partial class PKCS15 : BasePage
                         PKCS15Certificate certificate = model.Certs.ToList().Find((cert) => cert.Label == key.Label) as PKCS15Certificate;
                         if (certificate != null)
                         {
+                            // This view starts with no tiles: the key's tile first, which the lines below make its certificate's.
+                            ButtonTileModel buttonTileModel = new() { Buttons = 0, Description = LanguageResource.PKCS15Page_CertTile_CertDescription + " ", TargetType = typeof(ButtonPageCertificateModel), Values = new() };
+                            keyTiles.Add(new(ref buttonTileModel, key.Label ?? "", null, 15, delegate (ref ButtonTileModel model) { }) { ButtonPageModel = new ButtonPageCertificateModel { TokenKey = key } });
                             keyTiles.ToList().ForEach(delegate (KeyTile tile)
                             {
                                 PKCS15Key element = (tile.ButtonPageModel as ButtonPageCertificateModel).TokenKey as PKCS15Key;
@@ -372,6 +341,7 @@ public partial class PKCS15 : BasePage
                                     (tile.ButtonPageModel as ButtonPageCertificateModel).CertName = "EE CERT";
                                     (tile.ButtonPageModel as ButtonPageCertificateModel).CertIssuer = LanguageResource.PKCS15Page_CertTile_CertIssuer + " " + certificate.IssuerDN;
                                     (tile.ButtonPageModel as ButtonPageCertificateModel).CertSubject = LanguageResource.PKCS15Page_CertTile_CertSubject + " " + certificate.SubjectDN;
+                                    (tile.ButtonPageModel as ButtonPageCertificateModel).Validity = "Valid from " + certificate.NotBefore.ToString("d") + " to " + certificate.NotAfter.ToString("d");
                                     (tile.ButtonPageModel as ButtonPageCertificateModel).KeyType = key.KeyType;
                                     (tile.ButtonPageModel as ButtonPageCertificateModel).TokenCertificate = certificate;
                                     tile.TileDescription = (certificate.SubjectDN as string);
@@ -391,7 +361,7 @@ public partial class PKCS15 : BasePage
                 {
                     Dispatcher.Dispatch(delegate {
                         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-                        KeyTile element = keyTiles.ToList().Find((tile) => tile.ButtonPageModel != null && (tile.ButtonPageModel as ButtonPageCertificateModel).TokenKey.Label == certificate.Label);
+                        KeyTile element = keyTiles.ToList().Find((tile) => tile.ButtonPageModel != null && (tile.ButtonPageModel as ButtonPageCertificateModel).TokenKey?.Label == certificate.Label);
                         if (element == null)
                         {
                             ButtonTileModel buttonTileModel = new()
@@ -406,12 +376,14 @@ public partial class PKCS15 : BasePage
                                 CertName = "OTHER",
                                 CertIssuer = LanguageResource.PKCS15Page_CertTile_CertIssuer + " " + certificate.IssuerDN,
                                 CertSubject = LanguageResource.PKCS15Page_CertTile_CertSubject + " " + certificate.SubjectDN,
+                                Validity = "Valid from " + certificate.NotBefore.ToString("d") + " to " + certificate.NotAfter.ToString("d"),
                                 KeyType = -1,
                                 TokenCertificate = certificate
                             };
                             KeyTile keyTile = new(ref buttonTileModel, certificate.Label ?? "", null, 15, delegate (ref ButtonTileModel model)
                             {
                             });
+                            keyTile.ButtonPageModel = buttonModel;
                             keyTile.TileValue = certificate.SubjectDN as string;
                             keyTiles.Add(keyTile);
                         }
@@ -450,14 +422,16 @@ public partial class PKCS15 : BasePage
                 LabelKeyDescription.Text = LanguageResource.PKCS15Page_Info_CertCreate;
             }
 
+            CollectionViewResults.SelectedItem = null;
             CollectionViewResults.ItemsSource = keyTiles;
         });
     }
 
     private void ShowCert_Clicked(object sender, EventArgs e)
     {
-        PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        CardInterface.SelectIASECCApplet(model.App.AID);
+        // The button sits in a certificate tile.
+        if (((sender as BindableObject)?.BindingContext as KeyTile)?.ButtonPageModel is ButtonPageCertificateModel { TokenCertificate: not null } m)
+            this.ShowPopupAsync(new CertPopup(new CertInfo(m.TokenCertificate.Certificate)));
     }
 
     private void ShowPKCS15Pins()
@@ -471,7 +445,7 @@ public partial class PKCS15 : BasePage
         LabelKeyDescription.IsVisible = true;
         LabelResults.IsVisible = true;
         CollectionViewResults.IsVisible = true;
-        model.Pins = PKCS15.GetPkcs15Pins(model.App);
+        model.Pins = Card?.GetPkcs15Pins(model.App) ?? new();
         Dispatcher.Dispatch(delegate {
             PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
             ObservableCollection<KeyTile> keyTiles = new();
@@ -481,7 +455,7 @@ public partial class PKCS15 : BasePage
                 ButtonTileModel btm = new() { Description = LanguageResource.PKCS15Page_PinTile_Description + " ", TargetType = typeof(ButtonPagePinModel), Buttons = 0, Values = new List<ButtonModel>() };
                 // Unblock is offered for every PIN except reference 9.
                 ButtonPagePinModel bpm = new() { PinFlags = "", PinLength = pin.StoredLength, PinMaxLength = pin.MaxLength, PinMinLength = pin.MinLength, SoPin = false, PukId = pin.PukAuthId, TokenPin = pin, Unblock = pin.PinReference != 9 };
-                KeyTile kt = new(ref btm, "", null, 7, delegate (ref ButtonTileModel model)
+                KeyTile kt = new(ref btm, pin.Label ?? "", null, 7, delegate (ref ButtonTileModel model)
                 {
                     model = null;
                 });
@@ -495,6 +469,7 @@ public partial class PKCS15 : BasePage
                         kt.TileValue = authenticator.Label;
                     }
                 });
+                kt.ButtonPageModel = bpm;
                 kt.TileDescription = string.Format(LanguageResource.PKCS15Page_PinTile_Information, pin.StoredLength, pin.MaxLength == pin.MinLength ? pin.MinLength.ToString() : pin.MinLength.ToString() + ".." + pin.MaxLength);
                 keyTiles.Add(kt);
             });
@@ -540,13 +515,15 @@ public partial class PKCS15 : BasePage
         LabelKeyDescription.IsVisible = true;
         LabelResults.IsVisible = true;
         CollectionViewResults.IsVisible = true;
+        // The token info shows in its own labels (bound to the model): no description and no tiles here.
+        LabelKeyDescription.Text = "";
+        CollectionViewResults.ItemsSource = null;
         PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
-        PKCS15.GetPkcs15TokenInfo(model.App, out string label, out string manufacturer, out string identityURI, out string holderName, out string holderDoB, out string serialNumber);
+        string label = null, manufacturer = null, flags = null, serialNumber = null;
+        Card?.GetPkcs15TokenInfo(model.App, out label, out manufacturer, out flags, out serialNumber);
         model.Label = label;
         model.Manufacturer = manufacturer;
-        model.IdentityURI = identityURI;
-        model.HolderName = holderName;
-        model.HolderDoB = holderDoB;
+        model.Flags = flags;
         model.SerialNumber = serialNumber;
         // The token id is "Manufacturer Label"; once set, it stops the combined reload in
         // Submenu_Changed from reading the token info again.
@@ -559,51 +536,29 @@ public partial class PKCS15 : BasePage
         OnAppearing();
     }
 
+    /// <summary>Deletes the selected certificate from the card (its CDF entry and its file) and lists the rest.</summary>
     private void ButtonDelete_Clicked(object sender, EventArgs e)
     {
+        PKCS15ViewModel model = BindingContext as PKCS15ViewModel;
+        if ((CollectionViewResults.SelectedItem as KeyTile)?.ButtonPageModel is not ButtonPageCertificateModel { TokenCertificate: not null } m || Card == null) return;
+        CardResponse response = Card.DeletePkcs15Certificate(model.App, m.TokenCertificate);
+        if (!response.Success) PopupHandling.ShowMessage(new()
+        {
+            IsCancelable = true,
+            Title = LanguageResource.PKCS15Page_Help_Title,
+            Label = "The certificate could not be deleted (SW " + response.SW.ToString("X4") + ").",
+        });
+        ShowPKCS15Certificates();
     }
 
     /// <summary>
-    /// async void: exceptions thrown in Task.Run reach the synchronization context and are not
-    /// returned to any caller.
+    /// The submenu is the page's own SubmenuCollectionView (no flyout to open): the selected section is shown again,
+    /// read from the card.
     /// </summary>
-    protected async override void OnAppearing()
+    protected override void OnAppearing()
     {
-        // Call in background to avoid blocking the main thread. This also yields the main thread in case that no control is accessed always.
-        await Task.Run(delegate {
-            if (Submenu == null)
-            {
-                // Open the submenu
-                Dispatcher.Dispatch(delegate {
-                    var menu = MenuButton as IFlyoutView;
-
-                    if (menu != null)
-                        menu.IsPresented = true;
-                });
-                // Polls every 10 ms on a worker thread until the flyout has created Submenu; if it
-                // never does, this loop never ends.
-                do
-                {
-                    // Wait until it has been opened before setting SelectedSubmenu
-                    Task.Delay(10).Wait();
-                } while (Submenu == null);
-                Dispatcher.Dispatch(() =>
-                {
-                    // Resetting the selection to "" before closing the menu and calling
-                    // Submenu_Changed makes the update start from the model Id, not from a submenu
-                    // index.
-                    SubmenuCollectionView.SelectedItem = "";
-                    // Close the submenu
-                    Dispatcher.Dispatch(delegate {
-                        var menu = MenuButton as IFlyoutView;
-
-                        if (menu != null)
-                            menu.IsPresented = false;
-                    });
-                    Submenu_Changed(null, null);
-                });
-            }
-        });
+        base.OnAppearing();
+        Submenu_Changed(null, null);
     }
 
     protected override void OnDisappearing()
@@ -652,5 +607,36 @@ public partial class PKCS15 : BasePage
                 CollectionViewResults.HeightRequest = -2;
             }
         }
+    }
+
+    /// <summary>The page's texts (English; the app's resources have none of them).</summary>
+    private static class LanguageResource
+    {
+        public const string PKCS15Page_Title = "PKCS#15", PKCS15Page_Help_Title = "PKCS#15 help", PKCS15Page_Menu_Install = "Install",
+            PKCS15Page_Menu_Key = "Keys", PKCS15Page_Menu_Cert = "Certificates", PKCS15Page_Menu_Pin = "PINs", PKCS15Page_Menu_TokenInfo = "Token info",
+            PKCS15Page_Install_Button = "Create the PKCS#15 application", PKCS15Page_Install_Label = "The card has no PKCS#15 application.",
+            PKCS15Page_Install_Present = "The card has a PKCS#15 application.", PKCS15Page_Confirmation_Title = "Confirmation",
+            PKCS15Page_Install_ConfirmDelete = "Create the PKCS#15 application " + libSmartCard.SmartCard.SPARKAID + " on the card?",
+            Help_Uninitialized = "The card has no PKCS#15 application. The install section creates it: EF.DIR lists it, "
+                + "and its DF gets EF.ODF, EF.TokenInfo and empty directories for keys, certificates and PINs.",
+            PKCS15Page_CreateCsr_Button = "Create CSR", PKCS15Page_KeyTile_KeyDescription = "Key", PKCS15Page_KeyTile_CertSubject = "Subject:",
+            PKCS15Page_Info_KeyCreate = "The application holds no key.", PKCS15Page_ReenrollCertificate_Button = "Re-enroll certificate",
+            PKCS15Page_Information_ConnectedCard = "Certificates on the connected card", PKCS15Page_CertTile_CertDescription = "Certificate",
+            PKCS15Page_CertTile_CertIssuer = "Issuer:", PKCS15Page_CertTile_CertSubject = "Subject:",
+            PKCS15Page_Info_CertCreate = "The application holds no certificate.", PKCS15Page_CreatePin_Button = "Create PIN",
+            PKCS15Page_PinTile_Description = "PIN", PKCS15Page_PinTile_Information = "Stored length {0}, length {1}";
+    }
+}
+
+/// <summary>The other version's CollectionView members the page uses.</summary>
+internal static class CollectionViewExtensions
+{
+    extension(CollectionView view)
+    {
+        /// <summary>The index of the selected item among the items; -1 for none.</summary>
+        public int SelectedIndex => view.ItemsSource.Cast<object>().ToList().IndexOf(view.SelectedItem);
+
+        /// <summary>The size of one item: the ItemTemplate takes it as the view's resources ItemWidth and ItemHeight.</summary>
+        public Size ItemSize { set { view.Resources["ItemWidth"] = value.Width; view.Resources["ItemHeight"] = value.Height; } }
     }
 }
