@@ -111,7 +111,8 @@ namespace libSmartCard
                     if (h == UIntPtr.Zero) h = w.EstablishContext();
                     foreach (readerChange c in w.watchReaders(h))
                         if (c.OldState == CardState.UNAWARE || ((c.OldState ^ c.NewState) & seen) != 0)
-                            ReaderChanged?.Invoke(this, new ReaderChangedArgs(c));
+                            try { ReaderChanged?.Invoke(this, new ReaderChangedArgs(c)); }
+                            catch (Exception e) { System.Diagnostics.Trace.WriteLine(e); } // a failing handler ends neither the monitor nor its context
                 }
                 catch (InvalidOperationException)
                 {
