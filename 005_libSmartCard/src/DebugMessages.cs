@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using libPCSC;
 
 namespace libSmartCard.Utility
@@ -23,11 +22,9 @@ namespace libSmartCard.Utility
         public void Info(string text, Object source) { OnAdd?.Invoke(this, new SmartAPDUEventArgs(text)); }
     }
 
-    /// <summary>Logs each command and answer of SmartCard.Transmit ("> command", "&lt; SW sw data") to DebugMessages and keeps them.</summary>
+    /// <summary>Logs each command and answer of SmartCard.Transmit ("> command", "&lt; SW sw data") to DebugMessages.</summary>
     public class SmartApduLogger
     {
-        public List<string> Logs { get; } = new List<string>();
-
         public void Log(byte[] command, byte[] response)
         {
             Add("> " + HelperClass.HexValuesToHexString(command));
@@ -35,12 +32,9 @@ namespace libSmartCard.Utility
                 + HelperClass.HexValuesToHexString(response, 0, response.Length - 2)).TrimEnd());
         }
 
-        public void ClearLogs() { lock (Logs) Logs.Clear(); }
+        /// <summary>The logger keeps no lines (each goes straight to DebugMessages), so there is nothing to clear.</summary>
+        public void ClearLogs() { }
 
-        private void Add(string line)
-        {
-            lock (Logs) Logs.Add(line);
-            DebugMessages.Singleton.Info(line, DebugMessages.Object.Card);
-        }
+        private void Add(string line) => DebugMessages.Singleton.Info(line, DebugMessages.Object.Card);
     }
 }

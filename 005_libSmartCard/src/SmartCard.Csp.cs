@@ -93,11 +93,6 @@ namespace libSmartCard
             return cert;
         }
 
-        public CardResponse WriteContainerCertificate(MiniDriverContainerInfo c, byte[] der)
-        {
-            return UpdateCspFile(HelperClass.HexStringToByte(c.CertFile), d => { byte[] n = new byte[d.Length]; der.CopyTo(n, 0); return n; });
-        }
-
         /// <summary>Generates the key pair of the container's secret and enters the container with the GUID in the map file.</summary>
         public CardResponse CreateContainer(MiniDriverContainerInfo c, string guid)
         {

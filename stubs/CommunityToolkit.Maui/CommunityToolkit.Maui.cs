@@ -13,13 +13,8 @@ namespace CommunityToolkit.Maui.Core
 {
     public class PopupClosedEventArgs : EventArgs
     {
-        public PopupClosedEventArgs(object result, bool wasDismissedByTappingOutsideOfPopup)
-        {
-            Result = result;
-            WasDismissedByTappingOutsideOfPopup = wasDismissedByTappingOutsideOfPopup;
-        }
+        public PopupClosedEventArgs(object result) { Result = result; }
         public object Result { get; }
-        public bool WasDismissedByTappingOutsideOfPopup { get; }
     }
 }
 
@@ -37,7 +32,7 @@ namespace CommunityToolkit.Maui.Views
         public void Close(object result = null)
         {
             if (this.result.TrySetResult(result))
-                Closed?.Invoke(this, new Core.PopupClosedEventArgs(result, false));
+                Closed?.Invoke(this, new Core.PopupClosedEventArgs(result));
         }
     }
 
@@ -71,7 +66,6 @@ namespace CommunityToolkit.Maui.Storage
     public record FileSaverResult(string FilePath, Exception Exception)
     {
         public bool IsSuccessful => Exception == null;
-        public void EnsureSuccess() { if (Exception != null) throw Exception; }
     }
 
     /// <summary>Writes the stream to the given path (relative paths go to the user's documents folder).</summary>
