@@ -67,6 +67,15 @@ namespace Security.Tests
 
         static BaseCSPViewModel.ContainerData[] Rows(BaseCSPViewModel model) => model.MapFile.ContainerData.ToArray();
 
+        /// <summary>Clicks the button and enters the PIN in the PasswordEnterPopup it opens.</summary>
+        static void WithPin(BaseCSP page, Button button, string pin)
+        {
+            Run(() => button.SendClicked());
+            var popup = page.GetVisualTreeDescendants().OfType<PasswordEnterPopup>().Single();
+            Run(() => popup.FindByName<Entry>("PasswordEntry").Text = pin);
+            Run(() => ButtonOf(popup, "OK").SendClicked());
+        }
+
         [Fact]
         public void Config_ShowsTheRegistryValuesAndTheTogglesChangeThem()
         {
@@ -164,10 +173,7 @@ namespace Security.Tests
                 var notification = page.FindByName<NotificationView>("NotificationView");
                 foreach (var pin in new[] { "111111", "654321" }) // a wrong PIN first: the card refuses it
                 {
-                    Run(() => ButtonOf(page, "Renew").SendClicked());
-                    var popup = page.GetVisualTreeDescendants().OfType<PasswordEnterPopup>().Single();
-                    Run(() => popup.FindByName<Entry>("PasswordEntry").Text = pin);
-                    Run(() => ButtonOf(popup, "OK").SendClicked());
+                    WithPin(page, ButtonOf(page, "Renew"), pin);
                     Assert.True(WaitFor(() => notification.Text?.StartsWith(pin == "111111" ? "PIN: the card answered 63C" : "Renewal request saved: ") == true), notification.Text);
                 }
                 string path = notification.Text.Substring("Renewal request saved: ".Length);
@@ -178,6 +184,29 @@ namespace Security.Tests
                 Assert.Equal(cert.Subject, request.SubjectName.Name);
                 Assert.Equal(cert.PublicKey.EncodedKeyValue.RawData, request.PublicKey.EncodedKeyValue.RawData);
                 File.Delete(path);
+            }
+            finally { FreshCard(); }
+        }
+
+        [Fact]
+        public void MapFile_CreateOnASlotWithAPinAsksForItFirst()
+        {
+            FreshCard();
+            try
+            {
+                var card = Global.Instance.MyCard;
+                Assert.True(card.DeleteContainer(card.GetContainerInfo()[1]).Success); // slot 1 free: key 85, PIN 01
+                var page = Show(1, out var model);
+                var notification = page.FindByName<NotificationView>("NotificationView");
+                WithPin(page, ButtonOf(page, "Create", 0), "111111"); // a wrong PIN: the card refuses it
+                Assert.True(WaitFor(() => notification.Text == "PIN: the card answered 63C2"), notification.Text);
+                Assert.Equal("", card.GetContainerInfo()[1].Guid);
+                Assert.Equal("Free", Rows(model)[1].ValidCheckIcon);
+
+                WithPin(page, ButtonOf(page, "Create", 0), "123456");
+                Assert.True(WaitFor(() => Rows(model)[1].ValidCheckIcon != "Free"), notification.Text);
+                var created = card.GetContainerInfo()[1];
+                Assert.Equal((created.Guid, 256), (Rows(model)[1].GUID, created.KeySize));
             }
             finally { FreshCard(); }
         }

@@ -162,6 +162,31 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AFileCreatedInANewFolderOpensAsAnEfWithItsContent()
+        {
+            var page = Browser(out var model);
+            Open(page, model, "4101");
+            Click(page, "New folder");
+            Open(page, model, "1000");
+            try
+            {
+                Click(page, "New file"); // not under 1000, the folder's own FID
+                Assert.Equal(new[] { ("..", "DF", ".."), ("1001", "EF", "32 bytes") }, model.MyNodes.Select(n => (n.Name, n.Tag, n.Text)));
+                var popup = OpenFile(page, model, "1001");
+                var file = (FileViewPopupViewModel)popup.BindingContext;
+                Assert.Equal((ushort)0x1001, file.FileFCP.FID);
+                Assert.Equal(new byte[32], file.File);
+                Click(popup, "OK");
+            }
+            finally
+            {
+                Open(page, model, "..");
+                Select(page, model, "1000");
+                Click(page, "Delete");
+            }
+        }
+
+        [Fact]
         public void AnEfWithoutReadAccessShowsTheCardsError()
         {
             // a fresh card, so that no earlier test left PIN 81 verified

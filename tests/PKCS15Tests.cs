@@ -189,6 +189,22 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void Help_IsShownOnceEachTimeThePageAppearsOnACardWithoutApplication()
+        {
+            var page = Open(out _, "nopkcs15.profile");
+            try
+            {
+                CloseAllPopups(page);
+                CardManagerHost.Show("HomeItem");
+                page = (PKCS15)CardManagerHost.Show("PKCS15Item");
+                // the shell gives the page Global again after card events (and on its first navigation, more than once)
+                HostDispatcher.Instance.Dispatch(() => page.GlobalIni = Global.Instance);
+                Assert.IsType<TextPopup>(Assert.Single(Popups(page)));
+            }
+            finally { CloseAllPopups(page); CardStandIn.Restart(); }
+        }
+
+        [Fact]
         public void Install_CardWithoutApplicationGetsItAfterConfirmation()
         {
             var page = Open(out var model, "nopkcs15.profile");

@@ -200,15 +200,15 @@ namespace CardManager.ViewModels
 
         /// <summary>
         /// Creates a DF (or, with isFile, a transparent EF of 32 bytes, readable and writable by
-        /// all) in the current DF, under the first FID from 1000 that is not listed, and lists
-        /// again.
+        /// all) in the current DF, under the first FID from 1000 that is neither listed nor that of
+        /// a DF on the current path (SELECT would find that DF), and lists again.
         /// </summary>
         public void Add(bool isFile = false)
         {
             var card = GlobalIni?.MyCard;
             if (card == null) return;
             ushort fid = 0x1000;
-            while (myNodes != null && myNodes.Any(n => n.Name == fid.ToString("X4")))
+            while ((myNodes != null && myNodes.Any(n => n.Name == fid.ToString("X4"))) || (currentDir ?? "").Split('/').Contains(fid.ToString("X4")))
                 fid++;
             CardResponse r = card.SelectFilePath(currentDir ?? "/");
             if (r.Success)

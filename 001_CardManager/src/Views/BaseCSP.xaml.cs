@@ -154,9 +154,13 @@ namespace CardManager.Views
 
         private static ContainerInfo Row(object sender) => ((BaseCSPViewModel.ContainerData)((BindableObject)sender).BindingContext).ContainerInfo;
 
-        /// <summary>Generates the key pair of a free slot and enters it in the map file with a new GUID.</summary>
-        private void CreateContainer_Clicked(object sender, EventArgs e) =>
-            CardAction(Card.CreateContainer(Row(sender), "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}"));
+        /// <summary>Generates the key pair of a free slot (after its PIN, if it has one) and enters it in the map file with a new GUID.</summary>
+        private async void CreateContainer_Clicked(object sender, EventArgs e)
+        {
+            ContainerInfo info = Row(sender);
+            if (info.PinId != 0 && !await VerifyPin(info)) return;
+            CardAction(Card.CreateContainer(info, "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}"));
+        }
         private void MarkDefault_Clicked(object sender, EventArgs e) => CardAction(Card.SetDefaultContainer(Row(sender)));
         private void DeleteContainer_Clicked(object sender, EventArgs e)
         {
@@ -180,7 +184,7 @@ namespace CardManager.Views
         private async void ShowCert_Clicked(object sender, EventArgs e)
         {
             X509Certificate2 cert = Certificate(sender);
-            await this.ShowPopupAsync(Model.MapFileExtendedView ? new CertCheckPopup(cert, false) : new CertPopup(new CertInfo(cert)));
+            await this.ShowPopupAsync(Model.MapFileExtendedView ? new CertCheckPopup(cert, Global.AppGlobalSettings.OnlineCertCheck) : new CertPopup(new CertInfo(cert)));
         }
         /// <summary>
         /// Personal and machine store actions are kept separate, so a certificate goes only to the
@@ -213,18 +217,22 @@ namespace CardManager.Views
         {
             ContainerInfo info = Row(sender);
             X509Certificate2 cert = Certificate(sender);
-            if (await this.ShowPopupAsync(new PasswordEnterPopup("")) is not string pin) return;
-            CardResponse r = Card.VerifyContainerPin(info, pin);
-            if (!r.Success)
-            {
-                NotificationView.DisplayNotification("PIN: the card answered " + r.SW.ToString("X4"), NotificationType.Fail);
-                return;
-            }
+            if (!await VerifyPin(info)) return;
             var request = new System.Security.Cryptography.X509Certificates.CertificateRequest(cert.SubjectName, cert.PublicKey, System.Security.Cryptography.HashAlgorithmName.SHA256);
             string pem = request.CreateSigningRequestPem(new CardSignatureGenerator(Card, info, cert.PublicKey));
             var saved = await _fileSaver.SaveAsync(info.Guid.Trim('{', '}') + ".csr", new MemoryStream(System.Text.Encoding.ASCII.GetBytes(pem)), CancellationToken.None);
             NotificationView.DisplayNotification(saved.IsSuccessful ? "Renewal request saved: " + saved.FilePath : saved.Exception.Message,
                 saved.IsSuccessful ? NotificationType.Success : NotificationType.Fail);
+        }
+
+        /// <summary>Asks for the container's PIN (PasswordEnterPopup) and verifies it; false on cancel or when the card refuses it (shown).</summary>
+        private async Task<bool> VerifyPin(ContainerInfo info)
+        {
+            if (await this.ShowPopupAsync(new PasswordEnterPopup("")) is not string pin) return false;
+            CardResponse r = Card.VerifyContainerPin(info, pin);
+            if (!r.Success)
+                NotificationView.DisplayNotification("PIN: the card answered " + r.SW.ToString("X4"), NotificationType.Fail);
+            return r.Success;
         }
 
         /// <summary>Signs with the container's RSA key on the card (SHA-256, PKCS#1 v1.5: the card pads the DigestInfo).</summary>

@@ -30,6 +30,9 @@ public partial class PKCS15 : BasePage
     {
     }
 
+    /// <summary>Set once the help on a card without application has been shown since the page last appeared.</summary>
+    private bool helpShown;
+
     /// <summary>The card in the chosen reader (null without one).</summary>
     private libSmartCard.SmartCard Card => _global?.MyCard;
 
@@ -106,8 +109,9 @@ public partial class PKCS15 : BasePage
         if (model.Id == null)
         {
             ShowPKCS15Install();
-            if (model.App == null && Card != null)
+            if (model.App == null && Card != null && !helpShown)
             {
+                helpShown = true;
                 // No CaptureWallet, Enum2Go or other PKCS15 application exists
                 PopupHandling.ShowMessage(new()
                 {
@@ -558,6 +562,7 @@ public partial class PKCS15 : BasePage
     protected override void OnAppearing()
     {
         base.OnAppearing();
+        helpShown = false;
         Submenu_Changed(null, null);
     }
 
