@@ -197,15 +197,17 @@ namespace LorreLia
                 }
 
                 // Key size in bytes from the certificate's public key: a 2048-bit RSA key gives
-                // 256, a P-256 EC key gives 32.
+                // 256, a P-256 EC key gives 32. The key type comes from the key's OID (Mono reads
+                // no EC key), an EC key's size from its encoded point 04 || X || Y.
                 int nKeySize;
-                if (clientcert.GetRSAPublicKey() != null)
+                bool isEC = clientcert.PublicKey.Oid.Value == "1.2.840.10045.2.1";
+                if (clientcert.PublicKey.Oid.Value == "1.2.840.113549.1.1.1")
                 {
                     nKeySize = clientcert.GetRSAPublicKey().KeySize / 8;
                 }
-                else if (clientcert.GetECDsaPublicKey() != null)
+                else if (isEC)
                 {
-                    nKeySize = clientcert.GetECDsaPublicKey().KeySize / 8;
+                    nKeySize = (clientcert.PublicKey.EncodedKeyValue.RawData.Length - 1) / 2;
                 }
                 else
                 {
@@ -217,7 +219,7 @@ namespace LorreLia
                 // unchanged. The block is 00 00 01, FF filler, 00, then the input. With nKeySize
                 // 256 and 32 input bytes this gives 3 + 221 + 1 + 32 = 257 bytes. That is nKeySize
                 // + 1 for any input of at most nKeySize - 3 bytes.
-                if (cryptoOperation && clientcert.GetECDsaPublicKey() == null)
+                if (cryptoOperation && !isEC)
                 {
                     if (bInput.Length < nKeySize)
                     {
