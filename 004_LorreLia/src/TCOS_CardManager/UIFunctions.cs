@@ -35,7 +35,7 @@ namespace TCOS_CardManager
             return PinCommand(card, 0x24, 0x00, pinRef, pin[0] + pin[1], out sw);
         }
 
-        /// <summary>Sets the first PIN of a PIN still in its null-PIN (transport) state: CHANGE REFERENCE DATA, P1=01.</summary>
+        /// <summary>Sets the first PIN of a PIN still in its null-PIN (transport) state: CHANGE REFERENCE DATA with null PIN || new PIN.</summary>
         public static LoginReturn doPinInit(byte pinRef, string pinName, string nullPin, SmartCard card, int minLen, int maxLen, bool usePinPad, string configPath, out PinRuleReturnValue ruleRet, out short sw)
         {
             ruleRet = null;
@@ -43,7 +43,7 @@ namespace TCOS_CardManager
             string[] pin = PinDialog.Ask(pinName, true, ("New " + pinName, minLen, maxLen));
             if (pin == null) return LoginReturn.CANCELLED;
             if (!RulesPassed(pin[0], minLen, maxLen, configPath, out ruleRet)) return LoginReturn.PINRULEERROR;
-            return PinCommand(card, 0x24, 0x01, pinRef, pin[0], out sw);
+            return PinCommand(card, 0x24, 0x00, pinRef, nullPin + pin[0], out sw);
         }
 
         /// <summary>RESET RETRY COUNTER with the reset PIN || the new PIN.</summary>
