@@ -1,3 +1,4 @@
+using System.Linq;
 using libPCSC.pcscWrapper;
 
 namespace libSmartCard
@@ -9,7 +10,15 @@ namespace libSmartCard
     {
         internal SmartCard_ISO7816(IpcscWrapper wrapper, System.UIntPtr context, string reader) : base(wrapper, context, reader) { }
 
-        /// <summary>Display name of the PIN for this card and application (the card stores no PIN names).</summary>
-        public string getPinName(string cardNumber, string aid) { return "PIN"; }
+        /// <summary>
+        /// Display name of the PIN for this card and application: the label of the first PIN (not a PUK) the card lists
+        /// (getPinsAndCrKeys) that is specific to a DF (reference bit 8 set) when an aid is given, else of a global one;
+        /// "PIN" when the card lists none.
+        /// </summary>
+        public string getPinName(string cardNumber, string aid)
+        {
+            PinInfo pin = getPinsAndCrKeys().OfType<PinInfo>().FirstOrDefault(p => !p.IsPuk && (p.PinID >= 0x80) == (aid != ""));
+            return pin == null ? "PIN" : pin.Label;
+        }
     }
 }
