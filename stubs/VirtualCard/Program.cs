@@ -61,8 +61,8 @@ try
             Write(card.Atr);
             if (!ready) { Console.WriteLine("READY"); ready = true; }
         }
-        else if (msg.Length == 1) card.Reset(); // 0 power off, 1 power on, 2 reset: no answer
-        else if (msg.Length > 1) Write(card.Process(msg));
+        else if (msg.Length == 1 && msg[0] <= 2) card.Reset(); // 0 power off, 1 power on, 2 reset: no answer
+        else Write(card.Process(msg)); // a command shorter than 4 bytes: 6700
     }
 }
 catch (Exception e) when (e is IOException || e is ObjectDisposedException) { }
