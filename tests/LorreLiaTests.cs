@@ -28,8 +28,9 @@ namespace Security.Tests
 
         static string Hex(string ascii) => Convert.ToHexString(Encoding.ASCII.GetBytes(ascii));
 
+        // sends every capdu in turn (ToList: Select(...).Last() alone would send only the last), returns the last answer
         static string Transmit(LorreLiaHost host, params string[] capdus) =>
-            capdus.Select(c => (string)Ok(host.Request($$$"""{"action":"transmit","id":9,"payload":{"capdu":"{{{c}}}"}}"""))["rapdu"]).Last();
+            capdus.Select(c => (string)Ok(host.Request($$$"""{"action":"transmit","id":9,"payload":{"capdu":"{{{c}}}"}}"""))["rapdu"]).ToList().Last();
 
         /// <summary>Sends a PIN request, answers its dialog titled title with input, returns the response.</summary>
         static JsonNode Pin(LorreLiaHost host, string request, string title, params string[] input)
@@ -37,6 +38,16 @@ namespace Security.Tests
             host.Send(request);
             LorreLiaHost.Answer(title, input);
             return Ok(host.Receive());
+        }
+
+        static JsonNode Sign(LorreLiaHost host, string ef, string keyid, bool decryption, string data) =>
+            Ok(host.Request($$$"""{"action":"signandgetcert","id":2,"payload":{"aid":"{{{App}}}","ef":"{{{ef}}}","keyid":"{{{keyid}}}","decryption":{{{(decryption ? "true" : "false")}}},"data":"{{{data}}}"}}"""));
+
+        /// <summary>The certificate a signandgetcert answer carries: the EF's DER certificate without the zeros after it.</summary>
+        static X509Certificate2 Cert(JsonNode r)
+        {
+            byte[] ef = Convert.FromHexString((string)r["certificate"]);
+            return X509CertificateLoader.LoadCertificate(ef.AsSpan(0, 4 + (ef[2] << 8 | ef[3])));
         }
 
         [Fact]
@@ -74,6 +85,7 @@ namespace Security.Tests
             Assert.Equal("5A081234567890ABCDEF9000", Transmit(host, "00A4000C023F00", "00A4020C022F02", "00B0000000"));
             var last = Ok(host.Request("""{"action":"transmit","id":2,"payload":{"capdu":"00B0000000"}}"""));
             Assert.Equal("9000", (string)last["statusword"]);
+            Assert.Equal("6700", Transmit(host, "A0")); // shorter than a command header: the card's answer, no hang
         }
 
         [Fact]
@@ -106,11 +118,23 @@ namespace Security.Tests
                 "Signature PIN", "654321", "{Return}")["state"]);
             byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes("signed by LorreLia"));
             string digestInfo = "3031300D060960864801650304020105000420" + Convert.ToHexString(hash);
-            var r = Ok(host.Request($$$"""{"action":"signandgetcert","id":2,"payload":{"aid":"{{{App}}}","ef":"C000","keyid":"84","decryption":false,"data":"{{{digestInfo}}}"}}"""));
-            byte[] ef = Convert.FromHexString((string)r["certificate"]); // the whole EF: the DER certificate, then zeros
-            var cert = X509CertificateLoader.LoadCertificate(ef.AsSpan(0, 4 + (ef[2] << 8 | ef[3])));
-            Assert.True(cert.GetRSAPublicKey().VerifyHash(hash, Convert.FromHexString((string)r["signature"]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            var r = Sign(host, "C000", "84", false, digestInfo);
+            Assert.True(Cert(r).GetRSAPublicKey().VerifyHash(hash, Convert.FromHexString((string)r["signature"]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
             Assert.Equal("9000", (string)r["statusword"]);
+        }
+
+        [Fact]
+        public void SignAndGetCertDecryptsWithRsaAndSignsWithEc()
+        {
+            CardStandIn.Restart();
+            using var host = new LorreLiaHost();
+            Assert.Equal("9000", Transmit(host, "0020008106" + Hex("654321"), "0020000106" + Hex("123456")));
+            byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes("deciphered by LorreLia"));
+            // the card deciphers 00 || 00 01 FF..FF 00 || data, which with the private key is data's PKCS#1 signature
+            var r = Sign(host, "C000", "84", true, "3031300D060960864801650304020105000420" + Convert.ToHexString(hash));
+            Assert.True(Cert(r).GetRSAPublicKey().VerifyHash(hash, Convert.FromHexString((string)r["signature"]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            r = Sign(host, "C200", "85", false, Convert.ToHexString(hash));
+            Assert.True(Cert(r).GetECDsaPublicKey().VerifyHash(hash, Convert.FromHexString((string)r["signature"])));
         }
 
         [Fact]
@@ -148,8 +172,11 @@ namespace Security.Tests
         {
             CardStandIn.Restart();
             using var host = new LorreLiaHost();
-            var r = Pin(host, """{"action":"initpin","id":1,"payload":{"id":"82","name":"New PIN 82"}}""",
+            JsonNode Init(string nullPin) => Pin(host, $$$"""{"action":"initpin","id":1,"payload":{"id":"82","name":"New PIN 82","nullpin":"{{{nullPin}}}"}}""",
                 "New PIN 82", "246810", "{Tab}", "246810", "{Return}");
+            var r = Init("999999");
+            Assert.Equal(("failed", "63C2"), ((string)r["state"], (string)r["statusword"]));
+            r = Init("000000");
             Assert.Equal(("ok", "9000"), ((string)r["state"], (string)r["statusword"]));
             Assert.Equal("9000", Transmit(host, "0020008206" + Hex("246810")));
         }
@@ -159,7 +186,8 @@ namespace Security.Tests
         {
             CardStandIn.Restart();
             using var host = new LorreLiaHost();
-            var r = Pin(host, """{"action":"resetpin","id":1,"payload":{"id":"81","name":"Signature PIN"}}""",
+            // "name" empty: the dialog's title is the label the card lists for the application's PIN
+            var r = Pin(host, $$$"""{"action":"resetpin","id":1,"payload":{"aid":"{{{App}}}","id":"81","name":""}}""",
                 "Signature PIN", "12345678", "{Tab}", "112233", "{Tab}", "112233", "{Return}");
             Assert.Equal(("ok", "9000"), ((string)r["state"], (string)r["statusword"]));
             Assert.Equal("9000", Transmit(host, "0020008106" + Hex("112233")));
