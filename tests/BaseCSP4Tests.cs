@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using CardManager;
 using CardManager.Classes;
+using CardManager.Constants;
 using CardManager.ViewModels;
 using CardManager.Views;
 using libSmartCard;
@@ -68,8 +69,6 @@ namespace Security.Tests
             Assert.Equal("True", FileRegistry.GetValue(Gen4, "TCOSCacheMode"));
             Assert.True(page.FindByName<Picker>("PickerCacheMode").IsVisible);
             Assert.Equal(3, page.FindByName<Picker>("PickerCacheMode").SelectedIndex);
-            Run(() => page.FindByName<Picker>("PickerCacheMode").SelectedIndex = 4);
-            Assert.Equal(4, FileRegistry.GetValue(Gen4, "CacheMode"));
             Run(() => ButtonOf(page, "Logging: False").SendClicked());
             Assert.Equal(4, FileRegistry.GetValue(Gen4, "LogLevel"));
             Assert.Contains("[Logging: True]", CardManagerHost.Texts(page));
@@ -77,15 +76,60 @@ namespace Security.Tests
             Assert.Contains("[Key generation: False]", texts);
             Assert.Equal(1, texts.Count(t => t == CardManager.Properties.Strings.str_CardCFSectionLogLevel)); // one set of rows after the changes
 
-            // E003: setup flags 01A6 (PIN pad, logging, cache mode 4, TCOS cache, key generation), PIN cache mode 2
+            // E003 after the confirmation: setup flags 01A6 (PIN pad, logging, cache mode 4, TCOS cache, key
+            // generation), PIN cache mode 2, on the buttons and in the list
             File.WriteAllText(registry, "");
             Run(() => ButtonOf(page, "Card configuration (E003)").SendClicked());
+            Answer(page, "OK");
+            Assert.True(WaitFor(() => CardManagerHost.Texts(page).Contains("[PIN pad: True]")));
             texts = CardManagerHost.Texts(page);
-            Assert.Contains("[PIN pad: True]", texts);
             Assert.Contains("[Logging: True]", texts);
             Assert.Contains("[Key generation: True]", texts);
             Assert.Contains("[TCOS cache: True]", texts);
-            Assert.Equal((4, 2), (model.CSPConfig.RegCacheMode, model.CSPConfig.RegPinCacheMode));
+            Assert.Equal(new[] { "True", "True", "True", "True", "4", "------------", "2" }, model.CSPConfig.MyValues.Select(v => v.Value));
+            Assert.DoesNotContain(": False", texts);
+        }
+
+        [Fact]
+        public void CacheMode_PickingAModeHidesThePickerAndClearsTheCardsCache()
+        {
+            FreshCard();
+            try
+            {
+                var page = Show(0, out _);
+                Run(() => ButtonOf(page, "TCOS cache: False").SendClicked());
+                var picker = page.FindByName<Picker>("PickerCacheMode");
+                Run(() => picker.SelectedIndex = 4);
+                Assert.False(picker.IsVisible);
+                Assert.Equal(4, FileRegistry.GetValue(Gen4, "CacheMode"));
+                Global.Instance.MyCard.SelectFilePath("6000/6003");
+                Assert.Equal(new byte[6], Global.Instance.MyCard.readBinaryFile().Response); // cardcf was 010002000300
+            }
+            finally { FreshCard(); }
+        }
+
+        [Fact]
+        public void InitMscp_CreatesTheCspApplication()
+        {
+            FreshCard();
+            try
+            {
+                var card = Global.Instance.MyCard;
+                card.SelectFileByID(new byte[] { 0x3F, 0x00 });
+                Assert.True(card.deleteFile("6000").Success);
+                var page = Show(0, out var model);
+                // the flags that show the MSCP frame (ShowCSPConfig), then the config section again
+                model.CachePIN = model.IsSecureMessaging = model.PreferMSE = model.PreferSCP03 = true;
+                Run(() => page.FindByName<CollectionView>("SubmenuCollectionView").SelectedItem = model.Submenu[1]);
+                Run(() => page.FindByName<CollectionView>("SubmenuCollectionView").SelectedItem = model.Submenu[0]);
+                Run(() => ButtonOf(page, "Init MSCP").SendClicked());
+
+                Assert.Equal(new[] { "", "", "", "" }, card.GetMiniDriverContainers().Select(c => c.Guid));
+                Assert.Equal(new[] { "6001", "6002", "6003", "6004" }, model.FileSystem.MyFileEntries.Select(f => f.MyID));
+                card.SelectFilePath("6000/6004");
+                Assert.Equal("6D73637000000000", card.readBinaryFile().ResponseHexString); // cardapps: "mscp"
+            }
+            finally { FreshCard(); }
         }
 
         [Fact]
@@ -144,6 +188,20 @@ namespace Security.Tests
                 Assert.Equal(4, model.MapFile.ContainerData.Count);
             }
             finally { FreshCard(); }
+        }
+
+        [Fact]
+        public void MapFile_ReadsTheMapOfTheChosenMode()
+        {
+            var page = Show(2, out var model);
+            // FUSION: the map file joined with the TSEC file (key types); PERSO4: the map file's records alone
+            Run(() => ButtonOf(page, "Read map file").SendClicked());
+            Assert.Equal(new[] { "RSA", "EC", "RSA", "" }, model.MapFile.ContainerData.Select(r => r.KeyType));
+            Run(() => page.FindByName<ImageButton>("MenuButtonMapFile").SendClicked());
+            Assert.Equal(MapMode.PERSO4, model.MapModeStatus);
+            Run(() => ButtonOf(page, "Read map file").SendClicked());
+            Assert.Equal(new[] { "", "", "", "" }, model.MapFile.ContainerData.Select(r => r.KeyType));
+            Assert.Equal(new int?[] { 2048, 256, 0, 0 }, model.MapFile.ContainerData.Select(r => r.Size));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using libPCSC;
+using libSmartCard.Types;
 using libSmartCard.Utility;
 
 namespace libSmartCard
@@ -52,15 +53,16 @@ namespace libSmartCard
             }
         }
 
-        public MiniDriverContainerInfo[] GetMiniDriverContainers() { return GetContainers<MiniDriverContainerInfo>(); }
+        /// <summary>The containers; without the TSEC file: the map file's records alone (no key, PIN, algorithm or certificate).</summary>
+        public MiniDriverContainerInfo[] GetMiniDriverContainers(bool withTsecFile = true) { return GetContainers<MiniDriverContainerInfo>(withTsecFile); }
 
         public ContainerInfo[] GetContainerInfo() { return GetContainers<ContainerInfo>(); }
 
         /// <summary>Every slot of the map file (free ones with an empty GUID); empty when there is no CSP application.</summary>
-        T[] GetContainers<T>() where T : MiniDriverContainerInfo, new()
+        T[] GetContainers<T>(bool withTsecFile = true) where T : MiniDriverContainerInfo, new()
         {
             List<T> list = new List<T>();
-            byte[] map = ReadCspFile(MapFileFID), tsec = ReadCspFile(TsecFileFID) ?? new byte[0];
+            byte[] map = ReadCspFile(MapFileFID), tsec = (withTsecFile ? ReadCspFile(TsecFileFID) : null) ?? new byte[0];
             for (int i = 0; map != null && (i + 1) * MapRecordSize <= map.Length; i++)
             {
                 int o = i * MapRecordSize, t = i * TsecEntrySize;
@@ -163,6 +165,25 @@ namespace libSmartCard
             byte[][] files = { cmap ? MapFileFID : null, tsec ? TsecFileFID : null, cache ? CacheFileFID : null, cardApps ? AppsFileFID : null };
             foreach (byte[] f in files)
                 if (f != null && r.Success) r = UpdateCspFile(f, d => new byte[d.Length]);
+            return r;
+        }
+
+        /// <summary>
+        /// Creates the CSP application DF 6000 in the MF: map and TSEC files of this many free container slots, an empty
+        /// cache file and the card applications file naming "mscp" (8-byte names).
+        /// </summary>
+        public CardResponse CreateCspApplication(int slots)
+        {
+            byte[] apps = new byte[8];
+            Encoding.ASCII.GetBytes("mscp").CopyTo(apps, 0);
+            ushort Fid(byte[] fid) => (ushort)(fid[0] << 8 | fid[1]);
+            CardResponse r = SelectFilebyID(new byte[] { 0x3F, 0x00 });
+            if (r.Success) r = createFile(new FCP { FID = Fid(CspApplicationFID), FileDescriptor = 0x38 });
+            foreach ((byte[] fid, byte[] data) in new[] { (MapFileFID, new byte[slots * MapRecordSize]), (TsecFileFID, new byte[slots * TsecEntrySize]), (CacheFileFID, new byte[6]), (AppsFileFID, apps) })
+            {
+                if (r.Success) r = createFile(new FCP { FileSize = data.Length, FID = Fid(fid), FileDescriptor = 0x01 });
+                if (r.Success) r = writeBinaryFile(data);
+            }
             return r;
         }
 

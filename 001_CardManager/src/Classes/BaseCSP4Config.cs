@@ -351,6 +351,19 @@ namespace CardManager.Classes
             {
                 _regPinCacheMode = configValue;
             }
+            // The rows of the list show the card's values in place of the registry's.
+            var values = new Dictionary<string, object>
+            {
+                [CardManager.Properties.Strings.str_CardCFSectionPinPad] = _regPinPad,
+                [CardManager.Properties.Strings.str_CardCFSectionKeyGen] = _regKeyGen,
+                [CardManager.Properties.Strings.str_CardCFSectionLogLevel] = _regLogLevel,
+                [CardManager.Properties.Strings.str_CardCFSectionTCOSCache] = _regTCOSCacheMode,
+                [CardManager.Properties.Strings.str_CardCFSectionCache] = _regCacheMode,
+                [CardManager.Properties.Strings.str_CardCFSectionPinCache] = _regPinCacheMode,
+            };
+            for (int i = 0; i < _myValues.Count; i++)
+                if (values.TryGetValue(_myValues[i].Key, out object value))
+                    _myValues[i] = new KeyValuePair<string, string>(_myValues[i].Key, value.ToString());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

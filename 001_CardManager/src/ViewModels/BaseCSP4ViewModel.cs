@@ -111,6 +111,10 @@ public class BaseCSP4ViewModel : INotifyPropertyChanged
     public bool PreferSCP03 { get; set; }
     public bool IsMultiSCPInterface { get; set; }
     public int SelectedInterfaceIndex { get; set; }
+    /// <summary>The card interface's protocol: SCP11bs, else SCP11a (ButtonProtocol_Clicked leaves SCP11bs).</summary>
+    public bool ProtocolSCP11bs { get; set; } = true;
+    /// <summary>Set when SCP11bs is left: the card answers with FCP, unless its last answer's tag 11 says no.</summary>
+    public bool IsFcpResponse { get; set; }
     /// <summary>The map mode the map section cycles through (ShowMapFile, MenuButtonMapFile_Clicked).</summary>
     public MapMode MapModeStatus { get; set; }
     /// <summary>The file-system step the file-system section cycles through (ShowFileSystem, ShowFile_Clicked).</summary>

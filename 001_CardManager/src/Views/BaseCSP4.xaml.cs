@@ -2,6 +2,7 @@ using CardManager.Classes;
 using CardManager.Constants;
 using CardManager.Controls;
 using CardManager.Resources;
+using CardManager.Structures.TLV;
 using CardManager.ViewModels;
 using CardManager.Views.Popups;
 using CommunityToolkit.Maui.Storage;
@@ -429,11 +430,26 @@ public partial class BaseCSP4 : BasePage
 
     private void PickerCacheMode_Changed(object? sender, EventArgs e)
     {
-        // Restoring settings sets the picker, and that must not write the setting.
+        // Restoring settings sets the picker, and that must not clear the cache.
         if (bIsLoading)
             return;
 
+        PickerCacheMode.IsVisible = false;
+
+        _ = ClearTcosCache();
+    }
+
+    /// <summary>
+    /// Writes the cache mode picked and empties the card's cache file (cardcf), so the driver fills its TCOS cache
+    /// again in that mode.
+    /// </summary>
+    private Task ClearTcosCache()
+    {
         ChangeSetting(c => c.SetCacheMode(PickerCacheMode.SelectedIndex));
+        // the settings shown again show the picker while the TCOS cache is on: the pick has closed it
+        PickerCacheMode.IsVisible = false;
+        ShowCardAnswer(Card.ResetCardOS(false, false, true, false));
+        return Task.CompletedTask;
     }
 
     private void ButtonKeyGen_Clicked(object? sender, EventArgs e)
@@ -448,8 +464,11 @@ public partial class BaseCSP4 : BasePage
         PinHandling(_showResult, false, false);
     }
 
+    /// <summary>Asks before the card's configuration file E003 is read (the answer comes to OnPopupTag).</summary>
+    private void ButtonCardConfig_Clicked(object? sender, EventArgs e) => _model.CSPConfig?.UpdateCardCF();
+
     /// <summary>Shows the settings of the card's configuration file E003.</summary>
-    private void ButtonCardConfig_Clicked(object? sender, EventArgs e)
+    private void ShowCardConfig()
     {
         BaseCSP4Config config = _model.CSPConfig;
         if (config == null) return;
@@ -467,6 +486,53 @@ public partial class BaseCSP4 : BasePage
         LoadContainers();
     }
 
+    private void ButtonInitMSCP_Clicked(object? sender, EventArgs e)
+    {
+        InitializeMSmartCardProfile();
+    }
+
+    // container slots of a CSP application the page creates
+    const int MscpSlots = 4;
+
+    /// <summary>
+    /// Creates the card's MSCP (minidriver) profile: the CSP application with its map, TSEC, cache and card applications
+    /// files; then shows its containers and files.
+    /// </summary>
+    private void InitializeMSmartCardProfile()
+    {
+        ShowCardAnswer(Card.CreateCspApplication(MscpSlots));
+        LoadContainers();
+        LoadFileSystem();
+    }
+
+    private void ButtonProtocol_Clicked(object? sender, EventArgs e)
+    {
+        // Leaving SCP11bs turns FCP responses on, unless the card's response has tag 11 set to
+        // true.
+        if (_model.ProtocolSCP11bs)
+        {
+            _model.IsFcpResponse = true;
+
+            if (Convert.ToBoolean(TLV.GetTLVForTag(CardResponse, ISO7816.TAG_11)?.ValueBool ?? false))
+                _model.IsFcpResponse = false;
+
+            _model.ProtocolSCP11bs = false;
+        }
+
+        ButtonProtocol.Text = _model.ProtocolSCP11bs ? Texts.CSP_ProtocolSCP11bs : Texts.CSP_ProtocolSCP11a;
+    }
+
+    /// <summary>The card's answer to the page's last command.</summary>
+    private CardResponse CardResponse;
+
+    /// <summary>Keeps the card's answer (CardResponse) and shows it in the notification unless it is 9000.</summary>
+    private void ShowCardAnswer(CardResponse r)
+    {
+        CardResponse = r;
+        if (!r.Success)
+            NotificationView.DisplayNotification("The card answered " + r.SW.ToString("X4"), NotificationType.Fail);
+    }
+
     /// <summary>Reads the containers (map and TSEC file) from the card into both lists.</summary>
     private void LoadContainers()
     {
@@ -479,9 +545,7 @@ public partial class BaseCSP4 : BasePage
                 .Select(c => new KeyValuePair<string, byte>(c.SecretId.ToString("X2") + " " + c.Guid, c.SecretId))
                 .Prepend(new KeyValuePair<string, byte>("none", 0)).ToList();
         _model.TSECFile = tsec;
-        var map = new BaseCSP4MapFile(Card, _global?.MyVersion, _model.MyContainer);
-        map.LoadData();
-        _model.MapFile = map;
+        _ = ReadBinaryMap(_model.MapModeStatus, true);
     }
 
     // User File Commands
@@ -520,8 +584,32 @@ public partial class BaseCSP4 : BasePage
 
     private static BaseCSP4ViewModel.ContainerData Row(object? sender) => (BaseCSP4ViewModel.ContainerData)((BindableObject)sender!).BindingContext;
 
-    /// <summary>Deletes the container (not when another container is associated with its key); a popup tells the result.</summary>
     private void ButtonDeleteTSECFile_Clicked(object? sender, EventArgs e)
+    {
+        if (_model.SelectedPinIndex < 2)
+        {
+            FileData = Array.Empty<byte>();
+            ShowFileData(FileData);
+        }
+        else
+        {
+            this.TsecData = Array.Empty<byte>();
+
+            // Only FUSION and PERSO4 have map data to clear. In UNKNOWN mode only the shown bytes
+            // are emptied.
+            if (_model.MapModeStatus == MapMode.FUSION)
+                this.MapDataFusion = null;
+            else
+
+            if (_model.MapModeStatus == MapMode.PERSO4)
+                this.MapDataPerso4 = null;
+
+            ShowFileData(this.TsecData);
+        }
+    }
+
+    /// <summary>Deletes the container (not when another container is associated with its key); a popup tells the result.</summary>
+    private void ButtonDeleteContainer_Clicked(object? sender, EventArgs e)
     {
         _model.TSECFile.Delete(Row(sender).Index);
         LoadContainers();
@@ -578,21 +666,46 @@ public partial class BaseCSP4 : BasePage
             (int)(_model.MapModeStatus = (MapMode)(((int)_model.MapModeStatus + 1) % ((int)Enum.GetValues(typeof(MapMode)).Cast<MapMode>().Max() + 1)));
     }
 
-    private void ButtonReadBinary_Clicked(object? sender, EventArgs e) => _ = _getCsp();
-
-    /// <summary>Clears the list shown (the card keeps its map file; Read shows it again).</summary>
-    private void DeleteMapFile_Clicked(object? sender, EventArgs e)
+    private void ButtonReadBinary_Clicked(object? sender, EventArgs e)
     {
-        var map = new BaseCSP4MapFile(Card, _global?.MyVersion, Array.Empty<MiniDriverContainerInfo>());
+        _ = ReadBinaryMap(_model.MapModeStatus, true);
+    }
+
+    /// <summary>
+    /// Reads the map in this mode and shows it: FUSION the map file joined with the TSEC file (key, PIN, algorithm,
+    /// certificate), PERSO4 the map file's records alone, UNKNOWN nothing; the free slots too with all.
+    /// </summary>
+    private Task ReadBinaryMap(MapMode mode, bool all)
+    {
+        MiniDriverContainerInfo[] Read(bool withTsecFile) => Card?.GetMiniDriverContainers(withTsecFile).Where(c => all || c.Guid != "").ToArray();
+        if (mode == MapMode.FUSION)
+            MapDataFusion = Read(true);
+        else if (mode == MapMode.PERSO4)
+            MapDataPerso4 = Read(false);
+        else
+            ShowMap(null);
+        return Task.CompletedTask;
+    }
+
+    /// <summary>The map read in FUSION mode, shown in the map list (null: an empty list).</summary>
+    private MiniDriverContainerInfo[] MapDataFusion { set => ShowMap(value); }
+
+    /// <summary>The map read in PERSO4 mode, shown in the map list (null: an empty list).</summary>
+    private MiniDriverContainerInfo[] MapDataPerso4 { set => ShowMap(value); }
+
+    private void ShowMap(MiniDriverContainerInfo[] slots)
+    {
+        var map = new BaseCSP4MapFile(Card, _global?.MyVersion, slots ?? Array.Empty<MiniDriverContainerInfo>());
         map.LoadData();
         _model.MapFile = map;
     }
 
+    /// <summary>Clears the list shown (the card keeps its map file; Read shows it again).</summary>
+    private void DeleteMapFile_Clicked(object? sender, EventArgs e) => ShowMap(null);
+
     private void MarkDefault_Clicked(object? sender, EventArgs e)
     {
-        CardResponse r = Card.SetDefaultContainer(_model.MyContainer[Row(sender).Index]);
-        if (!r.Success)
-            NotificationView.DisplayNotification("The card answered " + r.SW.ToString("X4"), NotificationType.Fail);
+        ShowCardAnswer(Card.SetDefaultContainer(_model.MyContainer[Row(sender).Index]));
         LoadContainers();
     }
 
@@ -703,6 +816,9 @@ public partial class BaseCSP4 : BasePage
 
     private byte[] FileData = Array.Empty<byte>();
 
+    // the bytes of the TSEC or map file shown
+    private byte[] TsecData = Array.Empty<byte>();
+
     private void ShowFileData(byte[] data) => FileDataLabel.Text = libPCSC.HelperClass.HexValuesToHexString(data);
 
     /// <summary>Clears the file data shown and asks whether to delete the file (the answer comes to OnPopupTag).</summary>
@@ -716,21 +832,24 @@ public partial class BaseCSP4 : BasePage
     private void Delete(FileEntry entry) => _model.FileSystem.Delete(entry);
 
     /// <summary>
-    /// The answers of the confirmation popups: "CSP4FileSystem_Back:&lt;ID&gt;::&lt;Tag&gt;" deletes the file of the CSP
-    /// application, "CSP4TSECFileView_Back:&lt;secret id&gt;::&lt;key&gt;" associates the container with the key.
+    /// The answers of the confirmation popups: "CheckCardCF_Back" shows the card's configuration (E003),
+    /// "CSP4FileSystem_Back:&lt;ID&gt;::&lt;Tag&gt;" deletes the file of the CSP application,
+    /// "CSP4TSECFileView_Back:&lt;secret id&gt;::&lt;key&gt;" associates the container with the key.
     /// </summary>
     private void OnPopupTag(string tag)
     {
         string[] parts = tag.Split(':');
-        if (Card == null || parts.Length != 4)
+        if (Card == null)
+            return;
+        if (tag == "CheckCardCF_Back")
+            ShowCardConfig();
+        if (parts.Length != 4)
             return;
         if (parts[0] == "CSP4FileSystem_Back")
         {
             Card.SelectFileByID(new byte[] { 0x3F, 0x00 });
             Card.SelectFileByID(Client.DefaultPinHelper.AdfByteArray);
-            CardResponse r = Card.deleteFile(parts[1]);
-            if (!r.Success)
-                NotificationView.DisplayNotification("The card answered " + r.SW.ToString("X4"), NotificationType.Fail);
+            ShowCardAnswer(Card.deleteFile(parts[1]));
             LoadFileSystem();
         }
         else if (parts[0] == "CSP4TSECFileView_Back")

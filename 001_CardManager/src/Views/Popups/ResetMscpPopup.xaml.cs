@@ -128,14 +128,18 @@ namespace CardManager.Views.Popups
         }
 
         /// <summary>
-        /// TCOS 4 variant: the map file of the CSP application is always reset, with the other areas chosen.
+        /// TCOS 4 variant: selects the master file application and deletes one file in it, instead
+        /// of the separate reset options.
         /// </summary>
         private void ResetTCOS4()
         {
             try
             {
-                myCard.ResetCardOS(true, this.FindByName<CheckBox>("ResetTseCmap").IsChecked,
-                    this.FindByName<CheckBox>("ResetCache").IsChecked, this.FindByName<CheckBox>("ResetCardApps").IsChecked);
+                // The application must be selected first because the delete acts on the currently
+                // selected DF.
+                CardResponse r = myCard.SelectFileByID(new byte[] { 0x3F, 0x00 });
+                if (r.Success) r = myCard.deleteFile("0100");
+                Debug.WriteLine("After CardOS RESET: " + r.SW.ToString("X4"));
             }
             catch (Exception ex)
             {
