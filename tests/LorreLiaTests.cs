@@ -86,6 +86,7 @@ namespace Security.Tests
             var last = Ok(host.Request("""{"action":"transmit","id":2,"payload":{"capdu":"00B0000000"}}"""));
             Assert.Equal("9000", (string)last["statusword"]);
             Assert.Equal("6700", Transmit(host, "A0")); // shorter than a command header: the card's answer, no hang
+            Assert.Contains("0x80100004", (string)host.Request("""{"action":"transmit","id":3,"payload":{"capdu":""}}""")["error"]["text"]); // no command: refused, no hang
         }
 
         [Fact]
