@@ -604,7 +604,7 @@ public partial class BaseCSP4 : BasePage
             if (_model.MapModeStatus == MapMode.PERSO4)
                 this.MapDataPerso4 = null;
 
-            ShowFileData(this.TsecData);
+            _model.MapModeStatus = MapMode.FUSION;
         }
     }
 
