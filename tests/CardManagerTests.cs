@@ -79,6 +79,22 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void Home_VisitedAgainKeepsThePickedReader()
+        {
+            var page = Home(out var model);
+            try
+            {
+                Pick(page, model, EmptyReader);
+                CardManagerHost.Show("SmartAPDUItem");
+                page = Home(out model);
+                Assert.Equal(EmptyReader, model.SelectedReader?.ReaderName);
+                Assert.Null(Global.Instance.MyCard);
+                Assert.Null(model.Cardnumber);
+            }
+            finally { Pick(page, model, CardReader); }
+        }
+
+        [Fact]
         public void Home_WithNoCardTheCardFieldsStayEmpty()
         {
             var page = Home(out var model);

@@ -271,5 +271,36 @@ namespace Security.Tests
             Assert.Equal(unchecked((short)0x63C2), Global.Instance.MyCard.AuthenticateCrKey(0x90, libPCSC.HelperClass.HexStringToByte("00112233445566778899AABBCCDDEEFF")).SW);
             Assert.True(Global.Instance.MyCard.AuthenticateCrKey(0x90, libPCSC.HelperClass.HexStringToByte("0F0E0D0C0B0A09080706050403020100")).Success);
         }
+
+        [Fact]
+        public void CrKey_ANonHexKeyIsRefusedAndNotSent()
+        {
+            Open("CR");
+            Click("ButtonCrKeyEnter");
+            var auth = Popup<AuthenticateCRPopup>();
+            Type(auth, "CREntry", "00112233445566778899AABBCCDDEEFG");
+            Press(auth, "OK");
+            Assert.Contains("6A80", Popup<TextPopup>().FindByName<Editor>("TextEditor").Text);
+            CloseTextPopups();
+            Assert.Equal(0x63C3, Global.Instance.MyCard.getPinStatus(0x90).statusword); // the card saw no try
+        }
+
+        [Fact]
+        public void PinPad_VerifyOnAReaderWithoutPadFailsAndTheAppGoesOn()
+        {
+            Open("PIN");
+            Global.AppGlobalSettings.UsePinPad = true;
+            try
+            {
+                Click("ButtonPinEnter");
+                var error = Popup<TextPopup>();
+                Assert.Contains("6F00", error.FindByName<Editor>("TextEditor").Text);
+                Press(error, "OK");
+                Assert.True(Closed(error));
+            }
+            finally { Global.AppGlobalSettings.UsePinPad = false; }
+            Verify("123456");
+            Assert.Equal("OK", model.PinVerifyResult);
+        }
     }
 }

@@ -75,6 +75,14 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void Settings_GermanReachesThePinPage()
+        {
+            Ui(() => Page().FindByName<Picker>("LanguagePicker").SelectedIndex = SettingsViewModel.ValidLanguages.IndexOf("de-DE"));
+            var pins = CardManagerHost.Show("PinHandlingItem");
+            Assert.Equal("Entsperren (PIN gesperrt)", pins.FindByName<Label>("LabelPinLock").Text);
+        }
+
+        [Fact]
         public void Settings_EachCheckBoxChangesItsSettingAndTheSettingsSurviveARestart()
         {
             var page = Page();

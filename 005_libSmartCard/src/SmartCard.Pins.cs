@@ -78,7 +78,8 @@ namespace libSmartCard
         /// <summary>
         /// A PIN command (see PinCommand: VERIFY 20 00, CHANGE REFERENCE DATA 24 01, RESET RETRY COUNTER 2C 01) whose one
         /// PIN is typed on the reader's pad: a PC/SC part 10 PIN_VERIFY_STRUCTURE (ASCII PIN of minLen..maxLen digits,
-        /// 30 s) sent with SCardControl; the card's answer.
+        /// 30 s) sent with SCardControl; the card's answer, or 6F00 with the reader's error when PC/SC refuses the command
+        /// (a reader without a PIN pad has no control code for it).
         /// </summary>
         public CardResponse PinPadCommand(byte ins, byte p1, byte pinRef, int minLen, int maxLen)
         {
@@ -87,7 +88,8 @@ namespace libSmartCard
             s.AddRange(BitConverter.GetBytes(apdu.Length));
             s.AddRange(apdu);
             UIntPtr code = pcsc.getTerminalFeatures(hCard).pVerifyPinDirect;
-            return new CardResponse(pcsc.SCardControl(hCard, code, s.ToArray(), (UIntPtr)(uint)s.Count), "PinPadCommand");
+            try { return new CardResponse(pcsc.SCardControl(hCard, code, s.ToArray(), (UIntPtr)(uint)s.Count), "PinPadCommand"); }
+            catch (InvalidOperationException e) { return new CardResponse(0x6F, 0x00, null, e.Message, "PinPadCommand"); }
         }
     }
 }

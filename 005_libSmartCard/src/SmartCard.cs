@@ -120,6 +120,9 @@ namespace libSmartCard
 
         public string getATRAsString() { return HelperClass.HexValuesToHexString(atr); }
 
+        /// <summary>The reader the card is in.</summary>
+        public string ReaderName { get { return readerName; } }
+
         /// <summary>The ATR's historical bytes as text, "NAME major.minor".</summary>
         public string getCardType()
         {

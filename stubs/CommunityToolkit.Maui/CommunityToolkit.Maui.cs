@@ -78,7 +78,7 @@ namespace CommunityToolkit.Maui.Storage
             try
             {
                 var path = Path.IsPathRooted(fileName) ? fileName
-                    : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), fileName);
+                    : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), fileName);
                 using var file = File.Create(path);
                 await stream.CopyToAsync(file, cancellationToken);
                 return new FileSaverResult(path, null);

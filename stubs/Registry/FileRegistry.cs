@@ -8,7 +8,7 @@ namespace RegistryStandIn;
 public static class FileRegistry
 {
     public static string FilePath => Environment.GetEnvironmentVariable("CARDMANAGER_REGISTRY")
-        ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CardManager", "registry.reg");
+        ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "CardManager", "registry.reg");
 
     /// <summary>The value (boxed int for a dword, string otherwise), or null when the key or value is absent.</summary>
     public static object GetValue(string keyName, string valueName)

@@ -15,7 +15,7 @@ namespace CardManager.Classes
         {
             private static readonly Dictionary<string, string> values = new();
 
-            public static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CardManager", "settings.ini");
+            public static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "CardManager", "settings.ini");
 
             /// <summary>The stored text of a setting; null when it was never set.</summary>
             public static string ReadValue(string name) => values.TryGetValue(name, out string value) ? value : null;

@@ -78,6 +78,9 @@ namespace CardManager.Classes
             }
         }
 
+        /// <summary>The reader Global works on: the one picked, else the one of the card it took (null: none).</summary>
+        public string CurrentReader => CurrentSReader ?? myCard?.ReaderName;
+
         /// <summary>The other version's lock on single card commands (the Base CSP 4 logging switch asks it); this version has none.</summary>
         public bool DisableSingleCommands => false;
 

@@ -36,7 +36,7 @@ namespace CardManager.ViewModels
         public List<HexView> ContentHexViewList { get => contentHexViewList; set { contentHexViewList = value; OnPropertyChanged(); } }
         public string FileContent => File == null ? null : libPCSC.HelperClass.HexValuesToHexString(File);
         /// <summary>Folder the content is saved to (the user's documents folder unless set).</summary>
-        public string AppStorageDirectory { get; set; } = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+        public string AppStorageDirectory { get; set; } = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
 
         private Classes.Notification notification;
         /// <summary>

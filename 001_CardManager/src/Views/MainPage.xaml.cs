@@ -50,8 +50,8 @@ public partial class MainPage : BasePage
     }
 
     /// <summary>
-    /// After a reader scan: shows the background picture when there is no reader, keeps the selected reader
-    /// (or takes the first) and shows the card in it.
+    /// After a reader scan: shows the background picture when there is no reader, selects the reader Global works on
+    /// and shows the card in it; only a pick in the list changes the reader.
     /// </summary>
     public void ReInit()
     {
@@ -59,10 +59,9 @@ public partial class MainPage : BasePage
 
         BackgroundClip.IsVisible = _model.Readers.Count == 0;
 
-        _model.SelectedReader = _model.Readers.FirstOrDefault(r => r.ReaderName == _model.SelectedReader?.ReaderName)
-            ?? _model.Readers.FirstOrDefault();
+        _model.SelectedReader = _model.Readers.FirstOrDefault(r => r.ReaderName == _global.CurrentReader);
         ReadersCollectionView.SelectedItem = _model.SelectedReader;
-        _model.ChangeReader();
+        _model.UpdateCardInfo();
 
         ReadersCollectionView.SelectionChanged += SelectedReader_Changed;
     }

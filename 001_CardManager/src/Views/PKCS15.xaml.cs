@@ -4,6 +4,7 @@ using CardManager.Views.Popups;
 using CommunityToolkit.Maui.Views;
 using libSmartCard;
 using System.Collections.ObjectModel;
+using LanguageResource = CardManager.Resources.Localization.LocalizedResources;
 
 namespace CardManager.Views;
 
@@ -607,24 +608,6 @@ public partial class PKCS15 : BasePage
                 CollectionViewResults.HeightRequest = -2;
             }
         }
-    }
-
-    /// <summary>The page's texts (English; the app's resources have none of them).</summary>
-    private static class LanguageResource
-    {
-        public const string PKCS15Page_Title = "PKCS#15", PKCS15Page_Help_Title = "PKCS#15 help", PKCS15Page_Menu_Install = "Install",
-            PKCS15Page_Menu_Key = "Keys", PKCS15Page_Menu_Cert = "Certificates", PKCS15Page_Menu_Pin = "PINs", PKCS15Page_Menu_TokenInfo = "Token info",
-            PKCS15Page_Install_Button = "Create the PKCS#15 application", PKCS15Page_Install_Label = "The card has no PKCS#15 application.",
-            PKCS15Page_Install_Present = "The card has a PKCS#15 application.", PKCS15Page_Confirmation_Title = "Confirmation",
-            PKCS15Page_Install_ConfirmDelete = "Create the PKCS#15 application " + libSmartCard.SmartCard.SPARKAID + " on the card?",
-            Help_Uninitialized = "The card has no PKCS#15 application. The install section creates it: EF.DIR lists it, "
-                + "and its DF gets EF.ODF, EF.TokenInfo and empty directories for keys, certificates and PINs.",
-            PKCS15Page_CreateCsr_Button = "Create CSR", PKCS15Page_KeyTile_KeyDescription = "Key", PKCS15Page_KeyTile_CertSubject = "Subject:",
-            PKCS15Page_Info_KeyCreate = "The application holds no key.", PKCS15Page_ReenrollCertificate_Button = "Re-enroll certificate",
-            PKCS15Page_Information_ConnectedCard = "Certificates on the connected card", PKCS15Page_CertTile_CertDescription = "Certificate",
-            PKCS15Page_CertTile_CertIssuer = "Issuer:", PKCS15Page_CertTile_CertSubject = "Subject:",
-            PKCS15Page_Info_CertCreate = "The application holds no certificate.", PKCS15Page_CreatePin_Button = "Create PIN",
-            PKCS15Page_PinTile_Description = "PIN", PKCS15Page_PinTile_Information = "Stored length {0}, length {1}";
     }
 }
 

@@ -5,6 +5,7 @@ using CardManager.ViewModels;
 using CardManager.Views.Popups;
 using CommunityToolkit.Maui.Views;
 using libSmartCard;
+using LanguageResource = CardManager.Resources.Localization.LocalizedResources;
 
 namespace CardManager.Views;
 
@@ -108,13 +109,14 @@ public partial class PinHandling : BasePage
     }
 
     /// <summary>
-    /// Runs one PIN command with the PIN typed on the reader's pad while the pad popup is shown; the card's answer.
+    /// Runs one PIN command with the PIN typed on the reader's pad while the pad popup is shown; the card's answer once
+    /// the popup is gone.
     /// </summary>
     private async Task<CardResponse> OnPinPad(BasePopup popup, Func<CardResponse> command)
     {
-        _ = this.ShowPopupAsync(popup);
+        Task shown = this.ShowPopupAsync(popup);
         try { return await Task.Run(command); }
-        finally { popup.Close(); }
+        finally { popup.Close(); await shown; }
     }
 
     /// <summary>A failed command whose status word is no wrong-PIN count (63Cx) is shown in a TextPopup.</summary>
@@ -126,6 +128,10 @@ public partial class PinHandling : BasePage
     }
 
     private static byte[] Bytes(string pin) => Encoding.UTF8.GetBytes(pin);
+
+    /// <summary>Authenticates the key with the 32 hex digits typed; other input is refused (6A80) and nothing is sent.</summary>
+    private CardResponse AuthenticateCrKey(byte keyRef, string hex) => libPCSC.HelperClass.HexStringToByte(hex) is { Length: 16 } key
+        ? Card.AuthenticateCrKey(keyRef, key) : new CardResponse(0x6A, 0x80, null, "6A80", "AuthenticateCrKey");
 
     /// <summary>
     /// A description starting with "CR" takes the challenge-response path, anything else the PIN
@@ -236,7 +242,7 @@ public partial class PinHandling : BasePage
         {
             PinPopupReturn key = await ShowPinPopup(new AuthenticateCRPopup(model, true), r => (string)r);
             if (key.Result != PopupResult.Ok) return;
-            CardResponse a = Card.AuthenticateCrKey(crKey.CrKeyID, libPCSC.HelperClass.HexStringToByte(key.InputValue) ?? new byte[16]);
+            CardResponse a = AuthenticateCrKey(crKey.CrKeyID, key.InputValue);
             if (!a.Success) { model.PinResetCountResult = ""; ShowCardError(a, crKey.Label); UpdatePin(); return; }
             CheckPinResetResponse(await ShowPinPopup(new ResetPinCRPopup(model), _ => model.NewPin), null);
         }
@@ -333,7 +339,7 @@ public partial class PinHandling : BasePage
         PinHandlingViewModel model = BindingContext as PinHandlingViewModel;
         if (popupResponse.Result == PopupResult.Ok)
         {
-            CardResponse r = Card.AuthenticateCrKey(model.SelectedCrKey.CrKeyID, libPCSC.HelperClass.HexStringToByte(popupResponse.InputValue) ?? new byte[16]);
+            CardResponse r = AuthenticateCrKey(model.SelectedCrKey.CrKeyID, popupResponse.InputValue);
             model.PinVerifyResult = r.Success ? "OK" : "";
             UpdatePin();
             ShowCardError(r, LanguageResource.PinHandlingPage_CrKeyResult_Title);
@@ -404,14 +410,5 @@ public partial class PinHandling : BasePage
             value is not string s ? Colors.Transparent : s == "OK" ? Colors.Green : Colors.Red;
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
-    }
-
-    /// <summary>The page's texts (English; there are no resource files).</summary>
-    private static class LanguageResource
-    {
-        public const string PinHandlingPage_Title = "PIN handling", General_Unlock = "Unlock", SecureElementMenu_PUKBlocked = "(PUK blocked)",
-            SecureElementMenu_PINBlocked = "(PIN blocked)", PinHandlingPage_CrKeyResult_Title = "Challenge-response key",
-            PinHandlingPage_PinEnter_Title = "verify", PinHandlingPage_PinEnter_Information = "The new PIN needs {0} to {1} characters, typed the same twice.",
-            PinHandlingPage_PinChange_Title = "change", PinHandlingPage_PinInit_Title = "Initialise PIN";
     }
 }
