@@ -816,7 +816,7 @@ public partial class BaseCSP4 : BasePage
 
     private byte[] FileData = Array.Empty<byte>();
 
-    // the bytes of the TSEC or map file shown
+    // the TSEC file's bytes of the other version; this version shows the TSEC file as a list, and only the TSEC clear empties them
     private byte[] TsecData = Array.Empty<byte>();
 
     private void ShowFileData(byte[] data) => FileDataLabel.Text = libPCSC.HelperClass.HexValuesToHexString(data);
