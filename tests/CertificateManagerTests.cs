@@ -120,6 +120,8 @@ namespace Security.Tests
         {
             Assert.Equal("True", Run("importonly", Data("other.cer"), Aid, "4312", "", "true"));
             Assert.Equal(Cert("other.cer"), Load("4312"));
+            // a record number that is no number: the import throws, and its transaction ends all the same
+            Assert.Equal("FormatException free", Run("importonly", Data("two.cer"), Aid, "4330", "x", "false"));
         }
 
         [Fact]
@@ -212,13 +214,13 @@ namespace Security.Tests
         [Fact]
         public void RuleFile_TooShortPin_IsToShort()
         {
-            Assert.Equal("True ToShort RuledOut 1", Verify(Rules, "147"));
+            Assert.Equal("True ToShort ToShort 1", Verify(Rules, "147"));
         }
 
         [Fact]
         public void RuleFile_TooLongPin_IsToLong()
         {
-            Assert.Equal("True ToLong RuledOut 1", Verify(Rules, "147036925"));
+            Assert.Equal("True ToLong ToLong 1", Verify(Rules, "147036925"));
         }
 
         [Fact]

@@ -1053,9 +1053,9 @@ namespace libCustomUI
         public static bool importCertonly(X509Certificate2 NewCert, Languages l, SmartCard myCard, string AID, string FID, string RNR, bool deletable)
         {
             myCard.BeginTransaction();
-            bool res = importCertOnly(NewCert, l, myCard, AID, FID, RNR, deletable);
-            myCard.EndTransaction();
-            return res;
+            // importCertOnly catches nothing: the transaction ends also when it throws.
+            try { return importCertOnly(NewCert, l, myCard, AID, FID, RNR, deletable); }
+            finally { myCard.EndTransaction(); }
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using libSmartCard.Types;
 
 // Runs one job of libCustomUI on the card in the first reader and prints its result, for CertificateManagerTests:
 //   load AID FID [RNR] | loadpath PATH | writeexisting CERT AID FID | writenew CERT AID FID
-//   import CERT AID FID FIDPUBLIC DELETABLE | importonly CERT AID FID RNR DELETABLE | overwrite AID FID
+//   import CERT AID FID FIDPUBLIC DELETABLE | importonly CERT AID FID RNR DELETABLE (when it throws: the card free or held) | overwrite AID FID
 //   deletefile AID FID | deleterecord AID FID RNR | freekey AID SLOT... | freecert CERT AID SLOT...  (SLOT = pubFID:certFID)
 //   cn SUBJECT | pin CONFIGDIR PIN MIN MAX
 // CERT is a DER file; prompts come in English (answered by the test with xdotool).
@@ -43,7 +43,10 @@ static class Program
                 Print(CertificateManager.writeCertificateToNewFile(c, card, a[2], a[3], fcp));
                 break;
             case "import": Result(CertificateManager.importCert(Cert(a[1]), en, card, a[2], a[3], a[4], "", bool.Parse(a[5]))); break;
-            case "importonly": Result(CertificateManager.importCertonly(Cert(a[1]), en, card, a[2], a[3], a[4], bool.Parse(a[5]))); break;
+            case "importonly":
+                try { Result(CertificateManager.importCertonly(Cert(a[1]), en, card, a[2], a[3], a[4], bool.Parse(a[5]))); }
+                catch (Exception e) { Console.WriteLine("RESULT " + e.GetType().Name + (CardFree(card.ReaderName) ? " free" : " held")); }
+                break;
             case "overwrite": Result(CertificateManager.Overwrite(en, card, a[1], a[2])); break;
             case "deletefile": Result(CertificateManager.DeleteCert(card, new KeyInfo { Aid = a[1], CertificateFile = a[2], CertificateRecord = "" })); break;
             case "deleterecord": Result(CertificateManager.DeleteCert(en, card, a[1], a[2], a[3], false)); break;
@@ -52,6 +55,15 @@ static class Program
             default: Console.WriteLine("UNKNOWN JOB " + a[0]); return 1;
         }
         return 0;
+    }
+
+    /// <summary>Whether a second connection to the reader gets the card's answer within 5 s (none while a transaction holds the card).</summary>
+    static bool CardFree(string reader)
+    {
+        var pcsc = new libPCSC.pcscWrapper.pcscWrapperLocal();
+        UIntPtr protocol = (UIntPtr)(uint)Protocols.SCARD_PROTOCOL_Tx;
+        UIntPtr h = pcsc.Connect(pcsc.EstablishContext(), reader, (UIntPtr)(uint)SCARD_ShareMode.SCARD_SHARE_SHARED, ref protocol);
+        return System.Threading.Tasks.Task.Run(() => pcsc.Transmit(h, new byte[] { 0x00, 0xA4, 0x00, 0x0C, 0x02, 0x3F, 0x00 }, protocol)).Wait(5000);
     }
 
     static X509Certificate2 Cert(string file) { return new X509Certificate2(System.IO.File.ReadAllBytes(file)); }

@@ -135,9 +135,9 @@ namespace libCustomUI.Utility
                         PinVerifyReturn valid = rule.Verify(Pin, iMinLen, iMaxLen);
                         if (valid != PinVerifyReturn.Ok)
                         {
-                            // The return value records RuledOut and the failing rule even when the
-                            // method returns ToShort, ToLong or UnknownError.
-                            ReturnValue = new PinRuleReturnValue(rule, PinVerifyReturn.RuledOut);
+                            // The return value records the failing rule and the same result the
+                            // method returns.
+                            ReturnValue = new PinRuleReturnValue(rule, valid);
                             return valid;
                         }
                     }
