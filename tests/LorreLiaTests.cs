@@ -180,6 +180,9 @@ namespace Security.Tests
             r = Init("000000");
             Assert.Equal(("ok", "9000"), ((string)r["state"], (string)r["statusword"]));
             Assert.Equal("9000", Transmit(host, "0020008206" + Hex("246810")));
+            // an application the card cannot select: its answer, and no dialog
+            r = host.Request("""{"action":"initpin","id":2,"payload":{"aid":"D2760000FFFF","id":"82","nullpin":"000000"}}""");
+            Assert.Equal((3, " | SW: 6A82"), ((int)r["error"]["code"], (string)r["error"]["text"]));
         }
 
         [Fact]
@@ -192,6 +195,8 @@ namespace Security.Tests
                 "Signature PIN", "12345678", "{Tab}", "112233", "{Tab}", "112233", "{Return}");
             Assert.Equal(("ok", "9000"), ((string)r["state"], (string)r["statusword"]));
             Assert.Equal("9000", Transmit(host, "0020008106" + Hex("112233")));
+            r = host.Request("""{"action":"resetpin","id":2,"payload":{"aid":"D2760000FFFF","id":"81"}}""");
+            Assert.Equal((3, " | SW: 6A82"), ((int)r["error"]["code"], (string)r["error"]["text"]));
         }
 
         [Fact]
@@ -219,13 +224,14 @@ namespace Security.Tests
             Assert.Equal(App, (string)Node("5015").Attribute("aid"));
             Assert.Equal(Hex("Nested file"), Node("4101").Elements().Single(e => (string)e.Attribute("fid") == "4120").Elements().Single().Value);
             Assert.Equal(new[] { Hex("One"), Hex("Two") }, Node("4113").Elements("record").Select(e => e.Value));
+            Assert.Equal(4, (int)host.Request("""{"action":"getcardstructure","id":2,"payload":{}}""")["error"]["code"]); // no fileContent
         }
 
         [Fact]
         public void Reconnect()
         {
             using var host = new LorreLiaHost();
-            Assert.Equal("", (string)Ok(host.Request("""{"action":"reconnect","id":1}""")));
+            Assert.True((bool)Ok(host.Request("""{"action":"reconnect","id":1}"""))["result"]);
             Assert.Equal("9000", Transmit(host, "00A4000C023F00"));
         }
 

@@ -25,11 +25,26 @@ namespace LorreLia
 			libSmartCard.CardFactory myCardFactory = new libSmartCard.CardFactory();
 			if (myCard == null)
 				return BrowserCmdFactory.constructErrorNoReader(this.myData);
-			// Boolean.Parse throws on a missing or non-"true"/"false" value, and nothing here
-			// catches that.
-			bool fileContent = Boolean.Parse((string)this.myData["payload"]["fileContent"]);
+			bool fileContent;
+			try
+			{
+				// A missing or non-"true"/"false" value is a parameter error.
+				fileContent = Boolean.Parse((string)this.myData["payload"]["fileContent"]);
+			}
+			catch (Exception e)
+			{
+				return BrowserCmdFactory.constructErrorParam(this.myData);
+			}
 			XmlDocument xmlDoc = new XmlDocument();
-			XmlNode cardContent = new CardParser(myCard, fileContent).getDirectoryNode("3F00", xmlDoc, new List<string>());
+			XmlNode cardContent;
+			try
+			{
+				cardContent = new CardParser(myCard, fileContent).getDirectoryNode("3F00", xmlDoc, new List<string>());
+			}
+			catch (Exception e)
+			{
+				return BrowserCmdFactory.constructErrorComm(this.myData, e.Message, 0);
+			}
 
 			JObject joDataResult = new JObject();
 			joDataResult.Add("data", HelperClass.Base64Encode(cardContent.OuterXml));

@@ -54,9 +54,13 @@ namespace LorreLia
 			{
 				if (sAID != "")
 				{
-					// The select result is ignored; a failed selection shows up only through the
-					// dialog's result.
-					myCard.SelectApplicationbyAppID(sAID);
+					// Stops before any dialog if the application cannot be selected, returning the
+					// card's raw response and status word.
+					CardResponse myCardResp = myCard.SelectApplicationbyAppID(sAID);
+					if (!myCardResp.Success)
+					{
+						return BrowserCmdFactory.constructErrorComm(this.myData, myCardResp.ResponseHexString, myCardResp.SW);
+					}
 				}
 
 				UIFunctions.LoginReturn ret;

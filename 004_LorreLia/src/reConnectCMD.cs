@@ -15,8 +15,7 @@ namespace LorreLia
 		}
 
 		/// <summary>
-		/// The reconnect result is put into joDataResult, but the success response is built without
-		/// it.
+		/// The reconnect result goes back as "result".
 		/// </summary>
 		public override JObject proceed(SmartCard myCard)
 		{
@@ -33,7 +32,7 @@ namespace LorreLia
 				return BrowserCmdFactory.constructErrorComm(this.myData, e.Message, 0);
 			}
 
-			return BrowserCmdFactory.constructResponse(this.myData, BrowserCmdFactory.ERROR_SUCCESS);
+			return BrowserCmdFactory.constructResponse(this.myData, BrowserCmdFactory.ERROR_SUCCESS, joDataResult);
 		}
 	}
 }

@@ -60,10 +60,14 @@ namespace LorreLia
 
 			try
 			{
-				// The select result is not checked here, unlike verify and change.
+				// As in verify and change, a failed select stops before any dialog.
 				if (sAID != "" && !soloReset)
 				{
-					myCard.SelectApplicationbyAppID(sAID);
+					CardResponse myCardResp = myCard.SelectApplicationbyAppID(sAID);
+					if (!myCardResp.Success)
+					{
+						return BrowserCmdFactory.constructErrorComm(this.myData, myCardResp.ResponseHexString, myCardResp.SW);
+					}
 				}
 				// Since "name" defaults to "PIN", this lookup runs only when the request sends an
 				// explicit empty name.

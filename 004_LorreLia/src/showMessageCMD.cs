@@ -27,9 +27,8 @@ namespace LorreLia
 			MessageBoxButtons oButtons;
 			MessageBoxIcon oIcon;
 
-			// A missing "type" makes ToLower throw; unknown types fall back to a plain OK
-			// information box.
-			switch (type.ToLower())
+			// A missing or unknown "type" falls back to a plain OK information box.
+			switch (type?.ToLower())
 			{
 				case "okcancel":
 					{
