@@ -88,6 +88,17 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void PinPadFeatureListGivesTheControlCodes()
+        {
+            // a reader's feature list: tag, length 4, the control code big-endian
+            byte[] list = Convert.FromHexString("10044233000611044233000C");
+            var features = new TerminalFeatures(list, (UIntPtr)list.Length);
+            Assert.Equal((0x42330006u, 0x4233000Cu), ((uint)features.pVerifyPinDirect, (uint)features.pModifyPinDirect));
+            // the verify block sent with the code has no padding: the 16-bit field follows the five bytes before it
+            Assert.Equal(5, (int)System.Runtime.InteropServices.Marshal.OffsetOf<CCID_PIN_VERIFY_STRUCTURE>("wPINMaxExtraDigit"));
+        }
+
+        [Fact]
         public void RemovingTheCardRaisesReaderChanged()
         {
             var factory = new CardFactory();

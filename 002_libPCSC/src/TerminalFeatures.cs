@@ -6,9 +6,9 @@ namespace libPCSC
 	#region PIN Verify Structure for SCardControl
 	/// <summary>
 	/// Must match the CCID verify block the reader expects byte for byte, so field order and sizes
-	/// cannot change.
+	/// cannot change, and no padding comes between the fields.
 	/// </summary>
-	[Serializable,System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential,CharSet=System.Runtime.InteropServices.CharSet.Auto)]
+	[Serializable,System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential,CharSet=System.Runtime.InteropServices.CharSet.Auto,Pack=1)]
 	public struct CCID_PIN_VERIFY_STRUCTURE
 	{
 		public byte		bTimeOut;         //timeout is seconds
@@ -196,33 +196,33 @@ namespace libPCSC.pcscWrapper
 					// share one case.
 					switch (bData[dwOffs] & 0xF7)	// Let us try to ignore the Modified Latest Personalization algorithm support
 					{
-						case 0x01: dwOffs+=2; Execute_Pace= (UIntPtr) bData[dwOffs-1];
+						case 0x01: Execute_Pace = Code(bData, ref dwOffs);
 							break;
-						case 0x02: dwOffs+=2; Abort = (UIntPtr) bData[dwOffs-1];
+						case 0x02: Abort = Code(bData, ref dwOffs);
 							break;
-						case 0x03: dwOffs+=2; Get_Key_Pressed = (UIntPtr) bData[dwOffs-1];
+						case 0x03: Get_Key_Pressed = Code(bData, ref dwOffs);
 							break;
-						case 0x05: dwOffs+=2; Verify_Pin_Start = (UIntPtr) bData[dwOffs-1];
+						case 0x05: Verify_Pin_Start = Code(bData, ref dwOffs);
 							break;
-						case 0x06: dwOffs+=2; Verify_Pin_Finish = (UIntPtr) bData[dwOffs-1];
+						case 0x06: Verify_Pin_Finish = Code(bData, ref dwOffs);
 							break;
-						case 0x07: dwOffs+=2; Modify_Pin_Start = (UIntPtr) bData[dwOffs-1];
+						case 0x07: Modify_Pin_Start = Code(bData, ref dwOffs);
 							break;
-						case 0x08: dwOffs+=2; Modify_Pin_Finish = (UIntPtr) bData[dwOffs-1];
+						case 0x08: Modify_Pin_Finish = Code(bData, ref dwOffs);
 							break;
-						case 0x09: dwOffs+=2; Execute_Pace = (UIntPtr) bData[dwOffs-1];
+						case 0x09: Execute_Pace = Code(bData, ref dwOffs);
 							break;
-						case 0x10: dwOffs+=2; Verify_Pin_Direct = (UIntPtr) bData[dwOffs-1];
+						case 0x10: Verify_Pin_Direct = Code(bData, ref dwOffs);
 							break;
-						case 0x11: dwOffs+=2; Modify_Pin_Direct = (UIntPtr) bData[dwOffs-1];
+						case 0x11: Modify_Pin_Direct = Code(bData, ref dwOffs);
 							break;
-						case 0x20: dwOffs+=2; MCT_Universal = (UIntPtr) bData[dwOffs-1];
+						case 0x20: MCT_Universal = Code(bData, ref dwOffs);
 							break;
-						case 0x21: dwOffs+=2; MCT_Reader_Direct = (UIntPtr) bData[dwOffs-1];
+						case 0x21: MCT_Reader_Direct = Code(bData, ref dwOffs);
 							break;
-						case 0x22: dwOffs+=2; Abort = (UIntPtr) bData[dwOffs-1];
+						case 0x22: Abort = Code(bData, ref dwOffs);
 							break;
-						case 0x30: dwOffs+=2; IFD_Pin_Prop = (UIntPtr) bData[dwOffs-1];
+						case 0x30: IFD_Pin_Prop = Code(bData, ref dwOffs);
 							break;
 						default:
 							// Unknown tags skip their length byte plus two header bytes; a tag
@@ -232,6 +232,19 @@ namespace libPCSC.pcscWrapper
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// The control code of the entry at dwOffs (tag, length, then the code big-endian, PC/SC part 10);
+		/// dwOffs moves on to the next entry.
+		/// </summary>
+		private static UIntPtr Code(byte[] bData, ref UInt32 dwOffs)
+		{
+			uint code = 0;
+			for (int i = 0; i < bData[dwOffs + 1]; i++)
+				code = code << 8 | bData[dwOffs + 2 + i];
+			dwOffs += (uint)(bData[dwOffs + 1] + 2);
+			return (UIntPtr)code;
 		}
 		#endregion
 	}

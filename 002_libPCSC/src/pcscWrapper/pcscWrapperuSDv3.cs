@@ -199,6 +199,9 @@ namespace libPCSC.pcscWrapper
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         public void DeInit()
         {
+            // Detaches what Init attached, so the reader no longer calls this wrapper.
+            if (myConfig != null)
+                myConfig.Reader.onCommand -= CTCommand;
         }
         #endregion
 
