@@ -14,8 +14,21 @@ using UraniumUI.Material.Controls;
 
 namespace CardManager.Classes
 {
+    /// <summary>
+    /// Key entry read from a PKCS#15 structure, with the card and application path needed to reach
+    /// its files.
+    /// </summary>
     public partial class PKCS15KeyInfo : KeyInfo
     {
+        private SmartCard card;
+        /// <summary>
+        /// Path to the PKCS#15 application on the card; key file references are resolved beneath
+        /// it.
+        /// </summary>
+        private byte[] applicationPath;
+        private string tcosId;
+        private byte[] storedKeyHash;
+
         /// <summary>
         /// Setting the card rebuilds both helpers; if Pkcs1Helpers cannot be built it is left null,
         /// so users must check for null, whereas Pkcs15 is always created.
@@ -53,6 +66,23 @@ namespace CardManager.Classes
             }
         }
 
+        /// <summary>
+        /// Whether the entry uses record-based storage instead of whole files.
+        /// </summary>
+        public bool IsRecordBased
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get;
+        }
+
+        /// <summary>
+        /// Hash of the subject key, used to match the key with its certificate.
+        /// </summary>
+        public byte[] SubjectKeyHash
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get;
+        }
 
     }
 }
