@@ -56,6 +56,14 @@ namespace Security.Tests
         public void Config_ShowsRegistryAndCardConfigValuesAndTheTogglesChangeThem()
         {
             var page = Show(0, out var model);
+            // opened (again, after the TSEC file) with neither PIN cache nor secure messaging: the first PIN option, the
+            // logging, TCOS cache and key generation frames and no protocol frame
+            model.CachePIN = model.IsSecureMessaging = model.IsCommandLine = false;
+            Run(() => page.FindByName<CollectionView>("SubmenuCollectionView").SelectedItem = model.Submenu[1]);
+            Run(() => page.FindByName<CollectionView>("SubmenuCollectionView").SelectedItem = model.Submenu[0]);
+            Assert.Equal(1, model.SelectedPinIndex);
+            Assert.All(new[] { "LoggingFrame", "TcosCacheFrame", "KeyGenFrame" }, f => Assert.True(page.FindByName<View>(f).IsVisible, f));
+            Assert.False(page.FindByName<View>("ProtocolFrame").IsVisible);
             var texts = CardManagerHost.Texts(page);
             Assert.Contains("[Key generation: True]", texts);
             Assert.Contains("[TCOS cache: False]", texts);

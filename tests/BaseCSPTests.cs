@@ -228,6 +228,16 @@ namespace Security.Tests
                 Assert.True(card.GetContainerInfo().All(c => c.Guid == ""));
                 Assert.Equal(0x84, card.GetContainerInfo()[0].SecretId); // the TSEC file was not chosen
                 Assert.True(WaitFor(() => model.MapFile.ContainerData.All(r => r.ValidCheckIcon == "Free")));
+                Assert.Equal(true, popup.Result.Result);
+
+                // without the CSP application the card refuses the reset, and the popup says so
+                card.SelectFileByID(new byte[] { 0x3F, 0x00 });
+                Assert.True(card.deleteFile("6000").Success);
+                Run(() => ButtonOf(page, "Reset card areas").SendClicked());
+                popup = page.GetVisualTreeDescendants().OfType<ResetMscpPopup>().Single();
+                Run(() => popup.FindByName<CheckBox>("ResetCmap").IsChecked = true);
+                Run(() => ButtonOf(popup, "Reset").SendClicked());
+                Assert.Equal(false, popup.Result.Result);
             }
             finally { FreshCard(); }
         }

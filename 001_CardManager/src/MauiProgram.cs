@@ -30,7 +30,8 @@ public static class MauiProgram
 
     public async static void ShellNavigationTo(string routeName)
     {
-        await Task.Run(async () => await Shell.Current.GoToAsync(routeName, new Dictionary<string, object>() {{"EntryNo", 0}}));
+        // Shell navigation belongs on the UI thread.
+        await Shell.Current.Dispatcher.DispatchAsync(async () => await Shell.Current.GoToAsync(routeName, new Dictionary<string, object>() {{"EntryNo", 0}}));
     }
 
     public static MauiApp CreateMauiApp()

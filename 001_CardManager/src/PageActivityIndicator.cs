@@ -12,6 +12,8 @@ public class PageActivityIndicator
     private uint pageWidth;
     public BoxView UiElement { set; private get; }
     private bool isAnimating = false;
+    // Counts the loops started; the timer of an earlier loop, still pending after Off and On, starts nothing.
+    private int loop;
 
     public PageActivityIndicator()
     {
@@ -30,9 +32,8 @@ public class PageActivityIndicator
     {
         if (isAnimating)
         {
-            // Clearing the flag here leaves the callbacks of the earlier loop free to end before a
-            // new one starts.
-            isAnimating = false;
+            // The running loop goes on; a second one would set the width alongside it.
+            return;
         }              
         UiElement.IsVisible = true;
         startAnimation();
@@ -59,23 +60,29 @@ public class PageActivityIndicator
     private void startAnimation()
     {
         isAnimating = true;
+        int current = ++loop;
         double minWidth = 10;
         // For example, pageWidth 400 gives maxWidth 100 for the timed pulse.
         double maxWidth = pageWidth / 4.0;
 
         growAnimation();
 
-        // Fires once after one second, because the callback returns false. Both animations are
+        // Fires once after one second, because the callback returns false. The grow/shrink chain
+        // stops for the pulse, which grows and then goes back to normal; both animations are
         // committed on the page of the first window.
         Microsoft.Maui.Controls.Application.Current.Dispatcher.StartTimer(TimeSpan.FromMilliseconds(1000), () =>
         {
-            new Microsoft.Maui.Controls.Animation(d => { UiElement.WidthRequest = d; }, minWidth, maxWidth).Commit(Microsoft.Maui.Controls.Application.Current.Windows[0].Page, String.Format("animation{0}", pageWidth), repeat: () => false);
-
-            new Microsoft.Maui.Controls.Animation(d => { UiElement.WidthRequest = d; }, maxWidth, minWidth).Commit(Microsoft.Maui.Controls.Application.Current.Windows[0].Page, "backToNormal", finished: delegate { 
-                // The loop runs again only while isAnimating is true. Off ends it when the current
-                // cycle finishes.
-                if (isAnimating)
-                    startAnimation();
+            if (!isAnimating || current != loop)
+                return false;
+            stopAnimation();
+            isAnimating = true;
+            new Microsoft.Maui.Controls.Animation(d => { UiElement.WidthRequest = d; }, minWidth, maxWidth).Commit(Microsoft.Maui.Controls.Application.Current.Windows[0].Page, String.Format("animation{0}", pageWidth), repeat: () => false, finished: delegate
+            {
+                new Microsoft.Maui.Controls.Animation(d => { UiElement.WidthRequest = d; }, maxWidth, minWidth).Commit(Microsoft.Maui.Controls.Application.Current.Windows[0].Page, "backToNormal", finished: delegate { 
+                    // The loop runs again only while isAnimating is true. Off ends it at once.
+                    if (isAnimating)
+                        startAnimation();
+                });
             });
             return false;
         });
@@ -83,9 +90,11 @@ public class PageActivityIndicator
 
     private void stopAnimation()
     {
-        // Running animations are not cancelled. Only the completion callbacks stop starting new
-        // cycles.
+        // Running animations are aborted; their completion callbacks see the flag cleared and
+        // start no new cycle.
         isAnimating = false;
+        foreach (string name in new[] { "tt", "tt1", String.Format("animation{0}", pageWidth), "backToNormal" })
+            Microsoft.Maui.Controls.Application.Current.Windows[0].Page.AbortAnimation(name);
     }
 
     private void growAnimation()

@@ -125,8 +125,7 @@ namespace CardManager.Classes
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Refresh()
         {
-            // _regPinPad is not reset, and MyValues is not cleared, so rows accumulate on every
-            // refresh.
+            // _regPinPad is not reset; ReadRegistry reads it again for cards that have the setting.
             _regLogLevel = false;
             _regCacheMode = 0;
             _regPinCacheMode = 0;

@@ -193,10 +193,10 @@ namespace CardManager.Classes
                     }
                 }
 
-                // If the saved reader is gone, this falls back to the first listed reader, and an
-                // empty list throws here.
-                CurrentSReader = myFactory.ListSmartCardReaders[0];
-                myCard = myFactory.GetSharedSmartCard(CurrentSReader);
+                // If the saved reader is gone, this falls back to the first listed reader, or to no
+                // reader and no card when none is left.
+                CurrentSReader = myFactory.ListSmartCardReaders.FirstOrDefault();
+                myCard = CurrentSReader == null ? null : myFactory.GetSharedSmartCard(CurrentSReader);
                 Debug.WriteLine("SetSmartCardReader set Reader: " + (CurrentSReader ?? "null"));
             }
             else

@@ -485,10 +485,9 @@ public partial class PersonalViewModel : INotifyPropertyChanged
                         certData.IssuedBy = c.Issuer;
                         certData.Expires = c.Expires;
                         certData.HashCode = c.HashCode;
-                        // Only expired certificates are marked done. A valid certificate falls
-                        // through to the branches below, which then set the row's subject, rank
-                        // and hash again.
-                        certDataDone = flag;
+                        // The row is the certificate's, expired or not; the branches below are for
+                        // slots without one.
+                        certDataDone = true;
                     }
                 }
 
@@ -1169,8 +1168,8 @@ public partial class PersonalViewModel : INotifyPropertyChanged
             certData.IsEnabledCreateECCNist = c.CreateECCNist;
             certData.IsEnabledCreateECCBrainpool = c.CreateECCBrainpool;
             certData.IsEnabledGAKP = c.HasGAKP.GetValueOrDefault() && !c.EntryExists;
-            // Key delete requires no existing entry and maintenance mode off.
-            certData.IsEnabledDeleteKey = !c.EntryExists && !isEnabledWartung;
+            // Key delete requires no existing entry and maintenance mode on.
+            certData.IsEnabledDeleteKey = !c.EntryExists && isEnabledWartung;
         }
         else
         {

@@ -228,9 +228,9 @@ public partial class BaseCSP4 : BasePage
         if (_model.IsPcscReader && (_model.SelectedSubmenuIndex != 6) && (_model.SelectedSubmenuIndex < 8))
             bAutoSelectFirst = true;
 
-        // Each Show* method clears bAutoSelectFirst on its first pass. ShowCSPConfig returns right
-        // after that, so the loop runs it a second time to build the layout. Indexes outside 1 to
-        // 4 clear the flag to end the loop.
+        // Each Show* method clears bAutoSelectFirst on its first pass; ShowCSPConfig then runs a
+        // second pass itself to build the layout. Indexes outside 1 to 4 clear the flag to end the
+        // loop.
         do
         {
             switch (_model.SelectedSubmenuIndex)
@@ -262,11 +262,12 @@ public partial class BaseCSP4 : BasePage
         if (bAutoSelectFirst)
         {
             _model.SelectedPinKeyIndex = 0;
-            // On the auto-select pass this only moves the PIN index forward. The layout is rebuilt
-            // on the next pass of the loop in Submenu_Changed.
-            _model.SelectedPinIndex++;
+            // On the auto-select pass the first PIN option is chosen; the second pass builds the
+            // layout for it.
+            _model.SelectedPinIndex = 1;
 
             bAutoSelectFirst = false;
+            ShowCSPConfig();
             return;
         }
         else if (_model.SelectedPinIndex == 0)
@@ -324,9 +325,9 @@ public partial class BaseCSP4 : BasePage
                 (_model.IsSecureMessaging == false);
         }
 
-        // In command-line mode, or whenever either flag is off, these frames are hidden. This
+        // In command-line mode, or whenever either flag is on, these frames are hidden. This
         // overrides the logging visibility set just above.
-        if ((_model.IsCommandLine) || (isAllSitting))
+        if ((_model.IsCommandLine) || (!isSitting))
         {
             LoggingFrame.IsVisible = false;
             TcosCacheFrame.IsVisible = false;
@@ -518,6 +519,8 @@ public partial class BaseCSP4 : BasePage
 
             _model.ProtocolSCP11bs = false;
         }
+        else
+            _model.ProtocolSCP11bs = true;
 
         ButtonProtocol.Text = _model.ProtocolSCP11bs ? Texts.CSP_ProtocolSCP11bs : Texts.CSP_ProtocolSCP11a;
     }

@@ -479,9 +479,9 @@ public partial class PKCS15 : BasePage
                 keyTiles.Add(kt);
             });
 
-            // Unlike the keys and certificates views, the 80 padding is not subtracted here, so
-            // pin tiles come out wider.
             double itemWidth = ActualWidth;
+            // 80 is left and right padding of page.
+            itemWidth -= 80;
             // 20 is separation between entries
             itemWidth -= 20;
             // 4 is number of elements fully displayed without clipping

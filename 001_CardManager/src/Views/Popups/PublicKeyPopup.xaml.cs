@@ -74,7 +74,7 @@ namespace CardManager.Views.Popups
 
             for (int i = 0; i < temp.Length; i++)
             {
-                bool bRes = SharedCore.StringByteArrayConverter.ByteArrayToHexString(Convert.ToByte(temp[i]), out string g2);
+                bool bRes = Uri.IsHexDigit(temp[i]);
                 if (bRes == false)
                 {
                     // On the first rejected character the last character of the text is dropped and

@@ -157,7 +157,7 @@ namespace CardManager.Views.Popups
 
                     if (e.NewTextValue !=null)
                     {
-                        foreach (byte b in Encoding.UTF8.GetBytes(e.NewTextValue))
+                        foreach (char b in e.NewTextValue)
                         {
                             if ((b == nAsciiLF && b != 0x0a) || (b == 0x0a && nAsciiLF != 0x0a))
                             {
@@ -165,7 +165,7 @@ namespace CardManager.Views.Popups
                             }
                             else
                             {
-                                sbLF.Append(LFenc.GetString([b]));
+                                sbLF.Append(b);
                             }
                         }
                     }
@@ -173,7 +173,8 @@ namespace CardManager.Views.Popups
                     SetPublicKeyText(sbLF.ToString());
 #else
                 PublicKeyEditor.TextChanged -= this.PublicKeyEditor_TextChanged;
-                string snew = e.NewTextValue.Replace("\n", System.Environment.NewLine);
+                // Line breaks already converted are taken back first, so none gets a second "\r".
+                string snew = e.NewTextValue.Replace("\r\n", "\n").Replace("\n", System.Environment.NewLine);
                 PublicKeyEditor.Text = snew;
                 PublicKeyEditor.TextChanged += this.PublicKeyEditor_TextChanged;
 #endif
@@ -198,7 +199,7 @@ namespace CardManager.Views.Popups
 
             for (int i = 0; i < temp.Length; i++)
             {
-                bool bRes = SharedCore.StringByteArrayConverter.ByteArrayToHexString(Convert.ToByte(temp[i]), out string g2);
+                bool bRes = Uri.IsHexDigit(temp[i]);
                 if (bRes == false)
                 {
                     // Unlike PublicKeyPopup, this restores the whole previous text instead of dropping
@@ -421,30 +422,35 @@ namespace CardManager.Views.Popups
 
         private void ReadCsrConfigFromCard()
         {
-            // The UI stays blocked while the card is read. If an exception is thrown, UnblockUI is
-            // never reached.
+            // The UI stays blocked while the card is read.
             ProgressBarPanel.BlockUIbyObject(PopupBorder);
-            byte[] cfgbytes = myCard.GetCsrAttributeConfig(CardFileSystemInfo.MgmSlot);
-            // A null result from the card becomes a WarningException with a localized message.
-            config = Encoding.UTF8.GetString(cfgbytes ?? throw new WarningException(CResources.GetString("M_ERROR_X")));
-
-            // The config is a space-separated list of name=value pairs. Example: "CN=Max O=Org" gives
-            // the rows (CN, Max) and (O, Org).
-            string[] config_split = config.Split(" ");
-
-            m_lInitalValues.Clear();
-            foreach (string t in config_split)
+            try
             {
-                // A token without '=' makes IndexOf return -1 and the range throws. Two spaces in a
-                // row produce an empty token, which fails the same way.
-                string tempName = t[..t.IndexOf("=", StringComparison.Ordinal)];
-                // Only the first '=' splits the pair, so the value may contain further '=' characters.
-                string tempValue = t[(t.IndexOf("=", StringComparison.Ordinal) + 1)..];
-                m_lInitalValues.Add(new MemberValues(tempName, tempValue));
-            }
-            PushInitialValues();
+                byte[] cfgbytes = myCard.GetCsrAttributeConfig(CardFileSystemInfo.MgmSlot);
+                // A null result from the card becomes a WarningException with a localized message.
+                config = Encoding.UTF8.GetString(cfgbytes ?? throw new WarningException(CResources.GetString("M_ERROR_X")));
 
-            ProgressBarPanel.UnblockUI();
+                // The config is a space-separated list of name=value pairs. Example: "CN=Max O=Org" gives
+                // the rows (CN, Max) and (O, Org). Empty tokens (an empty config, a trailing or doubled
+                // space) are left out.
+                string[] config_split = config.Split(" ", StringSplitOptions.RemoveEmptyEntries);
+
+                m_lInitalValues.Clear();
+                foreach (string t in config_split)
+                {
+                    // A token without '=' makes IndexOf return -1 and the range throws.
+                    string tempName = t[..t.IndexOf("=", StringComparison.Ordinal)];
+                    // Only the first '=' splits the pair, so the value may contain further '=' characters.
+                    string tempValue = t[(t.IndexOf("=", StringComparison.Ordinal) + 1)..];
+                    m_lInitalValues.Add(new MemberValues(tempName, tempValue));
+                }
+                PushInitialValues();
+            }
+            finally
+            {
+                // The UI is unblocked also when reading or parsing fails.
+                ProgressBarPanel.UnblockUI();
+            }
         }
 
         private void PushInitialValues()

@@ -105,6 +105,7 @@ namespace CardManager.Views.Popups
         /// </summary>
         private void ResetTCOS3()
         {
+            bool reset = false;
             try
             {
                 // Checkbox states are read when the button is pressed.
@@ -115,6 +116,7 @@ namespace CardManager.Views.Popups
 
                 CardResponse r = myCard.ResetCardOS(resetCMAP, resetTSECMAP, resetCache, resetCardApps);
                 Debug.WriteLine("After CardOS RESET: " + r.ResponseHexString);
+                reset = r.Success;
             }
             catch (Exception ex)
             {
@@ -122,9 +124,8 @@ namespace CardManager.Views.Popups
             }
             DeleteCachedContainerFiles();
 
-            // The popup closes with success even when the card or file steps failed, since both
-            // only log their errors.
-            Close(true);
+            // The popup closes with the card's result; the file step only logs its errors.
+            Close(reset);
         }
 
         /// <summary>
@@ -133,6 +134,7 @@ namespace CardManager.Views.Popups
         /// </summary>
         private void ResetTCOS4()
         {
+            bool reset = false;
             try
             {
                 // The application must be selected first because the delete acts on the currently
@@ -140,13 +142,14 @@ namespace CardManager.Views.Popups
                 CardResponse r = myCard.SelectFileByID(new byte[] { 0x3F, 0x00 });
                 if (r.Success) r = myCard.deleteFile("0100");
                 Debug.WriteLine("After CardOS RESET: " + r.SW.ToString("X4"));
+                reset = r.Success;
             }
             catch (Exception ex)
             {
                 Debug.WriteLine(ex.Message);
             }
             DeleteCachedContainerFiles();
-            Close(true);
+            Close(reset);
         }
 
         /// <summary>
