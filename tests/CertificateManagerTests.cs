@@ -127,6 +127,8 @@ namespace Security.Tests
         [Fact]
         public void Overwrite_AsUserChoosesFileAndConfirms_ReplacesTheCertificate()
         {
+            // the file dialog opens on the desktop folder and refuses any file name while that folder is missing
+            Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory, Environment.SpecialFolderOption.Create);
             var host = Start("overwrite", Aid, "4302");
             string dialog = LorreLiaHost.Xdotool("search", "--sync", "--name", "^Choose certificate$").Split('\n')[0];
             LorreLiaHost.Xdotool("windowfocus", "--sync", dialog, "type", "--delay", "20", Data("two.cer"));
