@@ -62,7 +62,7 @@ try
             if (!ready) { Console.WriteLine("READY"); ready = true; }
         }
         else if (msg.Length == 1 && msg[0] <= 2) card.Reset(); // 0 power off, 1 power on, 2 reset: no answer
-        else Write(card.Process(msg)); // a command shorter than 4 bytes: 6700
+        else { Console.WriteLine("APDU " + Convert.ToHexString(msg)); Write(card.Process(msg)); } // shorter than 4 bytes: 6700
     }
 }
 catch (Exception e) when (e is IOException || e is ObjectDisposedException) { }

@@ -59,11 +59,18 @@ namespace Security.Tests.Support
             var proc = Process.Start(psi);
             File.WriteAllText(PidFile, proc.Id.ToString());
             var ready = new ManualResetEventSlim();
-            proc.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("READY")) ready.Set(); };
+            long last = Environment.TickCount64; // the stand-in prints a line for each command it answers
+            proc.OutputDataReceived += (s, e) =>
+            {
+                Interlocked.Exchange(ref last, Environment.TickCount64);
+                if (e.Data != null && e.Data.StartsWith("READY")) ready.Set();
+            };
             proc.BeginOutputReadLine();
             if (!ready.Wait(TimeSpan.FromSeconds(30)))
                 throw new TimeoutException("card stand-in did not become ready");
-            Thread.Sleep(500);
+            // Waits until the card is quiet: a card manager app started by an earlier test reads the new card from its
+            // reader monitor, and its commands would otherwise interleave with the test's (another file selected).
+            for (int i = 0; i < 150 && Environment.TickCount64 - Interlocked.Read(ref last) < 700; i++) Thread.Sleep(100);
         }
     }
 }
