@@ -54,8 +54,12 @@ namespace Security.Tests
         {
             if (title != null) LorreLiaHost.Xdotool("search", "--sync", "--name", "^" + title + "$");
             string w = LorreLiaHost.Xdotool("search", "--sync", "--name", "^" + button + "$").Split('\n')[0];
-            LorreLiaHost.Xdotool("mousemove", "--window", w, "10", "10", "click", "1");
-            for (int i = 0; i < 100 && LorreLiaHost.Xdotool("search", "--name", "^" + button + "$").Contains(w); i++) Thread.Sleep(100);
+            // a click that comes while the window is mapped but not yet ready for input is lost: it is sent again
+            for (int i = 0; i < 100 && LorreLiaHost.Xdotool("search", "--name", "^" + button + "$").Contains(w); i++)
+            {
+                if (i % 20 == 0) LorreLiaHost.Xdotool("mousemove", "--window", w, "10", "10", "click", "1");
+                Thread.Sleep(100);
+            }
         }
 
         [Fact]

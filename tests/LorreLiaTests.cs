@@ -205,6 +205,7 @@ namespace Security.Tests
             using var host = new LorreLiaHost();
             host.Send("""{"action":"showmessage","id":1,"payload":{"title":"Question","message":"Delete the key?","type":"yesno"}}""");
             string window = LorreLiaHost.Xdotool("search", "--sync", "--name", "^Question$").Split('\n')[0];
+            System.Threading.Thread.Sleep(300); // mapped is not yet ready for input
             string[] size = LorreLiaHost.Xdotool("getwindowgeometry", window).Split("Geometry: ")[1].Trim().Split('x');
             // the buttons sit side by side at the bottom: Yes on the left half, No on the right
             LorreLiaHost.Xdotool("mousemove", "--window", window, (int.Parse(size[0]) * 3 / 4).ToString(), (int.Parse(size[1]) - 20).ToString(), "click", "1");
