@@ -77,7 +77,7 @@ namespace libSmartCard
                     SmartCard c;
                     if (cards.TryGetValue(readerName, out c) && c.IsValid) return c;
                     cards.Remove(readerName);
-                    if (c != null) pcsc.Disconnect(c.hCard, (UIntPtr)(uint)SCARD_Disposition.SCARD_LEAVE_CARD);
+                    if (c != null) pcsc.Disconnect(c.hCard, (UIntPtr)SCARD_Disposition.SCARD_LEAVE_CARD);
                     if (!pcsc.ReaderExists(h, readerName) || !pcsc.ReaderValidCard(h, readerName)) return null;
                     return cards[readerName] = new SmartCard_ISO7816(pcsc, h, readerName);
                 }

@@ -88,7 +88,7 @@ namespace libSmartCard
             s.AddRange(BitConverter.GetBytes(apdu.Length));
             s.AddRange(apdu);
             UIntPtr code = pcsc.getTerminalFeatures(hCard).pVerifyPinDirect;
-            try { return new CardResponse(pcsc.SCardControl(hCard, code, s.ToArray(), (UIntPtr)(uint)s.Count), "PinPadCommand"); }
+            try { return new CardResponse(pcsc.SCardControl(hCard, code, s.ToArray(), (UIntPtr)s.Count), "PinPadCommand"); }
             catch (InvalidOperationException e) { return new CardResponse(0x6F, 0x00, null, e.Message, "PinPadCommand"); }
         }
     }

@@ -32,8 +32,8 @@ namespace libSmartCard
 
         private void Connect()
         {
-            protocol = (UIntPtr)(uint)Protocols.SCARD_PROTOCOL_Tx;
-            hCard = pcsc.Connect(hContext, readerName, (UIntPtr)(uint)SCARD_ShareMode.SCARD_SHARE_SHARED, ref protocol);
+            protocol = (UIntPtr)Protocols.SCARD_PROTOCOL_Tx;
+            hCard = pcsc.Connect(hContext, readerName, (UIntPtr)SCARD_ShareMode.SCARD_SHARE_SHARED, ref protocol);
             atr = ((readerChange)pcsc.getReaderState(hContext, readerName)).Atr;
             transactions = 0;
         }
@@ -97,7 +97,7 @@ namespace libSmartCard
         public void EndTransaction()
         {
             if (transactions == 0) return;
-            if (--transactions == 0) pcsc.EndTransAction(hCard, (UIntPtr)(uint)SCARD_Disposition.SCARD_LEAVE_CARD);
+            if (--transactions == 0) pcsc.EndTransAction(hCard, (UIntPtr)SCARD_Disposition.SCARD_LEAVE_CARD);
         }
 
         /// <summary>Disconnects and connects again to the same reader; false when that fails.</summary>
@@ -105,7 +105,7 @@ namespace libSmartCard
         {
             try
             {
-                pcsc.Disconnect(hCard, (UIntPtr)(uint)SCARD_Disposition.SCARD_LEAVE_CARD);
+                pcsc.Disconnect(hCard, (UIntPtr)SCARD_Disposition.SCARD_LEAVE_CARD);
                 Connect();
                 return true;
             }
