@@ -33,8 +33,7 @@ namespace libPCSC
             CardResponse cr = string.IsNullOrEmpty(rnr) ? card.readBinaryFile() : card.readRecordIntNr(rnr);
             if (!cr.Success) return null;
             if (bTemplate) return cr.Response;
-            TLVObject o = new TLVObject(cr.Response).getSubObject(ecc ? 0x86 : 0x81);
-            return o?.Value;
+            return new TLVObject(cr.Response).getSubObject(ecc ? 0x86 : 0x81)?.Value;
         }
     }
 }

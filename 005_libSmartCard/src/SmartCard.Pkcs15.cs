@@ -152,8 +152,7 @@ namespace libSmartCard
                 p.CommonData.AuthID = Common(o, p, out byte[] puk).ReadOctetString();
                 p.PukAuthId = puk ?? new byte[0];
                 AsnReader a = o.ReadSequence(Ctx(1)).ReadSequence();
-                byte[] flags = a.ReadBitString(out _);
-                p.Flags = Flags(flags, PinFlagNames);
+                p.Flags = Flags(a.ReadBitString(out _), PinFlagNames);
                 p.IsPuk = p.Flags.Contains("unblockingPin");
                 a.ReadEnumeratedBytes();
                 a.TryReadInt32(out int n);
