@@ -181,7 +181,7 @@ namespace libSmartCard
             if (r.Success) r = createFile(new FCP { FID = Fid(CspApplicationFID), FileDescriptor = 0x38 });
             foreach ((byte[] fid, byte[] data) in new[] { (MapFileFID, new byte[slots * MapRecordSize]), (TsecFileFID, new byte[slots * TsecEntrySize]), (CacheFileFID, new byte[6]), (AppsFileFID, apps) })
             {
-                if (r.Success) r = createFile(new FCP { FileSize = data.Length, FID = Fid(fid), FileDescriptor = 0x01 });
+                if (r.Success) r = createFile(new FCP { FileSize = data.Length, FID = Fid(fid), FileDescriptor = (byte)InternalFileType.Transparent });
                 if (r.Success) r = writeBinaryFile(data);
             }
             return r;

@@ -223,7 +223,7 @@ namespace libSmartCard
             foreach (var f in new[] { Tuple.Create((ushort)0x5031, odf.Encode(), 64), Tuple.Create((ushort)0x5032, info.Encode(), 128),
                 Tuple.Create((ushort)0x4F01, new byte[0], 512), Tuple.Create((ushort)0x4F02, new byte[0], 512), Tuple.Create((ushort)0x4F03, new byte[0], 512) })
             {
-                if (!(r = createFile(new FCP { FileSize = f.Item3, FID = f.Item1, FileDescriptor = 0x01, SecurityAttributes = new byte[] { 0x86, 0x02, 0x00, 0x00 } })).Success) return r;
+                if (!(r = createFile(new FCP { FileSize = f.Item3, FID = f.Item1, FileDescriptor = (byte)InternalFileType.Transparent, SecurityAttributes = new byte[] { 0x86, 0x02, 0x00, 0x00 } })).Success) return r;
                 if (f.Item2.Length > 0 && !(r = writeBinaryFile(f.Item2)).Success) return r;
             }
             List<byte> entry = new List<byte> { 0x4F, (byte)aid.Length };
@@ -235,7 +235,7 @@ namespace libSmartCard
             entry.InsertRange(0, new byte[] { 0x61, (byte)entry.Count });
             Send(0x00, 0xA4, 0x00, 0x0C, new byte[] { 0x3F, 0x00 });
             if (!SelectFilebyID(new byte[] { 0x2F, 0x00 }).Success)
-                if (!(r = createFile(new FCP { FileSize = 256, FID = 0x2F00, FileDescriptor = 0x01, SecurityAttributes = new byte[] { 0x86, 0x02, 0x00, 0x00 } })).Success) return r;
+                if (!(r = createFile(new FCP { FileSize = 256, FID = 0x2F00, FileDescriptor = (byte)InternalFileType.Transparent, SecurityAttributes = new byte[] { 0x86, 0x02, 0x00, 0x00 } })).Success) return r;
             List<byte> dir = new List<byte>();
             foreach (byte[] e in Entries(ReadCurrentFile())) dir.AddRange(e);
             dir.AddRange(entry);
