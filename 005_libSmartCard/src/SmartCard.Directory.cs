@@ -4,7 +4,7 @@ using libPCSC;
 namespace libSmartCard
 {
     /// <summary>
-    /// The card's directory listing (proprietary 80 AA, as the card stand-in documents it).
+    /// The card's directory listing (proprietary 80 AA).
     /// </summary>
     public partial class SmartCard
     {
