@@ -42,9 +42,8 @@ namespace LorreLia
 					return BrowserCmdFactory.constructErrorParam(this.myData);
 				}
 
-				string si = NullOrEmpty((string)this.myData["payload"]["record"]);
-				sRec = si;
-				if (si != "")
+				sRec = NullOrEmpty((string)this.myData["payload"]["record"]);
+				if (sRec != "")
 				{
 					// The record must parse as a decimal 0 to 255, yet the raw string is passed on
 					// to the loader.
