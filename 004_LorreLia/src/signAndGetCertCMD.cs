@@ -109,15 +109,13 @@ namespace LorreLia
 
                 // An absent "record" and an empty one both mean the whole EF is read. Any other
                 // value must be a decimal number from 0 to 255.
-                string tmpRecord = NullOrEmpty((string)myData["payload"]["record"]);
-                record = tmpRecord;
+                record = NullOrEmpty((string)myData["payload"]["record"]);
                 if ((record != "") && (!byte.TryParse(record, out i_record)))
                 {
                     return BrowserCmdFactory.constructErrorParam(myData);
                 }
 
-                string strAlgoid = NullOrEmpty((string)myData["payload"]["algoid"]);
-                algoid = strAlgoid;
+                algoid = NullOrEmpty((string)myData["payload"]["algoid"]);
 
                 if (algoid != "")
                 {
