@@ -166,7 +166,7 @@ namespace LorreLia
 
                 if (record != "")
                 {
-                    response = myCard.readRecord((int)i_record);
+                    response = myCard.readRecord(i_record);
                 }
                 else
                 {

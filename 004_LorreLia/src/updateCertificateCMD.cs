@@ -114,7 +114,7 @@ namespace LorreLia
                 }
                 if (record != "")
                 {
-                    response = myCard.updateRecord((int)i_record, bData);
+                    response = myCard.updateRecord(i_record, bData);
                 }
                 else
                 {
