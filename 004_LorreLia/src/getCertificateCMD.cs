@@ -31,7 +31,7 @@ namespace LorreLia
 			string sEF = "";
 			string sRec = "";
 			string sCertId = "";
-			byte byReccord =  0x00;
+			byte byRecord =  0x00;
 
 			try
 			{
@@ -47,7 +47,7 @@ namespace LorreLia
 				{
 					// The record must parse as a decimal 0 to 255, yet the raw string is passed on
 					// to the loader.
-					if (!byte.TryParse(sRec, out byReccord))
+					if (!byte.TryParse(sRec, out byRecord))
 					{
 						return BrowserCmdFactory.constructErrorParam(this.myData);
 					}
