@@ -80,7 +80,7 @@ namespace LorreLia
 						// "retries" carries the retry count only when the PIN is found, not null
 						// and not locked; otherwise it stays 0.
 						string sState = "ok";
-						int state = 0;
+						int iRetries = 0;
 
 						if (myPinStatus.Found)
 						{
@@ -89,7 +89,7 @@ namespace LorreLia
 							else if (myPinStatus.Locked)
 								sState = "locked";
 							else
-								state = myPinStatus.RetryCount;
+								iRetries = myPinStatus.RetryCount;
 						}
 						else
 						{
@@ -98,7 +98,7 @@ namespace LorreLia
 
 						joPinStatus.Add("id", sId);
 						joPinStatus.Add("state", sState);
-						joPinStatus.Add("retries", state);
+						joPinStatus.Add("retries", iRetries);
 						joPinStatus.Add("statusword", myPinStatus.statusword.ToString("X"));
 						jaPinStatus.Add(joPinStatus);
 					}
