@@ -23,7 +23,7 @@ public class BasePopup : CommunityToolkit.Maui.Views.Popup
 
     public BasePopup()
     {
-        Closed += async (b, __) =>
+        Closed += async (sender, e) =>
         {
             if (this.Content != null)
             {
