@@ -3,7 +3,7 @@ using CardManager.Classes;
 namespace CardManager;
 
 /// <summary>
-/// The banner a page shows its notifications in (the other part: MauiNotification.Partial.cs): a border with the
+/// The banner a page shows its notifications in (the other part: NotificationView.Notification.cs): a border with the
 /// message, the additional text and a dismiss button, hidden until a notification is shown.
 /// </summary>
 public partial class NotificationView : ContentView
