@@ -194,20 +194,20 @@ namespace CardManager.Classes
             string IccType = versionInformation.IccType;
             Debug.WriteLine("cSc: " + IccType);
             string sReg = CyteNoReg + @"\" + text + @"\Gen4";
-            string text2 = null;
+            string pinPadValue = null;
             Debug.WriteLine("sReg: " + sReg);
             object valueFromRegistry = CardManager.HelperClass.GetValueFromRegistry(sReg, "PinPad");
             if (valueFromRegistry != null)
             {
-                text2 = valueFromRegistry.ToString();
+                pinPadValue = valueFromRegistry.ToString();
             }
             // This runs only while the flag is still false; a true value from an earlier read or
             // from CheckCardCF suppresses both the re-read and the row.
             if (!_regPinPad)
             {
-                if (text2 != null)
+                if (pinPadValue != null)
                 {
-                    _regPinPad = text2.Equals("true", StringComparison.OrdinalIgnoreCase);
+                    _regPinPad = pinPadValue.Equals("true", StringComparison.OrdinalIgnoreCase);
                 }
                 else
                 {

@@ -181,10 +181,10 @@ namespace CardManager.Classes
                 ));
             }
 
-            object obj2 = CardManager.HelperClass.GetValueFromRegistry(sReg, "LogLevel");
-            if (obj2 != null && obj2 is int)
+            object logLevelValue = CardManager.HelperClass.GetValueFromRegistry(sReg, "LogLevel");
+            if (logLevelValue != null && logLevelValue is int)
             {
-                _regLogLevel = (int)obj2 == 4;
+                _regLogLevel = (int)logLevelValue == 4;
             }
             Debug.WriteLine("_regLogLevel: " + _regLogLevel);
             _myValues.Add(new KeyValuePair<string, string>(
