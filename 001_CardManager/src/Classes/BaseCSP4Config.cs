@@ -191,8 +191,7 @@ namespace CardManager.Classes
                 text = "SmartCards";
             }
             Debug.WriteLine("text: " + text);
-            string IccType = versionInformation.IccType;
-            Debug.WriteLine("cSc: " + IccType);
+            Debug.WriteLine("cSc: " + versionInformation.IccType);
             string sReg = CyteNoReg + @"\" + text + @"\Gen4";
             string pinPadValue = null;
             Debug.WriteLine("sReg: " + sReg);
