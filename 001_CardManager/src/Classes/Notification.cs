@@ -39,9 +39,9 @@ public class Notification
 	/// Konstruktor.
 	/// </summary>
 	/// <param name="message">Text für den Benutzer.</param>
-	/// <param name="canBeDissmissed">Text kann ausgeblendet werden.</param>
+	/// <param name="canBeDismissed">Text kann ausgeblendet werden.</param>
 	/// <param name="type">Typ der Benachrichtigung (für die Darstellung).</param>
-	public Notification(Object message, bool canBeDissmissed, NotificationType type, Object additionalText = null)
+	public Notification(Object message, bool canBeDismissed, NotificationType type, Object additionalText = null)
     {
         // A FormattedString keeps its own spans; any other object becomes one plain span. A null
         // message throws here.
@@ -65,7 +65,7 @@ public class Notification
             this._AdditionalText = new FormattedString { Spans = { new Span { Text = additionalText?.ToString() } } };
         }
 
-        this._CanBeDismissed = canBeDissmissed;
+        this._CanBeDismissed = canBeDismissed;
 		this._Type = type;
 		// The foreground colour comes from NotificationColor, while the background colour comes
 		// from the switch below, so the two are chosen in separate places.
