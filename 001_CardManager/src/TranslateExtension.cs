@@ -9,7 +9,7 @@ namespace CardManager;
 [ContentProperty("Name")]
 public class TranslateExtension : IMarkupExtension<BindingBase>
 {
-    private string mTmpStr;
+    private string mResourceKey;
 
     /// <summary>
     /// Write-only. The resource key, kept for ProvideValue.
@@ -18,20 +18,20 @@ public class TranslateExtension : IMarkupExtension<BindingBase>
     {
         set
         {
-            mTmpStr = value;
+            mResourceKey = value;
         }
     }
 
-    public TranslateExtension() => mTmpStr = null;
+    public TranslateExtension() => mResourceKey = null;
 
     public BindingBase ProvideValue(IServiceProvider serviceProvider)
     {
         // An empty or whitespace key gives no binding, so the target keeps its default value.
-        if (string.IsNullOrWhiteSpace(mTmpStr))
+        if (string.IsNullOrWhiteSpace(mResourceKey))
             return null;
         // The binding source is the localization singleton and the path its indexer with the key, so this binding takes
         // part in its culture-change notifications.
-        return new Binding($"[{mTmpStr}]", BindingMode.OneWay, source: LocalizationResourceManager.Instance);
+        return new Binding($"[{mResourceKey}]", BindingMode.OneWay, source: LocalizationResourceManager.Instance);
     }
 
     object IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => ProvideValue(serviceProvider);
