@@ -8,7 +8,7 @@ namespace CardManager.ViewModels
     {
         public Page Page { get; private set; }
 
-        public void I(Page page) => Page = page;
+        public void SetPage(Page page) => Page = page;
 
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -34,9 +34,9 @@ public partial class SmartApdu : BasePage
     {
         DebugMessages.Singleton.Info(Lloc.L("page_loaded", "SmartAPDU"), DebugMessages.Object.App);
         OutputEditor.TextChanged += OutputEditor_TextChanged;
-        SavePicker.I(SmartApduViewModel.savePaths, PickerSave_Changed);
-        LoadScriptPicker.I(SmartApduViewModel.scriptPaths, PickerLoadScript_Changed);
-        (DataContext as BaseViewModel)?.I(this);
+        SavePicker.SetItems(SmartApduViewModel.savePaths, PickerSave_Changed);
+        LoadScriptPicker.SetItems(SmartApduViewModel.scriptPaths, PickerLoadScript_Changed);
+        (DataContext as BaseViewModel)?.SetPage(this);
         SmartAPDU_Initial();
         ((DataContext as SmartApduViewModel)?._smartCard?.Logger as SmartApduLogger)?.ClearLogs();
     }
@@ -87,7 +87,7 @@ public partial class SmartApdu : BasePage
     /// DebugMessages may raise OnAdd off the UI thread, so the output update is marshalled through
     /// the Dispatcher.
     /// </summary>
-    private void SmartAPDU_OutputAdd(object? sender, SmartAPDUEventArgs e) => Dispatcher.Dispatch(() => OutputEditor.R(e.Output));
+    private void SmartAPDU_OutputAdd(object? sender, SmartAPDUEventArgs e) => Dispatcher.Dispatch(() => OutputEditor.AppendLine(e.Output));
 
     private void ButtonClearOutput_Clicked(object? sender, EventArgs e) => ResetOutputAndScript();
     private void ButtonOpenScript_Clicked(object? sender, EventArgs e) => OpenScript();
@@ -219,12 +219,12 @@ public partial class SmartApdu : BasePage
 internal static class SmartApduExtensions
 {
     /// <summary>Shows the items in the picker and calls changed on each new selection.</summary>
-    public static void I(this Picker picker, IList items, EventHandler changed)
+    public static void SetItems(this Picker picker, IList items, EventHandler changed)
     {
         picker.ItemsSource = items;
         picker.SelectedIndexChanged += changed;
     }
 
     /// <summary>Appends a line to the editor's text.</summary>
-    public static void R(this Editor editor, string line) => editor.Text += line + "\n";
+    public static void AppendLine(this Editor editor, string line) => editor.Text += line + "\n";
 }
