@@ -514,7 +514,7 @@ public partial class BaseCSP4 : BasePage
         {
             _model.IsFcpResponse = true;
 
-            if (Convert.ToBoolean(TLV.GetTLVForTag(CardResponse, ISO7816.TAG_11)?.ValueBool ?? false))
+            if (TLV.GetTLVForTag(CardResponse, ISO7816.TAG_11)?.ValueBool ?? false)
                 _model.IsFcpResponse = false;
 
             _model.ProtocolSCP11bs = false;

@@ -285,7 +285,7 @@ public partial class PKCS15 : BasePage
                 {
                 });
                 keyTile.ButtonPageModel = buttonModel;
-                keyTile.TileValue = key.SubjectDN as string;
+                keyTile.TileValue = key.SubjectDN;
                 keyTile.TileDescription = "ID " + libPCSC.HelperClass.HexValuesToHexString(key.ID) + ", " + (key.KeyType == 0 ? "RSA" : "EC") + " " + key.Size + " bits, usage: " + key.Usage;
                 keyTiles.Add(keyTile);
             }
@@ -340,7 +340,7 @@ public partial class PKCS15 : BasePage
                             keyTiles.Add(new(ref buttonTileModel, key.Label ?? "", null, 15, delegate (ref ButtonTileModel model) { }) { ButtonPageModel = new ButtonPageCertificateModel { TokenKey = key } });
                             keyTiles.ToList().ForEach(delegate (KeyTile tile)
                             {
-                                PKCS15Key element = (tile.ButtonPageModel as ButtonPageCertificateModel).TokenKey as PKCS15Key;
+                                PKCS15Key element = (tile.ButtonPageModel as ButtonPageCertificateModel).TokenKey;
                                 if (element.Label == key.Label)
                                 {
                                     (tile.ButtonPageModel as ButtonPageCertificateModel).CertName = "EE CERT";
@@ -349,7 +349,7 @@ public partial class PKCS15 : BasePage
                                     (tile.ButtonPageModel as ButtonPageCertificateModel).Validity = "Valid from " + certificate.NotBefore.ToString("d") + " to " + certificate.NotAfter.ToString("d");
                                     (tile.ButtonPageModel as ButtonPageCertificateModel).KeyType = key.KeyType;
                                     (tile.ButtonPageModel as ButtonPageCertificateModel).TokenCertificate = certificate;
-                                    tile.TileDescription = (certificate.SubjectDN as string);
+                                    tile.TileDescription = certificate.SubjectDN;
                                 }
                             });
                         }
@@ -389,7 +389,7 @@ public partial class PKCS15 : BasePage
                             {
                             });
                             keyTile.ButtonPageModel = buttonModel;
-                            keyTile.TileValue = certificate.SubjectDN as string;
+                            keyTile.TileValue = certificate.SubjectDN;
                             keyTiles.Add(keyTile);
                         }
                     });
