@@ -367,11 +367,11 @@ public partial class PersonalViewModel : INotifyPropertyChanged
 
                 if (certsData.Count > 0)
                 {
-                    GlobalIni.DeverlopmentMessage($"PersonalViewModel.RefreshData certsData.Count = {certsData.Count}");
+                    GlobalIni.DevelopmentMessage($"PersonalViewModel.RefreshData certsData.Count = {certsData.Count}");
                 }
                 else
                 {
-                    GlobalIni.DeverlopmentMessage("PersonalViewModel.RefreshData certsData.Count = 0");
+                    GlobalIni.DevelopmentMessage("PersonalViewModel.RefreshData certsData.Count = 0");
                 }
             }
         }
@@ -463,24 +463,24 @@ public partial class PersonalViewModel : INotifyPropertyChanged
                     {
                         DateTimeOffset notAfter = x509Certificate.NotAfter;
                         DateTimeOffset now = DateTimeOffset.Now;
-                        bool flag;
+                        bool expired;
                         // A certificate counts as expired at the exact NotAfter instant. For
                         // example, with NotAfter at 12:00:00, a check at 12:00:00 already marks it
                         // red.
                         if (notAfter <= now)
                         {
                             statusMessage.AddTemplate(new StatusMessage(CP.CERT_EXPIRED));
-                            flag = true;
+                            expired = true;
                             certData.Icon = FontAwesomeIcons.Certificate;
                             certData.IconColor = Colors.Red;
                         }
                         else
                         {
-                            flag = false;
+                            expired = false;
                         }
 
                         certData.Rank = 1;
-                        certData.RowColor = flag ? Colors.OrangeRed : Colors.White;
+                        certData.RowColor = expired ? Colors.OrangeRed : Colors.White;
                         certData.Subject = c.Subject;
                         certData.IssuedBy = c.Issuer;
                         certData.Expires = c.Expires;
@@ -663,21 +663,21 @@ public partial class PersonalViewModel : INotifyPropertyChanged
                 IsEnabledDeleteKey = false,
                 KeyType = CP.AUTO_GENERATED,
             };
-            bool flag2 = false;
+            bool rowForPin = false;
             // HashCode is compared with the byte pinID. Any row already tagged with the selected
             // PIN suppresses the generate row.
-            foreach (CertData certData3 in certsData)
+            foreach (CertData row in certsData)
             {
-                if (certData3.HashCode == pinID)
+                if (row.HashCode == pinID)
                 {
-                    flag2 = true;
+                    rowForPin = true;
                     break;
                 }
             }
 
             // The generate row appears only in maintenance mode and only when no row belongs to
             // the selected PIN.
-            if (!flag2 && isEnabledWartung)
+            if (!rowForPin && isEnabledWartung)
             {
                 certData2.IsEnabledSave = false;
                 certData2.IsEnabledRegistrieren = false;
@@ -762,17 +762,17 @@ public partial class PersonalViewModel : INotifyPropertyChanged
                     {
                         DateTimeOffset notAfter = x509Certificate.NotAfter;
                         DateTimeOffset now = DateTimeOffset.Now;
-                        bool hussel;
+                        bool expired;
                         if (notAfter <= now)
                         {
                             statusMessage.AddTemplate(new StatusMessage(CP.CERT_EXPIRED));
-                            hussel = true;
+                            expired = true;
                             certData.Icon = FontAwesomeIcons.Certificate;
                             certData.IconColor = Colors.Red;
                         }
                         else
                         {
-                            hussel = false;
+                            expired = false;
                         }
 
                         // When the AIDs differ, no row is added for this certificate here. Only
@@ -781,12 +781,12 @@ public partial class PersonalViewModel : INotifyPropertyChanged
                         {
                             found = true;
                             certData.Rank = 1;
-                            certData.RowColor = hussel ? Colors.OrangeRed : Colors.White;
+                            certData.RowColor = expired ? Colors.OrangeRed : Colors.White;
                             certData.Subject = c.Subject;
                             certData.IssuedBy = c.Issuer;
                             certData.Expires = c.Expires;
                             certData.HashCode = c.HashCode;
-                            if (hussel)
+                            if (expired)
                             {
                                 SetCertDataOptions(certData, c);
                             }
