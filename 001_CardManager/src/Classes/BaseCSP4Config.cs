@@ -183,16 +183,16 @@ namespace CardManager.Classes
             {
                 versionInformation = new VersionInformation(_myCard);
             }
-            string text = versionInformation.Manufacturer;
-            if (String.IsNullOrEmpty(text))
+            string manufacturer = versionInformation.Manufacturer;
+            if (String.IsNullOrEmpty(manufacturer))
             {
                 // With no manufacturer, the key path falls back to a fixed folder name, for
                 // example CSP\SmartCards\Gen4.
-                text = "SmartCards";
+                manufacturer = "SmartCards";
             }
-            Debug.WriteLine("text: " + text);
+            Debug.WriteLine("text: " + manufacturer);
             Debug.WriteLine("cSc: " + versionInformation.IccType);
-            string sReg = CyteNoReg + @"\" + text + @"\Gen4";
+            string sReg = CyteNoReg + @"\" + manufacturer + @"\Gen4";
             string pinPadValue = null;
             Debug.WriteLine("sReg: " + sReg);
             object valueFromRegistry = CardManager.HelperClass.GetValueFromRegistry(sReg, "PinPad");
@@ -386,13 +386,13 @@ namespace CardManager.Classes
             try
             {
                 VersionInformation versionInformation = ((_myVersion == null) ? new VersionInformation(_myCard) : _myVersion);
-                string text = versionInformation.Manufacturer;
-                if (string.IsNullOrEmpty(text))
+                string manufacturer = versionInformation.Manufacturer;
+                if (string.IsNullOrEmpty(manufacturer))
                 {
-                    text = "SmartCards";
+                    manufacturer = "SmartCards";
                 }
-                Debug.WriteLine("cManufacturer: " + text);
-                string sReg = CyteNoReg + "\\" + text + "\\Gen4";
+                Debug.WriteLine("cManufacturer: " + manufacturer);
+                string sReg = CyteNoReg + "\\" + manufacturer + "\\Gen4";
                 Debug.WriteLine(sReg);
                 CardManager.HelperClass.SetValueInRegistry(sReg, "PinPad", bActivate);
             }
@@ -409,13 +409,13 @@ namespace CardManager.Classes
             try
             {
                 VersionInformation versionInformation = ((_myVersion == null) ? new VersionInformation(_myCard) : _myVersion);
-                string text = versionInformation.Manufacturer;
-                if (string.IsNullOrEmpty(text))
+                string manufacturer = versionInformation.Manufacturer;
+                if (string.IsNullOrEmpty(manufacturer))
                 {
-                    text = "SmartCards";
+                    manufacturer = "SmartCards";
                 }
-                Debug.WriteLine("cManufacturer" + text);
-                string sReg = CyteNoReg + "\\" + text + "\\Gen4";
+                Debug.WriteLine("cManufacturer" + manufacturer);
+                string sReg = CyteNoReg + "\\" + manufacturer + "\\Gen4";
                 Debug.WriteLine(sReg);
                 // This matches ReadRegistry, which treats only the value 4 as enabled.
                 CardManager.HelperClass.SetValueInRegistry(sReg, "LogLevel", bActivate ? 4 : 0);
@@ -433,13 +433,13 @@ namespace CardManager.Classes
             try
             {
                 VersionInformation versionInformation = ((_myVersion == null) ? new VersionInformation(_myCard) : _myVersion);
-                string text = versionInformation.Manufacturer;
-                if (string.IsNullOrEmpty(text))
+                string manufacturer = versionInformation.Manufacturer;
+                if (string.IsNullOrEmpty(manufacturer))
                 {
-                    text = "SmartCards";
+                    manufacturer = "SmartCards";
                 }
-                Debug.WriteLine("cManufacturer" + text);
-                string sReg = CyteNoReg + "\\" + text + "\\Gen4";
+                Debug.WriteLine("cManufacturer" + manufacturer);
+                string sReg = CyteNoReg + "\\" + manufacturer + "\\Gen4";
                 Debug.WriteLine(sReg);
                 CardManager.HelperClass.SetValueInRegistry(sReg, "TCOSCacheMode", bActivate);
             }
@@ -456,13 +456,13 @@ namespace CardManager.Classes
             try
             {
                 VersionInformation versionInformation = ((_myVersion == null) ? new VersionInformation(_myCard) : _myVersion);
-                string text = versionInformation.Manufacturer;
-                if (string.IsNullOrEmpty(text))
+                string manufacturer = versionInformation.Manufacturer;
+                if (string.IsNullOrEmpty(manufacturer))
                 {
-                    text = "SmartCards";
+                    manufacturer = "SmartCards";
                 }
-                Debug.WriteLine("cManufacturer" + text);
-                string sReg = CyteNoReg + "\\" + text + "\\Gen4";
+                Debug.WriteLine("cManufacturer" + manufacturer);
+                string sReg = CyteNoReg + "\\" + manufacturer + "\\Gen4";
                 Debug.WriteLine(sReg);
                 CardManager.HelperClass.SetValueInRegistry(sReg, "CacheMode", Mode);
             }
@@ -505,13 +505,13 @@ namespace CardManager.Classes
             try
             {
                 VersionInformation versionInformation = ((_myVersion == null) ? new VersionInformation(_myCard) : _myVersion);
-                string text = versionInformation.Manufacturer;
-                if (string.IsNullOrEmpty(text))
+                string manufacturer = versionInformation.Manufacturer;
+                if (string.IsNullOrEmpty(manufacturer))
                 {
-                    text = "SmartCards";
+                    manufacturer = "SmartCards";
                 }
-                Debug.WriteLine("cSc: " + text);
-                string sReg = CyteNoReg + "\\" + text + "\\Gen4";
+                Debug.WriteLine("cSc: " + manufacturer);
+                string sReg = CyteNoReg + "\\" + manufacturer + "\\Gen4";
                 Debug.WriteLine(sReg);
                 CardManager.HelperClass.SetValueInRegistry(sReg, "KeyGen", bActive);
             }
@@ -528,9 +528,9 @@ namespace CardManager.Classes
             try
             {
                 VersionInformation versionInformation = ((_myVersion == null) ? new VersionInformation(_myCard) : _myVersion);
-                string text = string.IsNullOrEmpty(versionInformation.Manufacturer) ? "SmartCards" : versionInformation.Manufacturer;
+                string manufacturer = string.IsNullOrEmpty(versionInformation.Manufacturer) ? "SmartCards" : versionInformation.Manufacturer;
                 // The same Gen4 key that ReadRegistry reads GlobalachPinMode from.
-                CardManager.HelperClass.SetValueInRegistry(CyteNoReg + "\\" + text + "\\Gen4", "GlobalachPinMode", Mode);
+                CardManager.HelperClass.SetValueInRegistry(CyteNoReg + "\\" + manufacturer + "\\Gen4", "GlobalachPinMode", Mode);
             }
             catch (Exception ex)
             {

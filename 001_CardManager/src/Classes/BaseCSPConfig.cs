@@ -296,14 +296,14 @@ namespace CardManager.Classes
             try
             {
                 VersionInformation versionInformation = ((_myVersion == null) ? new VersionInformation(_myCard) : _myVersion);
-                string text = versionInformation.Manufacturer;
-                if (string.IsNullOrEmpty(text))
+                string manufacturer = versionInformation.Manufacturer;
+                if (string.IsNullOrEmpty(manufacturer))
                 {
-                    text = "SmartCards";
+                    manufacturer = "SmartCards";
                 }
-                Debug.WriteLine("cManufacturer: " + text);
+                Debug.WriteLine("cManufacturer: " + manufacturer);
                 // The same Gen4 or EC1 key that ReadRegistry reads LogLevel from.
-                string sReg = CyteNoReg + "\\" + text + (versionInformation.IccType is "TCOS 2.3" or "TCOS 2.3D" or "TCOS 3" ? "\\EC1\\" : "\\Gen4\\");
+                string sReg = CyteNoReg + "\\" + manufacturer + (versionInformation.IccType is "TCOS 2.3" or "TCOS 2.3D" or "TCOS 3" ? "\\EC1\\" : "\\Gen4\\");
                 Debug.WriteLine(sReg);
                 CardManager.HelperClass.SetValueInRegistry(sReg, "LogLevel", bActivate ? 4 : 0);
             }
@@ -320,13 +320,13 @@ namespace CardManager.Classes
             try
             {
                 VersionInformation versionInformation = ((_myVersion == null) ? new VersionInformation(_myCard) : _myVersion);
-                string text = versionInformation.Manufacturer;
-                if (string.IsNullOrEmpty(text))
+                string manufacturer = versionInformation.Manufacturer;
+                if (string.IsNullOrEmpty(manufacturer))
                 {
-                    text = "SmartCards";
+                    manufacturer = "SmartCards";
                 }
-                Debug.WriteLine("cManufacturer: " + text);
-                string sReg = CyteNoReg + "\\" + text + "\\Gen4\\";
+                Debug.WriteLine("cManufacturer: " + manufacturer);
+                string sReg = CyteNoReg + "\\" + manufacturer + "\\Gen4\\";
                 Debug.WriteLine(sReg);
                 CardManager.HelperClass.SetValueInRegistry(sReg, "PinPad", bActivate);
             }
@@ -343,23 +343,23 @@ namespace CardManager.Classes
             try
             {
                 VersionInformation versionInformation = ((_myVersion == null) ? new VersionInformation(_myCard) : _myVersion);
-                string text = versionInformation.Manufacturer;
-                if (string.IsNullOrEmpty(text))
+                string manufacturer = versionInformation.Manufacturer;
+                if (string.IsNullOrEmpty(manufacturer))
                 {
-                    text = "SmartCards";
+                    manufacturer = "SmartCards";
                 }
-                Debug.WriteLine("cSc: " + text);
-                string sReg = CyteNoReg + "\\" + text + "\\Gen4\\";
+                Debug.WriteLine("cSc: " + manufacturer);
+                string sReg = CyteNoReg + "\\" + manufacturer + "\\Gen4\\";
                 // This must pick the same Gen4 or EC1 key that ReadRegistry reads CacheMode from.
                 switch (versionInformation.IccType)
                 {
                     case "TCOS 2.3":
                     case "TCOS 2.3D":
                     case "TCOS 3":
-                        sReg = CyteNoReg + "\\" + text + "\\EC1\\";
+                        sReg = CyteNoReg + "\\" + manufacturer + "\\EC1\\";
                         break;
                     default:
-                        sReg = CyteNoReg + "\\" + text + "\\Gen4\\";
+                        sReg = CyteNoReg + "\\" + manufacturer + "\\Gen4\\";
                         break;
                 }
                 Debug.WriteLine(sReg);
@@ -378,9 +378,9 @@ namespace CardManager.Classes
             try
             {
                 VersionInformation myVersion = _myVersion ?? new VersionInformation(_myCard);
-                string text = string.IsNullOrEmpty(myVersion.Manufacturer) ? "SmartCards" : myVersion.Manufacturer;
+                string manufacturer = string.IsNullOrEmpty(myVersion.Manufacturer) ? "SmartCards" : myVersion.Manufacturer;
                 // The same Gen4 or EC1 key that ReadRegistry reads GlobalachPinMode from.
-                CardManager.HelperClass.SetValueInRegistry(CyteNoReg + "\\" + text + (myVersion.IccType is "TCOS 2.3" or "TCOS 2.3D" or "TCOS 3" ? "\\EC1\\" : "\\Gen4\\"), "GlobalachPinMode", Mode);
+                CardManager.HelperClass.SetValueInRegistry(CyteNoReg + "\\" + manufacturer + (myVersion.IccType is "TCOS 2.3" or "TCOS 2.3D" or "TCOS 3" ? "\\EC1\\" : "\\Gen4\\"), "GlobalachPinMode", Mode);
             }
             catch (Exception ex)
             {
