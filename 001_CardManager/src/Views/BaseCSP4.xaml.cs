@@ -287,15 +287,15 @@ public partial class BaseCSP4 : BasePage
 
         ContentStackLayout.Remove(FileSystemStackLayout);
 
-        bool isAllSitting, isSitting;
+        bool eitherOff, bothOff;
 
-        // isAllSitting is true when either flag is off, and isSitting only when both are off. Each
+        // eitherOff is true when either flag is off, and bothOff only when both are off. Each
         // frame below is shown for one combination of CachePIN and IsSecureMessaging.
-        isAllSitting =
+        eitherOff =
             (_model.CachePIN == false) ||
             (_model.IsSecureMessaging == false);
 
-        isSitting =
+        bothOff =
             (_model.CachePIN == false) &&
             (_model.IsSecureMessaging == false);
 
@@ -316,7 +316,7 @@ public partial class BaseCSP4 : BasePage
             (_model.CachePIN == true) &&
             (_model.IsSecureMessaging == true);
 
-        SecureChannelFrame.IsVisible = !isAllSitting;
+        SecureChannelFrame.IsVisible = !eitherOff;
 
         if (!_model.IsCommandLine)
         {
@@ -327,7 +327,7 @@ public partial class BaseCSP4 : BasePage
 
         // In command-line mode, or whenever either flag is on, these frames are hidden. This
         // overrides the logging visibility set just above.
-        if ((_model.IsCommandLine) || (!isSitting))
+        if ((_model.IsCommandLine) || (!bothOff))
         {
             LoggingFrame.IsVisible = false;
             TcosCacheFrame.IsVisible = false;
@@ -336,8 +336,8 @@ public partial class BaseCSP4 : BasePage
         }
         else
         {
-            TcosCacheFrame.IsVisible = isSitting;
-            KeyGenFrame.IsVisible = isSitting;
+            TcosCacheFrame.IsVisible = bothOff;
+            KeyGenFrame.IsVisible = bothOff;
             ResetFrame.IsVisible = _model.IffyCards;
         }
 
