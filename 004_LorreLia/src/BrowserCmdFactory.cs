@@ -76,7 +76,7 @@ namespace LorreLia
          Create an object implementing according to the name of the command in the
          received JSON messsage object.
          */
-        public static IBrowserCmd createBrowserCmD(JObject RequestData)
+        public static IBrowserCmd createBrowserCmd(JObject RequestData)
         { // create Browser Command
 
             // A request without "action" gets the unknown command, which answers it instead of

@@ -38,7 +38,7 @@ namespace LorreLia
             JObject resp;
             try
             {
-                IBrowserCmd cmd = BrowserCmdFactory.createBrowserCmD(req);
+                IBrowserCmd cmd = BrowserCmdFactory.createBrowserCmd(req);
                 cmd.MainWindow = view;
                 SmartCard card = null;
                 if (cmd.requireCard)
