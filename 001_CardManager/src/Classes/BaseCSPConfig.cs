@@ -224,8 +224,7 @@ namespace CardManager.Classes
             }
             else
             {
-                // This uses the global version, not _myVersion, and throws if that or its IccType
-                // is null.
+                // Throws if the version's IccType is null.
                 if (myVersion.IccType.Equals("TCOS 3"))
                 {
                     _regCacheMode = (int)TCosCacheMode.TCOS3_CACHE_OFF;
