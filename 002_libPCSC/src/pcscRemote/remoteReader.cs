@@ -13,7 +13,7 @@ namespace libPCSC.pcscRemote
     /// </summary>
     public class remoteReader
     {
-        public string ProviderQeue;
+        public string ProviderQueue;
         private Thread CommandWatch;
         private bool stopThread = false;
         private int id;

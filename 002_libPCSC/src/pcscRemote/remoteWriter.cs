@@ -7,7 +7,7 @@ namespace libPCSC.pcscRemote
     /// </summary>
     public class remoteWriter
     {
-        public string ProviderQeue;
+        public string ProviderQueue;
         private int id;
         public remoteConfiguration myConfig;
         private bool connected;
