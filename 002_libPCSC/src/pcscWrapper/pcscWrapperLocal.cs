@@ -191,7 +191,7 @@ namespace libPCSC.pcscWrapper
             pci[n] = (byte)(2 * n);
             UIntPtr len = (UIntPtr)(uint)recv.Length;
             UIntPtr sl = (UIntPtr)(uint)Command.Length;
-            if (Command.Length == 0) Check("SCardTransmit", 0x80100004u); // no command: pcsc-lite would hand it on and vpcd wait for an answer for ever
+            if (Command.Length == 0) Check("SCardTransmit", (uint)PCSC_RETURN.SCARD_E_INVALID_PARAMETER); // no command: pcsc-lite would hand it on and vpcd wait for an answer for ever
             Check("SCardTransmit", Rc(Win ? W.SCardTransmit(hCard, pci, Command, sl, IntPtr.Zero, recv, ref len)
                 : Mac ? M.SCardTransmit(hCard, pci, Command, sl, IntPtr.Zero, recv, ref len) : L.SCardTransmit(hCard, pci, Command, sl, IntPtr.Zero, recv, ref len)));
             Array.Resize(ref recv, (int)(uint)len);
