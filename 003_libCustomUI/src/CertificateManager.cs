@@ -310,7 +310,6 @@ namespace libCustomUI
                 if (!cr.Success) return null;
                 // The whole binary file is read; CertGenerator cuts away the padding after the
                 // certificate.
-                byte[] tlvdata = cr.Response;
                 return CertGenerator(cr.Response);
             }
             catch (Exception) { }
