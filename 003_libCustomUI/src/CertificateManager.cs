@@ -1138,18 +1138,18 @@ namespace libCustomUI
                 if ((pbKeyCard == null) || (pbKeyCert == null))
                     return false;
 
-                string sInstallContrast = "Dennoch installieren ?";
+                string sInstallQuestion = "Dennoch installieren ?";
                 string sInstallInstruction = "Zertifikat entspricht nicht dem Schlüssel auf der Karte !";
                 if (l == Languages.English)
                 {
-                    sInstallContrast = "Install anyway?";
+                    sInstallQuestion = "Install anyway?";
                     sInstallInstruction = "Certificate differs from public key on Card !";
                 }
 
                 // The certificate's encoded key must contain the card key value. On a mismatch
                 // only Yes continues; No and Cancel both stop with false.
                 if (!CertHelper.ContainsByteArray(pbKeyCert, pbKeyCard))
-                    bRet = MessageBox.Show(sInstallContrast, sInstallInstruction,
+                    bRet = MessageBox.Show(sInstallQuestion, sInstallInstruction,
                              MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning) == DialogResult.Yes;
 
                 if (bRet)
