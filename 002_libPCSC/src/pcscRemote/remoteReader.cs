@@ -28,7 +28,7 @@ namespace libPCSC.pcscRemote
             remove { commandHandler -= value; }
         }
 
-        #region charge_accounts
+        #region constructors
         [MethodImpl(MethodImplOptions.NoInlining)]
         public remoteReader(remoteConfiguration r, EventHandler<CommandArgs> onCom)
         {
